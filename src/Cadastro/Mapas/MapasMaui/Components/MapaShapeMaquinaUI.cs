@@ -1,0 +1,517 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using Solribex.Apresentacao.Graficos.Maui;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
+using Solribex.Maquina.Cadastro.Mapas.MapaShape;
+using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
+using ApontamentoAlarmeDados = Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados.ApontamentoAlarme;
+using ApontamentoAlarmeResumidoDados = Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados.ApontamentoAlarmeResumido;
+using TelemetriaContinuaGeometriaDados = Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinua.Dados.TelemetriaContinuaGeometria;
+using TelemetriaContinuaResumidaGeometriaDados = Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinuaResumida.Dados.TelemetriaContinuaResumidaGeometria;
+using TelemetriaIntermitenteDados = Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitente.Dados.TelemetriaIntermitente;
+using TelemetriaIntermitenteResumidaDados = Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitenteResumida.Dados.TelemetriaIntermitenteResumida;
+using TelemetriaPontualDados = Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontual.Dados.TelemetriaPontual;
+using TelemetriaPontualResumidaDados = Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontualResumida.Dados.TelemetriaPontualResumida;
+
+namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components;
+
+public partial class MapaShapeMaquinaUI : MapaShapeUI
+{
+    readonly Dictionary<Controlador, NotifyCollectionChangedEventHandler> secoesHandlers = new(ReferenceEqualityComparer.Instance);
+
+    void Bandeiras_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems != null)
+                {
+                    foreach (ColecaoApontamentoAlarmeResumido item in e.NewItems)
+                    {
+                        ((INotifyCollectionChanged)item.Alarmes).CollectionChanged -= BandeirasAlarmes_CollectionChanged;
+                        item.PropertyChanged -= Bandeiras_PropertyChanged;
+                        ((INotifyCollectionChanged)item.Alarmes).CollectionChanged += BandeirasAlarmes_CollectionChanged;
+                        item.PropertyChanged += Bandeiras_PropertyChanged;
+                        foreach (ApontamentoAlarmeResumidoDados alarme in item.Alarmes)
+                        {
+                            AddBandeira(alarme);
+                        }
+                    }
+                }
+                break;
+            case NotifyCollectionChangedAction.Remove:
+                // not suported yet
+                break;
+            case NotifyCollectionChangedAction.Reset:
+                ClearAllImages();
+                break;
+            default:
+                break;
+        }
+    }
+
+    void ApontamentoAlarme_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoApontamentoAlarme == null)
+        {
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarme();
+            return;
+        }
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                {
+                    if (e.NewItems?.Count > 0)
+                    {
+                        if (e.NewItems[0]?.GetType() == typeof(ApontamentoAlarmeDados))
+                            MapaComponentMaquina.AddToApontamentoAlarme(e.NewItems.Cast<ApontamentoAlarmeDados>().ToArray());
+                    }
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriasPontoal_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(TelemetriaPontualDados))
+                        MapaComponentMaquina.AddToTelemetriaPontoal(e.NewItems.Cast<TelemetriaPontualDados>().ToArray());
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriasIntermitente_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(TelemetriaIntermitenteDados))
+                        MapaComponentMaquina.AddToTelemetriaIntermitente(e.NewItems.Cast<TelemetriaIntermitenteDados>().ToArray());
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriasContinuasSecao_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(TelemetriaContinuaGeometriaDados))
+                        MapaComponentMaquina.AddToTelemetriaContinuaPorSecao(e.NewItems.Cast<TelemetriaContinuaGeometriaDados>().ToArray());
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriasContinuas_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(TelemetriaContinuaGeometriaDados))
+                        MapaComponentMaquina.AddToTelemetriaContinua(e.NewItems.Cast<TelemetriaContinuaGeometriaDados>().ToArray());
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void ApontamentoAlarmeResumido_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(ApontamentoAlarmeResumidoDados))
+                        MapaComponentMaquina.AddToApontamentoAlarmeResumido([.. e.NewItems.Cast<ApontamentoAlarmeResumidoDados>()]);
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void BandeirasAlarmes_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        if (Bandeiras == null)
+        {
+            ClearAllImages();
+            return;
+        }
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                {
+                    if (e.NewItems != null)
+                    {
+                        foreach (ApontamentoAlarmeResumidoDados item in e.NewItems)
+                        {
+                            AddBandeira(item);
+                        }
+                    }
+                    break;
+                }
+            case NotifyCollectionChangedAction.Remove:
+            case NotifyCollectionChangedAction.Replace:
+            case NotifyCollectionChangedAction.Move:
+                // not suported yet
+                break;
+            case NotifyCollectionChangedAction.Reset:
+                ClearAllImages();
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriaPontualResumida_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(TelemetriaPontualResumidaDados))
+                        MapaComponentMaquina.AddToTelemetriaPontualResumida(e.NewItems.Cast<TelemetriaPontualResumidaDados>().ToArray());
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriaIntermitenteResumida_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(TelemetriaIntermitenteResumidaDados))
+                        MapaComponentMaquina.AddTelemetriaIntermitenteResumida(e.NewItems.Cast<TelemetriaIntermitenteResumidaDados>().ToArray());
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriaContinuaResumida_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems?.Count > 0)
+                {
+                    if (e.NewItems[0]?.GetType() == typeof(TelemetriaContinuaResumidaGeometriaDados))
+                        if (MapaComponentMaquina.LayerPrimitiveKdTree.LayerPolygonoKdTreeTelemetriaContinuaResumida.Count > 0)
+                            MapaComponentMaquina.AddTelemetriaContinuaResumida(e.NewItems.Cast<TelemetriaContinuaResumidaGeometriaDados>().ToArray());
+                }
+                break;
+            default:
+                break;
+        }
+    }
+
+    void ApontamentoAlarme_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoApontamentoAlarme?.Count == 0) return;
+        var colecaoapontamentoalarme = (ColecaoApontamentoAlarme)sender;
+        int colecaoApontamantoAlarmeIndex = MapaComponentMaquina.IndexApontamentoAlarmeDictionary[colecaoapontamentoalarme.Identidade];
+
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerApontamentoAlarme(colecaoApontamantoAlarmeIndex, colecaoapontamentoalarme.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaApontamentoAlarme(colecaoapontamentoalarme.Legenda, colecaoApontamantoAlarmeIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexApontamentoAlarme(colecaoapontamentoalarme, colecaoApontamantoAlarmeIndex);
+                break;
+        }
+    }
+
+    void ColecaoTelemetriaPontual_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoTelemetriaPontual?.Count == 0) return;
+        var telemetriapontual = (ColecaoTelemetriaPontual)sender;
+        int telemetriaPontualIndex = MapaComponentMaquina.IndexTelemetriaPontualDictionary[telemetriapontual.Identidade];
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaPontual(telemetriaPontualIndex, telemetriapontual.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaPontual(telemetriapontual.Legenda, telemetriaPontualIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaPontual(telemetriapontual, telemetriaPontualIndex);
+                break;
+        }
+    }
+
+    void TelemetriaIntermitente_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoTelemetriaIntermitente?.Count == 0) return;
+        var telemetriaintermitente = (ColecaoTelemetriaIntermitente)sender;
+        int telemetriaIntemitenteIndex = MapaComponentMaquina.IndexTelemetriaIntermitenteDictionary[telemetriaintermitente.Identidade];
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaIntermitente(telemetriaIntemitenteIndex, telemetriaintermitente.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaIntermitente(telemetriaintermitente.Legenda, telemetriaIntemitenteIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaIntermitente(telemetriaintermitente, telemetriaIntemitenteIndex);
+                break;
+        }
+    }
+
+    void TelemetriaContinua_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoTelemetriaContinua?.Count == 0) return;
+        var telemetriacontinua = (ColecaoTelemetriaContinua)sender;
+        int telemetriacontinuaIndex = MapaComponentMaquina.IndexTelemetriaContinuaDictionary[telemetriacontinua.Identidade];
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaContinua(telemetriacontinuaIndex, telemetriacontinua.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaContinua(telemetriacontinua.Legenda, telemetriacontinuaIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaContinua(telemetriacontinua, telemetriacontinuaIndex);
+                break;
+            case "LegendaSecao":
+                break;
+        }
+    }
+
+    void ApontamentoAlarmeResumido_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoApontamentoAlarmeResumido?.Count == 0) return;
+        var colecaoapontamentoalarmeresumido = (ColecaoApontamentoAlarmeResumido)sender;
+        int colecaoApontamantoAlarmeResumidoIndex = MapaComponentMaquina.IndexApontametoAlarmeResumidoDictionary[colecaoapontamentoalarmeresumido.Identidade];
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerApontamentoAlarmeResumido(colecaoApontamantoAlarmeResumidoIndex, colecaoapontamentoalarmeresumido.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaApontamentoAlarmeResumido(colecaoapontamentoalarmeresumido.Legenda, colecaoApontamantoAlarmeResumidoIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexApontamentoAlarmeResumido(colecaoapontamentoalarmeresumido, colecaoApontamantoAlarmeResumidoIndex);
+                break;
+        }
+    }
+
+    void Bandeiras_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoApontamentoAlarmeResumido?.Count == 0) return;
+        var visibilidadebandeira = (ColecaoApontamentoAlarmeResumido)sender;
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                HideShowAllImages(visibilidadebandeira.Visivel);
+                break;
+            case "Legenda":
+                // not suported yet
+                break;
+            default:
+                break;
+        }
+    }
+
+    void TelemetriaPontualResumida_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoTelemetriaPontualResumida?.Count == 0) return;
+        var telemetriaPontualresumida = (ColecaoTelemetriaPontualResumida)sender;
+        int telemetriaPontualResumidoIndex = MapaComponentMaquina.IndexTelemetriaPontualResumidoDictionary[telemetriaPontualresumida.Identidade];
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerTelementriaPontualResumida(telemetriaPontualResumidoIndex, telemetriaPontualresumida.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaPontualResumido(telemetriaPontualresumida.Legenda, telemetriaPontualResumidoIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaPontualResumida(telemetriaPontualresumida, telemetriaPontualResumidoIndex);
+                break;
+        }
+    }
+
+    void TelemetriaIntermitenteResumida_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoTelemetriaIntermitenteResumida?.Count == 0) return;
+        var telemetriaintemitenteresumida = (ColecaoTelemetriaIntermitenteResumida)sender;
+        int telemetriaintermitenteResumidoIndex = MapaComponentMaquina.IndexTelemetriaIntermitenteResumidoDictionary[telemetriaintemitenteresumida.Identidade];
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaIntermitenteResumida(telemetriaintermitenteResumidoIndex, telemetriaintemitenteresumida.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaIntermitenteResumida(telemetriaintemitenteresumida.Legenda, telemetriaintermitenteResumidoIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaIntermitenteResumida(telemetriaintemitenteresumida, telemetriaintermitenteResumidoIndex);
+                break;
+        }
+    }
+
+    void TelemetriaContinuaResumida_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (ColecaoDeColecaoTelemetriaContinuaResumida?.Count == 0) return;
+        var telemetriaContinuaResumida = (ColecaoTelemetriaContinuaResumida)sender;
+        int telemetriaContinuaResumidoIndex = MapaComponentMaquina.IndexTelemetriaContinuaResumidoDictionary[telemetriaContinuaResumida.Identidade];
+        switch (e.PropertyName)
+        {
+            case "Visivel":
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaContinuaResumida(telemetriaContinuaResumidoIndex, telemetriaContinuaResumida.Visivel);
+                break;
+            case "Legenda":
+                MapaComponentMaquina.SetNewLegendaTelemetriaContinuaResumida(telemetriaContinuaResumida.Legenda, telemetriaContinuaResumidoIndex);
+                break;
+            case "IdentidadeSensor":
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaContinuaResumida(telemetriaContinuaResumida, telemetriaContinuaResumidoIndex);
+                break;
+        }
+    }
+
+    void Veiculos_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems != null)
+                {
+                    foreach (DispositivoTrabalhando veiculo in e.NewItems)
+                    {
+                        AddVehicle(veiculo);
+                    }
+                }
+                break;
+            case NotifyCollectionChangedAction.Remove:
+                {
+                    System.Collections.ObjectModel.Collection<DispositivoTrabalhando> items = [];
+                    System.Collections.ObjectModel.Collection<DispositivoTrabalhando> oldItems = [];
+                    if (e.NewItems != null)
+                        foreach (DispositivoTrabalhando item in e.NewItems) { items.Add(item); }
+                    if (e.OldItems != null)
+                        foreach (DispositivoTrabalhando item in e.OldItems) { oldItems.Add(item); }
+
+                    IEnumerable<DispositivoTrabalhando> itemsNotPresent = oldItems.Except(items);
+
+
+                    foreach (var item in itemsNotPresent)
+                    {
+                        RemoveSpecificVehicle(item.Identidade);
+                    }
+                    break;
+                }
+            case NotifyCollectionChangedAction.Reset:
+                ClearAllVehicles();
+                break;
+            default:
+                break;
+        }
+    }
+
+    void Implements_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        switch (e.Action)
+        {
+            case NotifyCollectionChangedAction.Add:
+                if (e.NewItems != null)
+                {
+                    foreach (Controlador implement in e.NewItems)
+                    {
+                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged -= SecoesHandler(implement);
+                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged += SecoesHandler(implement);
+
+                        AddImplement(implement);
+                    }
+                }
+                break;
+            case NotifyCollectionChangedAction.Remove:
+                ClearAllImplements();
+                if (Implements?.Count > 0)
+                {
+                    foreach (Controlador implement in Implements)
+                    {
+                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged -= SecoesHandler(implement);
+                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged += SecoesHandler(implement);
+                        AddImplement(implement);
+                    }
+                }
+                break;
+            case NotifyCollectionChangedAction.Reset:
+                ClearAllImplements();
+                break;
+            default:
+                break;
+        }
+    }
+
+    NotifyCollectionChangedEventHandler SecoesHandler(Controlador implement)
+    {
+        if (!secoesHandlers.TryGetValue(implement, out var handler))
+        {
+            handler = OnSecoesControlador_CollectionChanged(implement.Identidade);
+            secoesHandlers[implement] = handler;
+        }
+        return handler;
+    }
+
+    private NotifyCollectionChangedEventHandler OnSecoesControlador_CollectionChanged(IdentidadeDispositivoControlando identidadeControlador)
+    {
+        return (object sender, NotifyCollectionChangedEventArgs args) =>
+        {
+            if (sender != null)
+            {
+                OnSecoesControladorCollectionChanged(sender, args, identidadeControlador);
+            }
+        };
+    }
+}

@@ -1,0 +1,595 @@
+using System.Collections.Concurrent;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.Entradas.ModuloBase.Equipamentos.Dados;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosTempo;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Telemetrias;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
+using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados;
+using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.Cadastros;
+using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.CadastrosDesktop;
+using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.PontosApontamento;
+using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.PontosTelemetria;
+
+namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
+{
+    public partial class MapaShapeMaquinaUI : Apresentacao.Graficos.Maui.MapaShapeUI
+    {
+        private void ColecaoTelemetriaIntermitente_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (ColecaoDeColecaoTelemetriaIntermitente == null || ColecaoDeColecaoTelemetriaIntermitente.Count == 0)
+            {
+                MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
+            }
+            else
+            {
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaIntermitente newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriasIntermitente_CollectionChanged;
+                                newItem.PropertyChanged -= TelemetriaIntermitente_PropertyChanged;
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasIntermitente_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaIntermitente_PropertyChanged;
+
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitente(newItem);
+                            }
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        MapaComponentMaquina.ClearSpecificLayerPolylinesKdTreeTelemetriaIntermitente(e.OldStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
+                        break;
+                    case NotifyCollectionChangedAction.Replace:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaIntermitente newItem in e.NewItems)
+                            {
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitente(newItem);
+                            }
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+        private void ColecaoTelemetriaContinuas_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (ColecaoDeColecaoTelemetriaContinua == null || ColecaoDeColecaoTelemetriaContinua.Count == 0)
+            {
+                MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinua();
+            }
+            else
+            {
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaContinua newItem in e.NewItems)
+                            {
+                                newItem.PropertyChanged -= TelemetriaContinua_PropertyChanged;
+                                newItem.PropertyChanged += TelemetriaContinua_PropertyChanged;
+                                if (newItem.LegendaSecao)
+                                {
+                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuasSecao_CollectionChanged;
+                                }
+                                else
+                                {
+                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuas_CollectionChanged;
+                                }
+
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaContinua(newItem);
+
+                            }
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        MapaComponentMaquina.ClearSpecificLayerPolygonKdTreeTelemetriaContinua(e.OldStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinua();
+                        break;
+                    default:
+                        break;
+                }
+            }
+
+        }
+        private void ColecaoTelemetriaPontualResumida_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (ColecaoDeColecaoTelemetriaPontualResumida == null || ColecaoDeColecaoTelemetriaPontualResumida.Count == 0)
+            {
+                MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontualResumida();
+            }
+            else
+            {
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaPontualResumida newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriaPontualResumida_CollectionChanged;
+                                newItem.PropertyChanged -= TelemetriaPontualResumida_PropertyChanged;
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaPontualResumida_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaPontualResumida_PropertyChanged;
+
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontualResumida(newItem);
+                            }
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        MapaComponentMaquina.ClearSpecificLayerPontosKdTreeTelemetriaPontualResumida(e.OldStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontualResumida();
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+        private void ColecaoTelemetriaIntermitenteResumida_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (ColecaoDeColecaoTelemetriaIntermitenteResumida == null || ColecaoDeColecaoTelemetriaIntermitenteResumida.Count == 0)
+            {
+                MapaComponentMaquina.ClearAllLayerPolylineKdTreeTelemetriaIntermitenteResumida();
+            }
+            else
+            {
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaIntermitenteResumida newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriaIntermitenteResumida_CollectionChanged;
+                                newItem.PropertyChanged -= TelemetriaIntermitenteResumida_PropertyChanged;
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaIntermitenteResumida_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaIntermitenteResumida_PropertyChanged;
+
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitenteResumida(newItem);
+                            }
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        MapaComponentMaquina.ClearSpecificLayerPolylineKdTreeTelemetriaIntermitenteResumida(e.OldStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        MapaComponentMaquina.ClearAllLayerPolylineKdTreeTelemetriaIntermitenteResumida();
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+        private void ColecaoTelemetriaContinuaResumida_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (ColecaoDeColecaoTelemetriaContinuaResumida == null || ColecaoDeColecaoTelemetriaContinuaResumida.Count == 0)
+            {
+                MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinuaResumida();
+            }
+            else
+            {
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaContinuaResumida newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriaContinuaResumida_CollectionChanged;
+                                newItem.PropertyChanged -= TelemetriaContinuaResumida_PropertyChanged;
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaContinuaResumida_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaContinuaResumida_PropertyChanged;
+
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaContinuaResumida(newItem);
+                            }
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        MapaComponentMaquina.ClearSpecificLayerPolygonKdTreeTelemetriaContinuaResumida(e.OldStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinuaResumida();
+                        break;
+                    default:
+                        break;
+                }
+            }
+
+        }
+        private void ColecaoApontamentoAlarmeResumido_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (ColecaoDeColecaoApontamentoAlarmeResumido == null || ColecaoDeColecaoApontamentoAlarmeResumido.Count == 0)
+            {
+                MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarmeResumido();
+            }
+            else
+            {
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoApontamentoAlarmeResumido newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Alarmes).CollectionChanged -= ApontamentoAlarmeResumido_CollectionChanged;
+                                newItem.PropertyChanged -= ApontamentoAlarmeResumido_PropertyChanged;
+                                ((INotifyCollectionChanged)newItem.Alarmes).CollectionChanged += ApontamentoAlarmeResumido_CollectionChanged;
+                                newItem.PropertyChanged += ApontamentoAlarmeResumido_PropertyChanged;
+
+                                MapaComponentMaquina.CriarOuReemplazarApontamentoAlarmeResumido(newItem);
+                            }
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        MapaComponentMaquina.ClearSpecificLayerPontosKdTreeApontamentoAlarmeResumido(e.OldStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarmeResumido();
+                        break;
+                    case NotifyCollectionChangedAction.Replace:
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoApontamentoAlarmeResumido newItem in e.NewItems)
+                            {
+                                MapaComponentMaquina.CriarOuReemplazarApontamentoAlarmeResumido(newItem);
+                            }
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+        private void ColecaoInformacaoShapePonto_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            string eventHandlerKeyCollection = $"{nameof(InformacaoShapePonto_CollectionChanged)}{e.NewStartingIndex}";
+            string eventHandlerKeyProperty = $"{nameof(InformacaoShapePonto_PropertyChanged)}{e.NewStartingIndex}";
+
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapePonto newItem in e.NewItems)
+                        {
+                            //Pontos
+
+                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapePonto_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+
+                            CriarOuReemplazarLayerShapePontosKdTree(newItem);
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    MapaComponentMaquina.ClearSpecificLayerPontosKdTreeShapePontos(e.OldStartingIndex);
+                    if (e.OldItems != null)
+                    {
+                        string eventHandlerKeyCollectionOld = $"{nameof(InformacaoShapePonto_CollectionChanged)}{e.OldStartingIndex}";
+                        string eventHandlerKeyPropertyOld = $"{nameof(InformacaoShapePonto_PropertyChanged)}{e.OldStartingIndex}";
+
+                        foreach (InformacaoShapePonto oldItem in e.OldItems)
+                        {
+                            //Pontos
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                oldItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    MapaComponentMaquina.ClearAllLayerPontosKdTreeShapePontos();
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapePonto newItem in e.NewItems)
+                        {
+                            //Pontos
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                newItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapePonto_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+
+                            CriarOuReemplazarLayerShapePontosKdTree(newItem, e.NewStartingIndex);
+                        }
+                    }
+                    break;
+                default:
+                    break;
+            }
+        }
+        private void ColecaoInformacaoShapeLinha_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            string eventHandlerKeyCollection = $"{nameof(InformacaoShapeLinhaMutable_CollectionChanged)}{e.NewStartingIndex}";
+            string eventHandlerKeyProperty = $"{nameof(InformacaoShapeLinhaMutable_PropertyChanged)}{e.NewStartingIndex}";
+
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapeLinha newItem in e.NewItems)
+                        {
+                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapeLinha_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+                            CriarOuReemplazarLayerShapePolyLineKdTree(newItem);
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    MapaComponentMaquina.ClearSpecificLayerLinhasKdTreeShapeLinha(e.OldStartingIndex);
+                    if (e.OldItems != null)
+                    {
+                        string eventHandlerKeyCollectionOld = $"{nameof(InformacaoShapeLinha_CollectionChanged)}{e.OldStartingIndex}";
+                        string eventHandlerKeyPropertyOld = $"{nameof(InformacaoShapeLinha_PropertyChanged)}{e.OldStartingIndex}";
+                        foreach (InformacaoShapeLinha oldItem in e.OldItems)
+                        {
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                oldItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapeLinha newItem in e.NewItems)
+                        {
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                newItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapeLinha_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+                            CriarOuReemplazarLayerShapePolyLineKdTree(newItem, e.NewStartingIndex);
+                        }
+                    }
+                    break;
+                default:
+                    break;
+            }
+        }
+        private void ColecaoInformacaoShapePoligono_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            string eventHandlerKeyCollection = $"{nameof(InformacaoShapePoligono_CollectionChanged)}{e.NewStartingIndex}";
+            string eventHandlerKeyProperty = $"{nameof(InformacaoShapePoligono_PropertyChanged)}{e.NewStartingIndex}";
+
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapePoligono newItem in e.NewItems)
+                        {
+                            ((INotifyCollectionChanged)newItem.Poligonos).CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapePoligono_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+
+                            CriarOuReemplazarLayerShapePolygonosKdTree(newItem);
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    MapaComponentMaquina.ClearSpecificLayerPolygonKdTreeShapePolygon(e.OldStartingIndex);
+                    if (e.OldItems != null)
+                    {
+                        string eventHandlerKeyCollectionOld = $"{nameof(InformacaoShapePoligono_CollectionChanged)}{e.OldStartingIndex}";
+                        string eventHandlerKeyPropertyOld = $"{nameof(InformacaoShapePoligono_PropertyChanged)}{e.OldStartingIndex}";
+                        foreach (InformacaoShapePoligono oldItem in e.OldItems)
+                        {
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)oldItem.Poligonos).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                oldItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    MapaComponentMaquina.ClearAllLayerPolygonsKdTreeShapePolygon();
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapePoligono newItem in e.NewItems)
+                        {
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)newItem.Poligonos).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                newItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                            ((INotifyCollectionChanged)newItem.Poligonos).CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapePoligono_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+                            CriarOuReemplazarLayerShapePolygonosKdTree(newItem, e.NewStartingIndex);
+                        }
+                    }
+                    break;
+                default:
+                    break;
+            }
+        }
+        private void ColecaoInformacaoShapePontoMutable_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            string eventHandlerKeyCollection = $"{nameof(InformacaoShapePontoMutable_CollectionChanged)}{e.NewStartingIndex}";
+            string eventHandlerKeyProperty = $"{nameof(InformacaoShapePontoMutable_PropertyChanged)}{e.NewStartingIndex}";
+
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapePonto newItem in e.NewItems)
+                        {
+                            //Pontos
+
+                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+
+                            CriarOuReemplazarLayerPontosMutable(newItem);
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    MapaComponentMaquina.ClearSpecificLayerPontosMutable(e.OldStartingIndex);
+                    if (e.OldItems != null)
+                    {
+                        string eventHandlerKeyCollectionOld = $"{nameof(InformacaoShapePontoMutable_CollectionChanged)}{e.OldStartingIndex}";
+                        string eventHandlerKeyPropertyOld = $"{nameof(InformacaoShapePontoMutable_PropertyChanged)}{e.OldStartingIndex}";
+
+                        foreach (InformacaoShapePonto oldItem in e.OldItems)
+                        {
+                            //Pontos
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                oldItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    MapaComponentMaquina.ClearAllLayersPontosPrimitivesMutable();
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapePonto newItem in e.NewItems)
+                        {
+                            //Pontos
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                newItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+
+                            CriarOuReemplazarLayerPontosMutable(newItem, e.NewStartingIndex);
+                        }
+                    }
+                    break;
+                default:
+                    break;
+            }
+        }
+        private void ColecaoInformacaoShapeLinhaMutable_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            string eventHandlerKeyCollection = $"{nameof(InformacaoShapeLinhaMutable_CollectionChanged)}{e.NewStartingIndex}";
+            string eventHandlerKeyProperty = $"{nameof(InformacaoShapeLinhaMutable_PropertyChanged)}{e.NewStartingIndex}";
+
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapeLinha newItem in e.NewItems)
+                        {
+                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+                            CriarOuReemplazarLayerPolyLineMutable(newItem);
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    MapaComponentMaquina.ClearSpecificLayerPolylineMutable(e.OldStartingIndex);
+                    if (e.OldItems != null)
+                    {
+                        string eventHandlerKeyCollectionOld = $"{nameof(InformacaoShapeLinhaMutable_CollectionChanged)}{e.OldStartingIndex}";
+                        string eventHandlerKeyPropertyOld = $"{nameof(InformacaoShapeLinhaMutable_PropertyChanged)}{e.OldStartingIndex}";
+                        foreach (InformacaoShapeLinha oldItem in e.OldItems)
+                        {
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                oldItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                        }
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    MapaComponentMaquina.ClearAllLayersPolyLinePrimitivesMutable();
+                    break;
+                case NotifyCollectionChangedAction.Replace:
+                    if (e.NewItems != null)
+                    {
+                        foreach (InformacaoShapeLinha newItem in e.NewItems)
+                        {
+                            if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
+                            {
+                                ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged -= eventHandler;
+                            }
+                            if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
+                            {
+                                newItem.PropertyChanged -= eventPropertyHandler;
+                            }
+                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
+                            CriarOuReemplazarLayerPolyLineMutable(newItem, e.NewStartingIndex);
+                        }
+                    }
+                    break;
+                default:
+                    break;
+            }
+        }
+    }
+}

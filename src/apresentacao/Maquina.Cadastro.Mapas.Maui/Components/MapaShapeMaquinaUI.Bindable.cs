@@ -1,0 +1,474 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using Microsoft.Maui.Controls;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
+using Solribex.Maquina.Cadastro.Mapas.MapaShape;
+using Solribex.Maquina.Cadastro.Mapas.Maui.Components;
+using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
+
+namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
+{
+    public partial class MapaShapeMaquinaUI
+    {
+        private static void ColecaoDeColecaoTelemetriaContinuaPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+            var newValue = (ObservableCollection<ColecaoTelemetriaContinua>)newvalue;
+            var oldValue = (ObservableCollection<ColecaoTelemetriaContinua>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaContinuas_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaContinuas_CollectionChanged;
+            }
+
+            if (oldvalue != null)
+            {
+                for (int i = 0; i < oldValue.Count; i++)
+                {
+                    var colecaoTelemetriaContinua = oldValue[i];
+                    if (colecaoTelemetriaContinua.LegendaSecao)
+                    {
+                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged -= objeto.TelemetriasContinuasSecao_CollectionChanged;
+                    }
+                    else
+                    {
+                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged -= objeto.TelemetriasContinuas_CollectionChanged;
+                    }
+                    colecaoTelemetriaContinua.PropertyChanged -= objeto.TelemetriaContinua_PropertyChanged;
+                }
+            }
+
+            if (newvalue != null)
+            {
+                for (int i = 0; i < newValue.Count; i++)
+                {
+                    var colecaoTelemetriaContinua = newValue[i];
+                    if (colecaoTelemetriaContinua.LegendaSecao)
+                    {
+                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged += objeto.TelemetriasContinuasSecao_CollectionChanged;
+                    }
+                    else
+                    {
+                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged += objeto.TelemetriasContinuas_CollectionChanged;
+                    }
+                    colecaoTelemetriaContinua.PropertyChanged += objeto.TelemetriaContinua_PropertyChanged;
+                }
+            }
+
+            if (objeto.ColecaoDeColecaoTelemetriaContinua == null)
+            {
+                objeto.MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinua();
+            }
+            else
+            {
+                foreach (var colecaoTelemetriaContinua in objeto.ColecaoDeColecaoTelemetriaContinua)
+                {
+                    if (colecaoTelemetriaContinua.LegendaSecao)
+                    {
+                        objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaContinuaPorSecao(colecaoTelemetriaContinua);
+                    }
+                    else
+                    {
+                        objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaContinua(colecaoTelemetriaContinua);
+                    }
+                }
+            }
+        }
+
+        private static void ColecaoDeColecaoApontamentoAlarmeResumidoPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+            var newValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)newvalue;
+            var oldValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.ColecaoApontamentoAlarmeResumido_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.ColecaoApontamentoAlarmeResumido_CollectionChanged;
+            }
+
+            if (oldvalue != null)
+            {
+                for (int i = 0; i < oldValue.Count; i++)
+                {
+                    var colecaoApontamentoAlarmeResumido = oldValue[i];
+
+                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged -= objeto.ApontamentoAlarmeResumido_CollectionChanged;
+                    colecaoApontamentoAlarmeResumido.PropertyChanged -= objeto.ApontamentoAlarmeResumido_PropertyChanged;
+                }
+            }
+
+            if (newvalue != null)
+            {
+                for (int i = 0; i < newValue.Count; i++)
+                {
+                    var colecaoApontamentoAlarmeResumido = newValue[i];
+                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged += objeto.ApontamentoAlarmeResumido_CollectionChanged;
+
+                    colecaoApontamentoAlarmeResumido.PropertyChanged += objeto.ApontamentoAlarmeResumido_PropertyChanged;
+                }
+            }
+
+            if (objeto.ColecaoDeColecaoApontamentoAlarmeResumido == null)
+            {
+                objeto.MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarmeResumido();
+            }
+            else
+            {
+                foreach (var colecaoApontamentoAlarmeResumido in objeto.ColecaoDeColecaoApontamentoAlarmeResumido)
+                {
+                    objeto.MapaComponentMaquina.CriarOuReemplazarApontamentoAlarmeResumido(colecaoApontamentoAlarmeResumido);
+                }
+            }
+        }
+
+        private static void BandeirasPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+            var newValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)newvalue;
+            var oldValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.Bandeiras_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.Bandeiras_CollectionChanged;
+            }
+
+            if (oldvalue != null)
+            {
+                foreach (var colecaoApontamentoAlarmeResumido in oldValue)
+                {
+                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged -= objeto.BandeirasAlarmes_CollectionChanged;
+                }
+            }
+
+            if (newvalue != null)
+            {
+                foreach (var colecaoApontamentoAlarmeResumido in newValue)
+                {
+                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged += objeto.BandeirasAlarmes_CollectionChanged;
+                }
+            }
+
+            if (objeto.ColecaoDeColecaoApontamentoAlarmeResumido == null)
+            {
+                objeto.ClearAllImages();
+            }
+            else
+            {
+                foreach (var colecaoApontamentoAlarmeResumido in objeto.ColecaoDeColecaoApontamentoAlarmeResumido)
+                {
+                    foreach (var apontamentoAlarmeResumido in colecaoApontamentoAlarmeResumido.Alarmes)
+                    {
+                        objeto.AddBandeira(apontamentoAlarmeResumido);
+                    }
+                }
+            }
+        }
+
+        private static void ColecaoDeColecaoTelemetriaPontualResumidaPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+            var newValue = (ObservableCollection<ColecaoTelemetriaPontualResumida>)newvalue;
+            var oldValue = (ObservableCollection<ColecaoTelemetriaPontualResumida>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaPontualResumida_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaPontualResumida_CollectionChanged;
+            }
+
+            if (oldvalue != null)
+            {
+                for (int i = 0; i < oldValue.Count; i++)
+                {
+                    var colecaoTelemetriaPontualResumida = oldValue[i];
+
+                    ((INotifyCollectionChanged)colecaoTelemetriaPontualResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaPontualResumida_CollectionChanged;
+
+                    colecaoTelemetriaPontualResumida.PropertyChanged -= objeto.TelemetriaPontualResumida_PropertyChanged;
+                }
+            }
+
+            if (newvalue != null)
+            {
+                for (int i = 0; i < newValue.Count; i++)
+                {
+                    var colecaoTelemetriaPontualResumida = newValue[i];
+                    ((INotifyCollectionChanged)colecaoTelemetriaPontualResumida.Telemetrias).CollectionChanged += objeto.TelemetriaPontualResumida_CollectionChanged;
+                    colecaoTelemetriaPontualResumida.PropertyChanged += objeto.TelemetriaPontualResumida_PropertyChanged;
+                }
+            }
+
+            if (objeto.ColecaoDeColecaoTelemetriaPontualResumida == null)
+            {
+                objeto.MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontualResumida();
+            }
+            else
+            {
+                foreach (var colecaoTelemetriaPontualResumida in objeto.ColecaoDeColecaoTelemetriaPontualResumida)
+                {
+                    objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaPontualResumida(colecaoTelemetriaPontualResumida);
+                }
+            }
+        }
+
+        private static void ColecaoDeColecaoTelemetriaIntermitenteResumidaPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+            var newValue = (ObservableCollection<ColecaoTelemetriaIntermitenteResumida>)newvalue;
+            var oldValue = (ObservableCollection<ColecaoTelemetriaIntermitenteResumida>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaIntermitenteResumida_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaIntermitenteResumida_CollectionChanged;
+            }
+
+            if (oldvalue != null)
+            {
+                for (int i = 0; i < oldValue.Count; i++)
+                {
+                    var colecaoTelemetriaIntermitenteResumida = oldValue[i];
+
+                    ((INotifyCollectionChanged)colecaoTelemetriaIntermitenteResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaIntermitenteResumida_CollectionChanged;
+
+                    colecaoTelemetriaIntermitenteResumida.PropertyChanged -= objeto.TelemetriaIntermitenteResumida_PropertyChanged;
+                }
+            }
+
+            if (newvalue != null)
+            {
+                for (int i = 0; i < newValue.Count; i++)
+                {
+                    var colecaoTelemetriaIntermitenteResumida = newValue[i];
+                    ((INotifyCollectionChanged)colecaoTelemetriaIntermitenteResumida.Telemetrias).CollectionChanged += objeto.TelemetriaIntermitenteResumida_CollectionChanged;
+                    colecaoTelemetriaIntermitenteResumida.PropertyChanged += objeto.TelemetriaIntermitenteResumida_PropertyChanged;
+                }
+            }
+
+            if (objeto.ColecaoDeColecaoTelemetriaIntermitenteResumida == null)
+            {
+                objeto.MapaComponentMaquina.ClearAllLayerPolylineKdTreeTelemetriaIntermitenteResumida();
+            }
+            else
+            {
+                foreach (var colecaoTelemetriaIntermitenteResumida in objeto.ColecaoDeColecaoTelemetriaIntermitenteResumida)
+                {
+                    objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitenteResumida(colecaoTelemetriaIntermitenteResumida);
+                }
+            }
+        }
+
+        private static void ColecaoDeColecaoTelemetriaContinuaResumidaPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+            var newValue = (ObservableCollection<ColecaoTelemetriaContinuaResumida>)newvalue;
+            var oldValue = (ObservableCollection<ColecaoTelemetriaContinuaResumida>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaContinuaResumida_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaContinuaResumida_CollectionChanged;
+            }
+
+            if (oldvalue != null)
+            {
+                for (int i = 0; i < oldValue.Count; i++)
+                {
+                    var colecaoTelemetriaContinuaResumida = oldValue[i];
+
+                    ((INotifyCollectionChanged)colecaoTelemetriaContinuaResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaContinuaResumida_CollectionChanged;
+
+                    colecaoTelemetriaContinuaResumida.PropertyChanged -= objeto.TelemetriaContinuaResumida_PropertyChanged;
+                }
+            }
+
+            if (newvalue != null)
+            {
+                for (int i = 0; i < newValue.Count; i++)
+                {
+                    var colecaoTelemetriaContinuaResumida = newValue[i];
+                    ((INotifyCollectionChanged)colecaoTelemetriaContinuaResumida.Telemetrias).CollectionChanged += objeto.TelemetriaContinuaResumida_CollectionChanged;
+                    colecaoTelemetriaContinuaResumida.PropertyChanged += objeto.TelemetriaContinuaResumida_PropertyChanged;
+                }
+            }
+
+
+            if (objeto.ColecaoDeColecaoTelemetriaContinuaResumida == null)
+            {
+                objeto.MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinuaResumida();
+            }
+            else
+            {
+                foreach (var colecaoTelemetriaContinuaResumida in objeto.ColecaoDeColecaoTelemetriaContinuaResumida)
+                {
+                    objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaContinuaResumida(colecaoTelemetriaContinuaResumida);
+                }
+            }
+        }
+
+        private static void VeiculosPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+            var newValue = (ObservableCollection<DispositivoTrabalhando>)newvalue;
+            var oldValue = (ObservableCollection<DispositivoTrabalhando>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.Veiculos_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.Veiculos_CollectionChanged;
+            }
+
+            if (objeto.Veiculos == null)
+            {
+                objeto.ClearAllVehicles();
+            }
+            else
+            {
+                foreach (var veiculo in objeto.Veiculos)
+                {
+                    objeto.AddVehicle(veiculo);
+                }
+            }
+        }
+
+        private static void ImplementsPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+            var newValue = (ObservableCollection<Controlador>)newvalue;
+            var oldValue = (ObservableCollection<Controlador>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.Implements_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.Implements_CollectionChanged;
+            }
+
+            objeto.ClearAllImplements();
+
+            if (objeto.Implements != null)
+            {
+                foreach (var controlador in objeto.Implements)
+                {
+                    objeto.AddImplement(controlador);
+                    ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                    ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                }
+            }
+        }
+
+        private static void ColecaoDeInformacaoShapePontoPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            if (bindable is not MapaShapeMaquinaUI objeto) return;
+
+
+            var newValue = (ObservableCollection<InformacaoShapePonto>)newvalue;
+            var oldValue = (ObservableCollection<InformacaoShapePonto>)oldvalue;
+
+            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            {
+                oldCollectionChanged.CollectionChanged -= objeto.ColecaoInformacaoShapePonto_CollectionChanged;
+            }
+
+            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            {
+                newCollectionChanged.CollectionChanged += objeto.ColecaoInformacaoShapePonto_CollectionChanged;
+            }
+
+            if (oldvalue != null)
+            {
+                for (int i = 0; i < oldValue.Count; i++)
+                {
+                    var informacaoShapePonto = oldValue[i];
+                    string collectionKey = $"{nameof(objeto.InformacaoShapePonto_CollectionChanged)}{i}";
+                    string propertyKey = $"{nameof(objeto.InformacaoShapePonto_PropertyChanged)}{i}";
+
+                    if (objeto.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
+                    {
+                        ((INotifyCollectionChanged)informacaoShapePonto.Pontos).CollectionChanged -= collectionHandler;
+                    }
+
+                    if (objeto.eventPropertyHandlerDictionary.TryGetValue(propertyKey, out var propertyHandler))
+                    {
+                        informacaoShapePonto.PropertyChanged -= propertyHandler;
+                    }
+                }
+            }
+
+            if (newvalue != null)
+            {
+                for (int i = 0; i < newValue.Count; i++)
+                {
+                    var informacaoShapePonto = newValue[i];
+                    string collectionKey = $"InformacaoShapePontoMutable_CollectionChanged{i}";
+                    string propertyKey = $"InformacaoShapePontoMutable_PropertyChanged{i}";
+
+
+                    ((INotifyCollectionChanged)informacaoShapePonto.Pontos).CollectionChanged += objeto.InformacaoShapePonto_CollectionChanged(i, collectionKey);
+                    informacaoShapePonto.PropertyChanged += objeto.InformacaoShapePonto_PropertyChanged(i, propertyKey);
+
+                }
+            }
+
+            if (objeto.ColecaoDeInformacaoShapePonto == null)
+            {
+                objeto.MapaComponentMaquina.ClearAllLayerPontosKdTreeShapePontos();
+            }
+            else
+            {
+                foreach (var informacaoShapePonto in objeto.ColecaoDeInformacaoShapePonto)
+                {
+                    objeto.CriarOuReemplazarLayerShapePontosKdTree(informacaoShapePonto, -1);
+                }
+            }
+        }
+    }
+}
