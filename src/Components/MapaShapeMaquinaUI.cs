@@ -1,19 +1,11 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Microsoft.Maui.Controls;
-using Solribex.Apresentacao.Graficos;
 using Solribex.Apresentacao.Graficos.Maui;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Dados;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
 
 namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 {
@@ -63,8 +55,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 for (int i = 0; i < newColecao.Count; i++)
                 {
                     var item = newColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapePoligonoMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapePoligonoMutable_PropertyChanged)}{i}";
+                    var collectionKey = $"{nameof(component.InformacaoShapeLinha_CollectionChanged)}{i}";
+                    var propKey = $"{nameof(component.InformacaoShapeLinha_PropertyChanged)}{i}";
 
                     ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged += component.InformacaoShapeLinha_CollectionChanged(i, collectionKey);
                     item.PropertyChanged += component.InformacaoShapeLinha_PropertyChanged(i, propKey);
@@ -126,8 +118,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 for (int i = 0; i < newColecao.Count; i++)
                 {
                     var item = newColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapePoligonoMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapePoligonoMutable_PropertyChanged)}{i}";
+                    var collectionKey = $"{nameof(component.InformacaoShapePoligono_CollectionChanged)}{i}";
+                    var propKey = $"{nameof(component.InformacaoShapePoligono_PropertyChanged)}{i}";
 
                     ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged += component.InformacaoShapePoligono_CollectionChanged(i, collectionKey);
                     item.PropertyChanged += component.InformacaoShapePoligono_PropertyChanged(i, propKey);

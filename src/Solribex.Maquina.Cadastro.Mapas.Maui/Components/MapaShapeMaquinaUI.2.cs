@@ -3,13 +3,6 @@ using System.ComponentModel;
 using Solribex.Apresentacao.Graficos.Maui;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
 using Solribex.Mathematics.Model.Geographic;
 

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using Microsoft.Maui.Controls;
 using Solribex.Apresentacao.Graficos.Guide;
-using Solribex.Drawing.Application.Screens.SinglePrecision;
 using Solribex.Drawing.Engine.SkiaSharp.Screens.SinglePrecision;
 using Solribex.Drawing.Presentation;
 using Solribex.Drawing.Presentation.Maui;

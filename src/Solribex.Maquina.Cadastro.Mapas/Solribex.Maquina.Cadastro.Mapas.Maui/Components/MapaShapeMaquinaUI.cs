@@ -1,11 +1,7 @@
 using System.ComponentModel;
 using Solribex.Apresentacao.Graficos.Maui;
-using Solribex.Apresentacao.Graficos.Relatorio;
-using Solribex.Drawing.Engine.SkiaSharp;
-using Solribex.Drawing.Presentation.Maui;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
 using Solribex.Maquina.Cadastro.Mapas.MapaShape;
-using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 {

@@ -9,7 +9,6 @@ using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
-using Solribex.Maquina.Cadastro.Mapas.MapaShape;
 using Solribex.Maquina.Cadastro.Mapas.Maui.Components;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
 
@@ -448,8 +447,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 for (int i = 0; i < newValue.Count; i++)
                 {
                     var informacaoShapePonto = newValue[i];
-                    string collectionKey = $"InformacaoShapePontoMutable_CollectionChanged{i}";
-                    string propertyKey = $"InformacaoShapePontoMutable_PropertyChanged{i}";
+                    string collectionKey = $"{nameof(objeto.InformacaoShapePonto_CollectionChanged)}{i}";
+                    string propertyKey = $"{nameof(objeto.InformacaoShapePonto_PropertyChanged)}{i}";
 
 
                     ((INotifyCollectionChanged)informacaoShapePonto.Pontos).CollectionChanged += objeto.InformacaoShapePonto_CollectionChanged(i, collectionKey);

@@ -2,23 +2,12 @@ using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.Entradas.ModuloBase.Equipamentos.Dados;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosTempo;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Telemetrias;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
-using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados;
-using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.Cadastros;
-using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.CadastrosDesktop;
-using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.PontosApontamento;
-using Solribex.Maquina.Cadastro.Mapas.Maui.Core.SolribexMapModel.Dados.PontosTelemetria;
 
 namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 {
@@ -333,8 +322,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         }
         private void ColecaoInformacaoShapeLinha_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            string eventHandlerKeyCollection = $"{nameof(InformacaoShapeLinhaMutable_CollectionChanged)}{e.NewStartingIndex}";
-            string eventHandlerKeyProperty = $"{nameof(InformacaoShapeLinhaMutable_PropertyChanged)}{e.NewStartingIndex}";
+            string eventHandlerKeyCollection = $"{nameof(InformacaoShapeLinha_CollectionChanged)}{e.NewStartingIndex}";
+            string eventHandlerKeyProperty = $"{nameof(InformacaoShapeLinha_PropertyChanged)}{e.NewStartingIndex}";
 
             switch (e.Action)
             {

@@ -7,30 +7,21 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.Controls;
-using Solribex.Apresentacao.Graficos;
-using Solribex.Apresentacao.Graficos.GeoWorker.KdTree;
 using Solribex.Apresentacao.Graficos.GeoWorker.Types;
-using Solribex.Apresentacao.Graficos.GeoWorker.WorkerSettings;
 using Solribex.Apresentacao.Graficos.Maui;
-using Solribex.Drawing.Presentation;
-using Solribex.Drawing.Presentation.Maui;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Mathematics.Model.GeoMapping;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Claims;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Claims;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinua.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinuaResumida.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitente.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasIntermitenteResumida.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontual.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontualResumida.Dados;
-using Solribex.Numerics;
 
 namespace Solribex.Maquina.Cadastro.Mapas.Maui
 {
