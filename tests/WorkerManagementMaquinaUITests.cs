@@ -1,0 +1,113 @@
+using Solribex.Apresentacao.Graficos.GeoWorker.Types;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Alarmes;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Telemetrias.Dados;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
+using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
+using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinua.Dados;
+using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontual.Dados;
+using Solribex.Mathematics.Model.Geographic;
+
+namespace Solribex.Maquina.Cadastro.Mapas.Maui.Tests;
+
+/// <summary>The control bound in the order a page binds it: devices, the selected one, controllers, applications.</summary>
+public class WorkerManagementMaquinaUITests
+{
+    private readonly WorkerManagementMaquinaUI _ui = new();
+    private readonly DispositivoTrabalhando _dispositivo = Dados.Veiculo(-23.5, -47.5);
+    private readonly Controlador _controlador;
+
+    public WorkerManagementMaquinaUITests()
+    {
+        _controlador = Dados.Controlador(_dispositivo.Identidade, true, false);
+        _ui.DispositivosTrabalhando = [];
+        _ui.DispositivosTrabalhando.Add(_dispositivo);
+        _ui.DispositivoTrabalhandoSelecionado = _dispositivo;
+        _ui.Controladores = [];
+        _ui.Controladores.Add(_controlador);
+    }
+
+    private Worker Worker => _ui.WorkManagement.Worker;
+
+    private string Id(DispositivoTrabalhando dispositivo) => dispositivo.Identidade.Valor.ToString();
+
+    [Fact]
+    public void A_device_gives_one_work_area_shape_and_its_status_moves_its_device_working()
+    {
+        _ui.DispositivosTrabalhando.Add(_dispositivo);
+        var shape = Assert.Single(Worker.Shapes);
+        Assert.Equal(Id(_dispositivo), shape.Id);
+        Assert.Equal(_dispositivo.Trabalho.Contorno.Vertices.Select(v => v.Value), Assert.Single(Assert.Single(shape.ShapeMap.Shapes).Polygons));
+
+        _dispositivo.Status = Dados.Status(-23.6, -47.7, velocidade: 5, heading: 45);
+        var deviceWorking = Assert.Single(Worker.DeviceWorkings);
+        Assert.Equal((-23.6, -47.7, 45d), (deviceWorking.Latitude, deviceWorking.Longitude, deviceWorking.Heading));
+    }
+
+    [Fact]
+    public void A_controller_creates_its_controller_device_working_and_sections()
+    {
+        var controller = Assert.Single(Worker.Controllers);
+        Assert.Equal((Id(_dispositivo), 1.5), (controller.Id, controller.Offset));
+        Assert.Equal(
+            [new ControllerSection(0, 2, 2, SectionStatus.Enabled), new ControllerSection(2, 2, 2, SectionStatus.Disabled)],
+            controller.Sections);
+        var deviceWorking = Assert.Single(Worker.DeviceWorkings);
+        var centroid = Worker.Shapes[0].Centroid;
+        Assert.Equal((Id(_dispositivo), -centroid.Y, centroid.X, true), (deviceWorking.Id, deviceWorking.Latitude, deviceWorking.Longitude, deviceWorking.IsSelected));
+
+        var substituto = Dados.Controlador(_dispositivo.Identidade, true);
+        _ui.Controladores[0] = substituto;
+        Assert.Single(Assert.Single(Worker.Controllers).Sections);
+        _ui.Controladores.Remove(substituto);
+        Assert.Empty(Worker.Controllers);
+        Assert.Empty(Worker.DeviceWorkings);
+    }
+
+    [Fact]
+    public void The_selected_device_and_an_active_controller_select_their_device_working()
+    {
+        var outro = Dados.Veiculo(-23.6, -47.6);
+        _ui.DispositivosTrabalhando.Add(outro);
+        _ui.Controladores.Add(Dados.Controlador(outro.Identidade, true));
+        Assert.Equal([true, false], Worker.DeviceWorkings.Select(d => d.IsSelected));
+
+        _ui.DispositivoTrabalhandoSelecionado = outro;
+        Assert.Equal([false, true], Worker.DeviceWorkings.Select(d => d.IsSelected));
+
+        _controlador.StatusControlador = new StatusControlador(true);
+        Assert.Equal([true, false], Worker.DeviceWorkings.Select(d => d.IsSelected));
+    }
+
+    [Fact]
+    public void Telemetries_and_alarms_land_on_the_controller_while_visible()
+    {
+        var aplicacao = new DispositivoTrabalhandoPorAplicacao(new IdentidadeDispositivoAplicando(_dispositivo.Identidade));
+        _ui.DispositivosTrabalhandoPorAplicacao = [];
+        _ui.DispositivosTrabalhandoPorAplicacao.Add(aplicacao);
+        var telemetria = new IdentidadeTelemetria(aplicacao.Identidade);
+        var alarme = new ApontamentoAlarme(new IdentidadeApontamentoAlarme(aplicacao.Identidade, FabricaIdentidadeAlarmeVeiculo.Bandeira), new Position2D(-23.5, -47.5));
+        var (secaoAtiva, secaoInativa) = (Dados.Quadrado(-23.5, -47.5), Dados.Quadrado(-23.6, -47.6));
+        var continua = new TelemetriaContinuaGeometria(telemetria, Dados.Quadrado(-23.7, -47.7), [new(true, secaoAtiva), new(false, secaoInativa)]);
+        var controller = Worker.Controllers[0];
+
+        aplicacao.ColecaoTelemetriaPontual.Telemetrias.Add(new TelemetriaPontual(telemetria, new Position2D(-23.5, -47.5)));
+        aplicacao.ColecaoApontamentoAlarme.Alarmes.Add(alarme);
+        aplicacao.ColecaoTelemetriaContinua.Telemetrias.Add(continua);
+        Assert.Equal(new GeometryTelemetryPontual(new(-47.5, -23.5)), Assert.Single(controller.TelemetryPontuals.Geometries));
+        Assert.Single(controller.AlarmsSummarized.Geometries);
+        Assert.Equal(new GeometryTelemetryContinuos(secaoAtiva), Assert.Single(controller.TelemetryContinuos.Geometries));
+
+        _controlador.VisivelSecao = false;
+        aplicacao.ColecaoApontamentoAlarme.Alarmes.Add(alarme);
+        aplicacao.ColecaoTelemetriaContinua.Telemetrias.Add(continua);
+        Assert.Single(controller.AlarmsSummarized.Geometries);
+        Assert.Equal(new GeometryTelemetryContinuos(continua.Geometria), controller.TelemetryContinuos.Geometries[1]);
+
+        aplicacao.ColecaoTelemetriaPontual.Visivel = false;
+        aplicacao.ColecaoTelemetriaPontual.Telemetrias.Add(new TelemetriaPontual(telemetria, new Position2D(-23.6, -47.6)));
+        Assert.Single(controller.TelemetryPontuals.Geometries);
+    }
+}
