@@ -40,8 +40,12 @@ public class PieChartComponent(SkiaSinglePrecisionScreenFactory screenFactory) :
 
 public class StackedChartComponent(SkiaSinglePrecisionScreenFactory screenFactory) : ChartComponent(screenFactory);
 
-public class CompassComponent(SkiaSinglePrecisionScreenFactory screenFactory) : Component
+public class CompassComponent : Component
 {
+    public CompassComponent(SkiaSinglePrecisionScreenFactory screenFactory)
+    {
+    }
+
     private float _angle;
 
     public bool UseEnglish { get; set; }
@@ -65,8 +69,12 @@ public class CompassComponent(SkiaSinglePrecisionScreenFactory screenFactory) : 
     }
 }
 
-public class LightbarComponent(SkiaSinglePrecisionScreenFactory screenFactory) : Component
+public class LightbarComponent : Component
 {
+    public LightbarComponent(SkiaSinglePrecisionScreenFactory screenFactory)
+    {
+    }
+
     public int ArrowsIndex { get; private set; }
 
     public float DistanceValue { get; private set; }
@@ -82,8 +90,12 @@ public class LightbarComponent(SkiaSinglePrecisionScreenFactory screenFactory) :
     public void SetArrowSpacing(int spacing) => ArrowSpacing = spacing;
 }
 
-public class BarraDeLuz(SkiaSinglePrecisionScreenFactory screenFactory) : Component
+public class BarraDeLuz : Component
 {
+    public BarraDeLuz(SkiaSinglePrecisionScreenFactory screenFactory)
+    {
+    }
+
     public Metre? Distance { get; private set; }
 
     public void SetCirclesVisibilityAccordingToDistance(Metre distance) => Distance = distance;

@@ -31,8 +31,12 @@ namespace Solribex.Apresentacao.Graficos.MapaShape
 
     public sealed record Manobra(float Size, Color Paint, Position2D Position, float Angle, bool Direita);
 
-    public class MapaComponent(SkiaSinglePrecisionScreenFactory screenFactory, SkiaImageFactory imageFactory) : Component
+    public class MapaComponent : Component
     {
+        public MapaComponent(SkiaSinglePrecisionScreenFactory screenFactory, SkiaImageFactory imageFactory)
+        {
+        }
+
         public List<MapaVehicle> Vehicles { get; } = [];
 
         public int SelectedVehicleIndex { get; private set; } = -1;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Solribex.Apresentacao.Graficos.Maui;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
-using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
 using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components;
