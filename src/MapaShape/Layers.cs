@@ -79,23 +79,32 @@ public class TelemetryLayers<TPrimitive> : Layers<TPrimitive>
     public override void ClearSpecific(int index)
     {
         base.ClearSpecific(index);
-        foreach (var (identidade, layerIndex) in Index.ToArray())
-        {
-            if (layerIndex == index)
-            {
-                Index.Remove(identidade);
-            }
-            else if (layerIndex > index)
-            {
-                Index[identidade] = layerIndex - 1;
-            }
-        }
+        Index.RemoveIndex(index);
     }
 
     public void ClearAll()
     {
         Clear();
         Index.Clear();
+    }
+}
+
+public static class IndexDictionaryExtensions
+{
+    /// <summary>Takes out the entry of a removed index; the entries after it move down by one.</summary>
+    public static void RemoveIndex<TKey>(this Dictionary<TKey, int> indexes, int index) where TKey : notnull
+    {
+        foreach (var (key, value) in indexes.ToArray())
+        {
+            if (value == index)
+            {
+                indexes.Remove(key);
+            }
+            else if (value > index)
+            {
+                indexes[key] = value - 1;
+            }
+        }
     }
 }
 

@@ -82,14 +82,10 @@ public class MapaComponentMaquina(SkiaSinglePrecisionScreenFactory screenFactory
 
     public void RemoveSpecificVehicle(IdentidadeDispositivo identidade)
     {
-        if (!VehiclesIndexDictionary.Remove(identidade, out var index))
+        if (VehiclesIndexDictionary.TryGetValue(identidade, out var index))
         {
-            return;
-        }
-        RemoveVehicle(index);
-        foreach (var (key, value) in VehiclesIndexDictionary.Where(x => x.Value > index).ToArray())
-        {
-            VehiclesIndexDictionary[key] = value - 1;
+            RemoveVehicle(index);
+            VehiclesIndexDictionary.RemoveIndex(index);
         }
     }
 

@@ -68,13 +68,11 @@ public abstract class BindableObject : INotifyPropertyChanged
 
     public object GetValue(BindableProperty property)
     {
-        if (!_values.TryGetValue(property, out var value) && property.DefaultValueCreator is not null)
+        if (_values.TryGetValue(property, out var value))
         {
-            value = property.DefaultValueCreator(this);
-            _values[property] = value;
-            return value;
+            return value!;
         }
-        return _values.TryGetValue(property, out value) ? value! : property.DefaultValue!;
+        return property.DefaultValueCreator is null ? property.DefaultValue! : _values[property] = property.DefaultValueCreator(this);
     }
 
     public void SetValue(BindableProperty property, object? value)
