@@ -110,7 +110,7 @@ var sprayerApplication = new DispositivoTrabalhandoPorAplicacao(new IdentidadeDi
 worker.DispositivosTrabalhandoPorAplicacao.Add(sprayerApplication);
 AddTelemetries(sprayerApplication, -23.52, -47.52);
 var w = worker.WorkManagement.Worker;
-Console.WriteLine($"WorkerManagementMaquinaUI shapes={w.Shapes.Count} centroid=({w.Shapes[0].Centroid.Y:0.#####},{w.Shapes[0].Centroid.X:0.#####})");
+Console.WriteLine($"WorkerManagementMaquinaUI shapes={w.Shapes.Count} centroid=({-w.Shapes[0].Centroid.Y:0.#####},{w.Shapes[0].Centroid.X:0.#####})");
 foreach (var c in w.Controllers)
 {
     Console.WriteLine($"  controller {Short(c.Id)} offset={c.Offset} sections: {string.Join(" ", c.Sections.Select(s => $"{s.Offset}m/{s.Width}m {s.Status}"))}");

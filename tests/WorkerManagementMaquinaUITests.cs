@@ -55,8 +55,8 @@ public class WorkerManagementMaquinaUITests
             [new ControllerSection(0, 2, 2, SectionStatus.Enabled), new ControllerSection(2, 2, 2, SectionStatus.Disabled)],
             controller.Sections);
         var deviceWorking = Assert.Single(Worker.DeviceWorkings);
-        var centroid = Worker.Shapes[0].Centroid;
-        Assert.Equal((Id(_dispositivo), -centroid.Y, centroid.X, true), (deviceWorking.Id, deviceWorking.Latitude, deviceWorking.Longitude, deviceWorking.IsSelected));
+        var contorno = _dispositivo.Trabalho.Contorno.Vertices;
+        Assert.Equal((Id(_dispositivo), contorno.Average(v => v.Latitude.ArcDegree.Value), contorno.Average(v => v.Longitude.ArcDegree.Value), true), (deviceWorking.Id, deviceWorking.Latitude, deviceWorking.Longitude, deviceWorking.IsSelected));
 
         var substituto = Dados.Controlador(_dispositivo.Identidade, true);
         _ui.Controladores[0] = substituto;

@@ -131,13 +131,17 @@ namespace Solribex.Apresentacao.Graficos.GeoWorker.Types
 
         public ShapeMap ShapeMap { get; } = shapeMap;
 
-        /// <summary>The mean of the vertices of the shape's polygons, in degrees (X longitude, Y latitude).</summary>
+        /// <summary>
+        /// The mean of the vertices of the shape's polygons, in degrees, in the engine's drawing frame, whose Y grows
+        /// southwards: X is the longitude, Y the latitude negated. WorkerManagementMaquinaUI.CreateController places a
+        /// new device working at (-Centroid.Y, Centroid.X), so it starts on its own work area.
+        /// </summary>
         public Vector2D Centroid
         {
             get
             {
                 var vertices = ShapeMap.Shapes.SelectMany(s => s.Polygons).SelectMany(p => p).ToArray();
-                return vertices.Length == 0 ? default : new Vector2D(vertices.Average(v => v.X), vertices.Average(v => v.Y));
+                return vertices.Length == 0 ? default : new Vector2D(vertices.Average(v => v.X), -vertices.Average(v => v.Y));
             }
         }
     }
