@@ -61,19 +61,21 @@ public class GuideTests
 
     [Theory]
     [MemberData(nameof(Charts))]
-    public void Chart_stops_following_a_collection_once_another_is_bound(string kind)
+    public void Chart_shows_the_items_of_a_bound_collection_and_stops_following_it_once_another_is_bound(string kind)
     {
         var (bind, elements) = Chart(kind);
-        var old = new ObservableCollection<Elemento>();
-        var current = new ObservableCollection<Elemento>();
+        var old = new ObservableCollection<Elemento> { C };
+        var current = new ObservableCollection<Elemento> { D };
         bind(old);
+        Assert.Equal([C], elements());
         bind(current);
+        Assert.Equal([D], elements());
 
         old.Add(A);
         current.Add(B);
         old.Clear();
 
-        Assert.Equal([B], elements());
+        Assert.Equal([D, B], elements());
     }
 
     [Fact]

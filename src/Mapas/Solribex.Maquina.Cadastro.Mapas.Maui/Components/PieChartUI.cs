@@ -71,6 +71,10 @@ public class PieChartUI : MauiComponent
         component.OnPropertyChanged(nameof(ElementsCollection));
         if (newValue is INotifyCollectionChanged newObservable)
             newObservable.CollectionChanged += component.ElementsCollection_CollectionChanged;
+        component.ClearChart();
+        if (newValue is IEnumerable<Tuple<string, float, Color>> elements)
+            foreach (var element in elements)
+                component.CreateElement(element);
     }
 
     private static void FontSizePropertyChanged(BindableObject bindable, object oldValue, object newValue)

@@ -56,6 +56,10 @@ public class StackedChartUI : MauiComponent
         component.OnPropertyChanged(nameof(ElementsCollection));
         if (newValue is INotifyCollectionChanged newObservable)
             newObservable.CollectionChanged += component.ElementsCollection_CollectionChanged;
+        component.ClearChart();
+        if (newValue is IEnumerable<Tuple<string, float, Color>> elements)
+            foreach (var element in elements)
+                component.CreateElement(element);
     }
 
     private void CreateElement(Tuple<string, float, Color> element) => StackedChartComponent.Add(element);

@@ -85,6 +85,14 @@ public class BarChartUI : MauiComponent
         {
             notifyCollectionChanged2.CollectionChanged += BarChartUI.ElementsCollection_CollectionChanged;
         }
+        BarChartUI.ClearChart();
+        if (newValue is IEnumerable<Tuple<string, float, Color>> elements)
+        {
+            foreach (var element in elements)
+            {
+                BarChartUI.CreateElement(element);
+            }
+        }
     }
     private static void FontSizePropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
