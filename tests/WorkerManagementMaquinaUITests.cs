@@ -67,6 +67,60 @@ public class WorkerManagementMaquinaUITests
     }
 
     [Fact]
+    public void Collections_bound_with_items_are_handed_on_and_a_replaced_one_is_released()
+    {
+        var ui = new WorkerManagementMaquinaUI();
+        var aplicacao = new DispositivoTrabalhandoPorAplicacao(new IdentidadeDispositivoAplicando(_dispositivo.Identidade));
+        ui.DispositivosTrabalhando = [_dispositivo];
+        ui.DispositivoTrabalhandoSelecionado = _dispositivo;
+        ui.Controladores = [_controlador];
+        ui.DispositivosTrabalhandoPorAplicacao = [aplicacao];
+        var worker = ui.WorkManagement.Worker;
+        Assert.Equal(Id(_dispositivo), Assert.Single(worker.Shapes).Id);
+        Assert.Equal(Id(_dispositivo), Assert.Single(worker.Controllers).Id);
+
+        ui.Controladores = [_controlador];
+        ui.DispositivosTrabalhandoPorAplicacao = [aplicacao];
+        Assert.Single(worker.Controllers);
+        Assert.True(Assert.Single(worker.DeviceWorkings).IsSelected);
+
+        aplicacao.ColecaoTelemetriaPontual.Telemetrias.Add(new TelemetriaPontual(new IdentidadeTelemetria(aplicacao.Identidade), new Position2D(-23.5, -47.5)));
+        Assert.Single(worker.Controllers[0].TelemetryPontuals.Geometries);
+    }
+
+    [Fact]
+    public void Cleared_collections_clear_their_geometries_and_release_their_devices()
+    {
+        var aplicacao = new DispositivoTrabalhandoPorAplicacao(new IdentidadeDispositivoAplicando(_dispositivo.Identidade));
+        _ui.DispositivosTrabalhandoPorAplicacao = [];
+        _ui.DispositivosTrabalhandoPorAplicacao.Add(aplicacao);
+        var telemetria = new TelemetriaPontual(new IdentidadeTelemetria(aplicacao.Identidade), new Position2D(-23.5, -47.5));
+        aplicacao.ColecaoTelemetriaPontual.Telemetrias.Add(telemetria);
+        aplicacao.ColecaoTelemetriaPontual.Telemetrias.Clear();
+        Assert.Empty(Worker.Controllers[0].TelemetryPontuals.Geometries);
+
+        _ui.DispositivosTrabalhandoPorAplicacao.Clear();
+        _ui.DispositivosTrabalhandoPorAplicacao.Add(aplicacao);
+        aplicacao.ColecaoTelemetriaPontual.Telemetrias.Add(telemetria);
+        Assert.Single(Worker.Controllers[0].TelemetryPontuals.Geometries);
+    }
+
+    [Fact]
+    public void A_controller_added_before_any_device_is_created_and_items_of_a_device_without_controller_are_skipped()
+    {
+        var ui = new WorkerManagementMaquinaUI { DispositivosTrabalhando = [], Controladores = [] };
+        ui.Controladores.Add(_controlador);
+        Assert.False(Assert.Single(ui.WorkManagement.Worker.DeviceWorkings).IsSelected);
+
+        var semControlador = new DispositivoTrabalhandoPorAplicacao(new IdentidadeDispositivoAplicando(new IdentidadeDispositivo(Guid.NewGuid())));
+        _ui.DispositivosTrabalhandoPorAplicacao = [semControlador];
+        semControlador.ColecaoApontamentoAlarme.Alarmes.Add(new ApontamentoAlarme(new IdentidadeApontamentoAlarme(semControlador.Identidade, FabricaIdentidadeAlarmeVeiculo.Bandeira), new Position2D(-23.5, -47.5)));
+        semControlador.ColecaoTelemetriaPontual.Telemetrias.Add(new TelemetriaPontual(new IdentidadeTelemetria(semControlador.Identidade), new Position2D(-23.5, -47.5)));
+        Assert.Empty(Worker.Controllers[0].AlarmsSummarized.Geometries);
+        Assert.Empty(Worker.Controllers[0].TelemetryPontuals.Geometries);
+    }
+
+    [Fact]
     public void The_selected_device_and_an_active_controller_select_their_device_working()
     {
         var outro = Dados.Veiculo(-23.6, -47.6);

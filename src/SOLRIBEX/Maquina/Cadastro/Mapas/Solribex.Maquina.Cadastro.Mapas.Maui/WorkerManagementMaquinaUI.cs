@@ -27,6 +27,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 {
     public class WorkerManagementMaquinaUI : WorkerManagementUI
     {
+        // The per-application devices whose collections are subscribed: a Reset does not hand them on.
+        private readonly List<DispositivoTrabalhandoPorAplicacao> _dispositivosAplicando = new();
+
         public static readonly BindableProperty ControladoresProperty =
             BindableProperty.Create(nameof(Controladores), typeof(ObservableCollection<Controlador>), typeof(WorkerManagementMaquinaUI), default, BindingMode.TwoWay,
                 propertyChanged: ControladoresPropertyChanged);
@@ -112,6 +115,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         controlador.PropertyChanged -= map.Controladores_PropertyChanged;
                     }
 
+                    map.Controladores_CollectionChanged(observableControladoresOld, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, observableControladoresOld.ToList()));
                     map.Controllers.Clear();
                 }
 
@@ -123,6 +127,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                     {
                         controlador.PropertyChanged += map.Controladores_PropertyChanged;
                     }
+
+                    map.Controladores_CollectionChanged(observableControladores, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, observableControladores.ToList()));
                 }
             }
         }
@@ -147,10 +153,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                 {
                     observableDispositivosTrabalhando.CollectionChanged += map.DispositivosTrabalhando_CollectionChanged;
 
-                    foreach (var dispositivoTrabalhando in observableDispositivosTrabalhando)
-                    {
-                        dispositivoTrabalhando.PropertyChanged += map.DispositivoTrabalhando_PropertyChanged;
-                    }
+                    map.DispositivosTrabalhando_CollectionChanged(observableDispositivosTrabalhando, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, observableDispositivosTrabalhando.ToList()));
                 }
             }
         }
@@ -189,7 +192,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         dispositivoAplicando.PropertyChanged -= map.DispositivoTrabalhandoPorAplicacao_PropertyChanged;
                     }
 
-                    map.DeviceWorkings.Clear();
+                    map.DispositivosTrabalhandoPorAplicacao_CollectionChanged(observableDispositivosAplicandoOld, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, observableDispositivosAplicandoOld.ToList()));
                 }
 
                 if (newValue is ObservableCollection<DispositivoTrabalhandoPorAplicacao> observableDispositivosAplicando && map != null && map.WorkManagement != null)
@@ -200,6 +203,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                     {
                         dispositivoAplicando.PropertyChanged += map.DispositivoTrabalhandoPorAplicacao_PropertyChanged;
                     }
+
+                    map.DispositivosTrabalhandoPorAplicacao_CollectionChanged(observableDispositivosAplicando, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, observableDispositivosAplicando.ToList()));
                 }
             }
         }
@@ -281,20 +286,20 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
         private void CreateController(Controlador controlador)
         {
             var controladorId = controlador.Identidade.IdentidadeDispositivo.Valor.ToString();
-            var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor.ToString() == controladorId);
-            var dispositivoSelecionadoId = DispositivoTrabalhandoSelecionado.Identidade.Valor.ToString();
+            var dispositivoTrabalhando = DispositivosTrabalhando?.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor.ToString() == controladorId);
+            var dispositivoSelecionadoId = DispositivoTrabalhandoSelecionado?.Identidade.Valor.ToString();
 
             var sessionOffset = controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento;
 
-            var longitudeBaseCoordinates = WorkManagement.Worker.Shapes.FirstOrDefault().Centroid.X;
-            var latitudeBaseCoordinates = WorkManagement.Worker.Shapes.FirstOrDefault().Centroid.Y;
+            var longitudeBaseCoordinates = WorkManagement.Worker.Shapes.FirstOrDefault()?.Centroid.X ?? 0;
+            var latitudeBaseCoordinates = WorkManagement.Worker.Shapes.FirstOrDefault()?.Centroid.Y ?? 0;
 
             // Heading
-            var heading = dispositivoTrabalhando.Status.StatusSensorPosicao.Heading.Value;
+            var heading = dispositivoTrabalhando?.Status.StatusSensorPosicao.Heading.Value ?? 0;
             var sections = controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes;
             var sectionWidth = WorkManagement.Worker.DeviceWorkingDefaultWidth;
             var deviceWorkingHeight = WorkManagement.Worker.DeviceWorkingDefaultHeight;
-            var showImplement = dispositivoTrabalhando.Visivel;
+            var showImplement = dispositivoTrabalhando?.Visivel ?? true;
             var isTheSelected = controladorId == dispositivoSelecionadoId;
             
 
@@ -352,6 +357,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                 {
                     foreach (DispositivoTrabalhandoPorAplicacao dispositivoAplicando in e.NewItems)
                     {
+                        _dispositivosAplicando.Add(dispositivoAplicando);
+
                         // Events
                         dispositivoAplicando.ColecaoApontamentoAlarme.Alarmes.CollectionChanged += Alarmes_CollectionChanged;
                         dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged += AlarmesResumidos_CollectionChanged;
@@ -371,6 +378,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                 {
                     foreach (DispositivoTrabalhandoPorAplicacao dispositivoAplicando in e.OldItems)
                     {
+                        _dispositivosAplicando.Remove(dispositivoAplicando);
+
                         // Events
                         dispositivoAplicando.ColecaoApontamentoAlarme.Alarmes.CollectionChanged -= Alarmes_CollectionChanged;
                         dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged -= AlarmesResumidos_CollectionChanged;
@@ -386,21 +395,20 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                foreach (DispositivoTrabalhandoPorAplicacao dispositivoAplicando in _dispositivosAplicando)
                 {
-                    foreach (DispositivoTrabalhandoPorAplicacao dispositivoAplicando in e.OldItems)
-                    {
-                        // Events
-                        dispositivoAplicando.ColecaoApontamentoAlarme.Alarmes.CollectionChanged -= Alarmes_CollectionChanged;
-                        dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged -= AlarmesResumidos_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged -= TelemetriasPotuais_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged -= TelemetriasPotuaisResumidas_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaIntermitente.Telemetrias.CollectionChanged -= TelemetriasIntermitentes_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged -= TelemetriasIntermitentesResumidas_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged -= TelemetriasContinuas_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaContinuaResumida.Telemetrias.CollectionChanged -= TelemetriasContinuasResumidas_CollectionChanged;
-                    }
+                    // Events
+                    dispositivoAplicando.ColecaoApontamentoAlarme.Alarmes.CollectionChanged -= Alarmes_CollectionChanged;
+                    dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged -= AlarmesResumidos_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged -= TelemetriasPotuais_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged -= TelemetriasPotuaisResumidas_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaIntermitente.Telemetrias.CollectionChanged -= TelemetriasIntermitentes_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged -= TelemetriasIntermitentesResumidas_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged -= TelemetriasContinuas_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaContinuaResumida.Telemetrias.CollectionChanged -= TelemetriasContinuasResumidas_CollectionChanged;
                 }
+
+                _dispositivosAplicando.Clear();
             }
         }
 
@@ -468,6 +476,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
+                        if (dispositivoAplicando == null || controladorEquipamento == null || deviceControllers == null)
+                            continue;
+
                         // Show
                         if (dispositivoAplicando.ColecaoApontamentoAlarme.Visivel == true)
                         {
@@ -500,6 +511,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
+
+                        if (dispositivoAplicando == null || controladorEquipamento == null || deviceControllers == null)
+                            continue;
 
                         // Show
                         if (dispositivoAplicando.ColecaoApontamentoAlarme.Visivel == true)
@@ -537,6 +551,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
+                        if (dispositivoAplicando == null || controladorEquipamento == null || deviceControllers == null)
+                            continue;
+
                         // Show
                         if (dispositivoAplicando.ColecaoTelemetriaContinua.Visivel == true)
                         {
@@ -568,18 +585,21 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                if (DispositivosTrabalhandoPorAplicacao != null)
                 {
-                    foreach (TelemetriaContinuaGeometria telemetria in e.OldItems)
+                    foreach (var aplicacao in _dispositivosAplicando.Where(dta => dta.ColecaoTelemetriaContinua.Telemetrias == sender))
                     {
                         // Get Identidade
-                        var id = telemetria.Identidade.IdentidadeDispositivoAplicando.IdentidadeDispositivo.Valor;
+                        var id = aplicacao.Identidade.IdentidadeDispositivo.Valor;
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
+
+                        if (deviceControllers == null)
+                            continue;
 
                         // Clear
                         deviceControllers.ResetTelemetryContinuos();
@@ -611,6 +631,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
+                        if (deviceControllers == null)
+                            continue;
+
                         deviceControllers.TelemetryContinuosSummarized.AddGeometry(new GeometryTelemetryContinuos(telemetria.Geometria));
 
                         // Show Elements
@@ -621,18 +644,21 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                if (DispositivosTrabalhandoPorAplicacao != null)
                 {
-                    foreach (TelemetriaContinuaResumidaGeometria telemetria in e.OldItems)
+                    foreach (var aplicacao in _dispositivosAplicando.Where(dta => dta.ColecaoTelemetriaContinuaResumida.Telemetrias == sender))
                     {
                         // Get Identidade
-                        var id = telemetria.Identidade.IdentidadeDispositivoAplicando.IdentidadeDispositivo.Valor;
+                        var id = aplicacao.Identidade.IdentidadeDispositivo.Valor;
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
+
+                        if (deviceControllers == null)
+                            continue;
 
                         // Clear
                         deviceControllers.ResetTelemetryContinuos();
@@ -661,6 +687,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
+                        if (dispositivoAplicando == null || deviceControllers == null)
+                            continue;
+
                         // Show
                         if (dispositivoAplicando.ColecaoTelemetriaIntermitente.Visivel == true)
                         {
@@ -675,18 +704,21 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                if (DispositivosTrabalhandoPorAplicacao != null)
                 {
-                    foreach (TelemetriaIntermitente telemetria in e.OldItems)
+                    foreach (var aplicacao in _dispositivosAplicando.Where(dta => dta.ColecaoTelemetriaIntermitente.Telemetrias == sender))
                     {
                         // Get Identidade
-                        var id = telemetria.Identidade.IdentidadeDispositivoAplicando.IdentidadeDispositivo.Valor;
+                        var id = aplicacao.Identidade.IdentidadeDispositivo.Valor;
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
+
+                        if (deviceControllers == null)
+                            continue;
 
                         // Clear
                         deviceControllers.ResetTelemetryIntermittents();
@@ -715,6 +747,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
+                        if (dispositivoAplicando == null || deviceControllers == null)
+                            continue;
+
                         // Show
                         if (dispositivoAplicando.ColecaoTelemetriaIntermitenteResumida.Visivel == true)
                         {
@@ -732,18 +767,21 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                if (DispositivosTrabalhandoPorAplicacao != null)
                 {
-                    foreach (TelemetriaIntermitenteResumida telemetria in e.OldItems)
+                    foreach (var aplicacao in _dispositivosAplicando.Where(dta => dta.ColecaoTelemetriaIntermitenteResumida.Telemetrias == sender))
                     {
                         // Get Identidade
-                        var id = telemetria.Identidade.IdentidadeDispositivoAplicando.IdentidadeDispositivo.Valor;
+                        var id = aplicacao.Identidade.IdentidadeDispositivo.Valor;
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
+
+                        if (deviceControllers == null)
+                            continue;
 
                         // Clear
                         deviceControllers.ResetTelemetryIntermittents();
@@ -772,6 +810,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
+                        if (dispositivoAplicando == null || deviceControllers == null)
+                            continue;
+
                         // Show
                         if (dispositivoAplicando.ColecaoTelemetriaPontual.Visivel == true)
                         {
@@ -786,18 +827,21 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                if (DispositivosTrabalhandoPorAplicacao != null)
                 {
-                    foreach (TelemetriaPontual telemetria in e.OldItems)
+                    foreach (var aplicacao in _dispositivosAplicando.Where(dta => dta.ColecaoTelemetriaPontual.Telemetrias == sender))
                     {
                         // Get Identidade
-                        var id = telemetria.Identidade.IdentidadeDispositivoAplicando.IdentidadeDispositivo.Valor;
+                        var id = aplicacao.Identidade.IdentidadeDispositivo.Valor;
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
+
+                        if (deviceControllers == null)
+                            continue;
 
                         // Clear
                         deviceControllers.ResetTelemetryPontuals();
@@ -826,6 +870,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
+                        if (dispositivoAplicando == null || deviceControllers == null)
+                            continue;
+
                         // Show
                         if (dispositivoAplicando.ColecaoTelemetriaPontualResumida.Visivel == true)
                         {
@@ -843,18 +890,21 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                if (e.OldItems != null)
+                if (DispositivosTrabalhandoPorAplicacao != null)
                 {
-                    foreach (TelemetriaPontualResumida telemetria in e.OldItems)
+                    foreach (var aplicacao in _dispositivosAplicando.Where(dta => dta.ColecaoTelemetriaPontualResumida.Telemetrias == sender))
                     {
                         // Get Identidade
-                        var id = telemetria.Identidade.IdentidadeDispositivoAplicando.IdentidadeDispositivo.Valor;
+                        var id = aplicacao.Identidade.IdentidadeDispositivo.Valor;
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
                         var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
+
+                        if (deviceControllers == null)
+                            continue;
 
                         // Clear
                         deviceControllers.ResetTelemetryPontuals();
