@@ -57,6 +57,25 @@ public class MapaShapeMaquinaUITests
     }
 
     [Fact]
+    public void Veiculos_and_Bandeiras_bound_again_show_only_the_new_collection()
+    {
+        var (a, b) = (Dados.Veiculo(-23.5, -47.5), Dados.Veiculo(-23.6, -47.6));
+        _ui.Veiculos = [a];
+        _ui.Veiculos = [a, b];
+        Assert.Equal([P1, P2], Mapa.Vehicles.Select(v => v.Position));
+
+        ColecaoApontamentoAlarmeResumido Bandeira(Position2D posicao)
+        {
+            var colecao = new ColecaoApontamentoAlarmeResumido(new IdentidadeDispositivoAplicando(a.Identidade));
+            colecao.Alarmes.Add(new ApontamentoAlarmeResumido(new IdentidadeApontamentoAlarme(colecao.Identidade, FabricaIdentidadeAlarmeVeiculo.Bandeira), posicao));
+            return colecao;
+        }
+        _ui.Bandeiras = [Bandeira(P1)];
+        _ui.Bandeiras = [Bandeira(P2)];
+        Assert.Equal([P2], Assert.Single(Mapa.Images).Positions);
+    }
+
+    [Fact]
     public void SelectedVehicle_is_selected_and_follows_its_status()
     {
         var (a, b) = (Dados.Veiculo(-23.5, -47.5), Dados.Veiculo(-23.6, -47.6));
@@ -124,6 +143,31 @@ public class MapaShapeMaquinaUITests
         _ui.DispositivosTrabalhandoPorAplicacao.Remove(segundo);
         Assert.Empty(kd.LayerPontosKdTreeApontamentoAlarme);
         Assert.Empty(kd.LayerPolygonoKdTreeTelemetriaContinuaResumida);
+    }
+
+    [Fact]
+    public void A_replaced_or_cleared_device_entry_takes_its_layers_along()
+    {
+        var primeiro = Aplicacao();
+        _ui.DispositivosTrabalhandoPorAplicacao = [primeiro];
+        var substituto = new DispositivoTrabalhandoPorAplicacao(primeiro.Identidade);
+        Preencher(substituto);
+        Preencher(substituto);
+        Preencher(substituto);
+        _ui.DispositivosTrabalhandoPorAplicacao[0] = substituto;
+        Preencher(primeiro);
+        var kd = Mapa.LayerPrimitiveKdTree;
+        Layer<Position2D>[] pontos = [.. kd.LayerPontosKdTreeApontamentoAlarme, .. kd.LayerPontosKdTreeApontamentoAlarmeResumido, .. kd.LayerPontosKdTreeTelemetriaPontual, .. kd.LayerPontosKdTreeTelemetriaPontualResumida];
+        Layer<GeoEdge2D>[] arestas = [.. kd.LayerPolylinesKdTreeTelemetriaIntermitente, .. kd.LayerPolylinesKdTreeTelemetriaIntermitenteResumida];
+        Layer<GeoPolygon2D>[] poligonos = [.. kd.LayerPolygonoKdTreeTelemetriaContinua, .. kd.LayerPolygonoKdTreeTelemetriaContinuaResumida];
+        Assert.Equal([3, 3, 3, 6, 3, 6, 3, 3], [.. pontos.Select(l => l.Primitives.Count), .. arestas.Select(l => l.Primitives.Count), .. poligonos.Select(l => l.Primitives.Count)]);
+
+        _ui.DispositivosTrabalhandoPorAplicacao = [Aplicacao()];
+        Assert.Single(kd.LayerPontosKdTreeApontamentoAlarme);
+        Assert.Equal(2, Assert.Single(kd.LayerPolylinesKdTreeTelemetriaIntermitenteResumida).Primitives.Count);
+        _ui.DispositivosTrabalhandoPorAplicacao.Clear();
+        Assert.Empty(kd.LayerPontosKdTreeTelemetriaPontual);
+        Assert.Empty(kd.LayerPolygonoKdTreeTelemetriaContinua);
     }
 
     [Fact]
@@ -216,11 +260,47 @@ public class MapaShapeMaquinaUITests
     }
 
     [Fact]
+    public void A_mutable_entry_loses_only_a_removed_primitive_and_a_replaced_one_stops_driving_its_layer()
+    {
+        var (velho, novo) = (new InformacaoShapePoligono(), new InformacaoShapePoligono());
+        _ui.ColecaoDeInformacaoShapePoligonoMutable = [];
+        _ui.ColecaoDeInformacaoShapePoligonoMutable.Add(velho);
+        _ui.ColecaoDeInformacaoShapePoligonoMutable.Add(new InformacaoShapePoligono());
+        _ui.ColecaoDeInformacaoShapePoligonoMutable[0] = novo;
+        velho.Visivel = false;
+        velho.Poligonos.Add(new ShapePoligono(Poligono, 0, 0, 0, 0, 0));
+        Assert.True(Mapa.LayersPolygonoMutable[0].Visivel);
+        Assert.Empty(Mapa.LayersPolygonoMutable[0].Primitives);
+
+        var outro = Dados.Quadrado(-23.6, -47.6);
+        novo.Poligonos.Add(new ShapePoligono(Poligono, 0, 0, 0, 0, 0));
+        novo.Poligonos.Add(new ShapePoligono(outro, 0, 0, 0, 0, 0));
+        novo.Poligonos.RemoveAt(0);
+        Assert.Equal([outro], Mapa.LayersPolygonoMutable[0].Primitives);
+        Assert.Equal(2, Mapa.LayersPolygonoMutable.Count);
+
+        var ponto = new InformacaoShapePonto();
+        var linha = new InformacaoShapeLinha();
+        _ui.ColecaoDeInformacaoShapePontoMutable = [ponto];
+        _ui.ColecaoDeInformacaoShapeLinhaMutable = [linha];
+        ponto.Pontos.Add(new ShapePonto(P1, 0, 0, 0, 0, 0));
+        ponto.Pontos.Add(new ShapePonto(P2, 0, 0, 0, 0, 0));
+        ponto.Pontos.RemoveAt(0);
+        linha.Linhas.Add(new ShapeLinha(new GeoPolyLine2D([P1, P2]), 0, 0, 0, 0, 0));
+        linha.Linhas.Add(new ShapeLinha(new GeoPolyLine2D([P2, P3]), 0, 0, 0, 0, 0));
+        linha.Linhas.RemoveAt(1);
+        Assert.Equal([P2], Mapa.LayersPontosMutable[0].Primitives);
+        Assert.Single(Mapa.LayersPolylineMutable[0].Primitives);
+    }
+
+    [Fact]
     public void Replaced_shape_collections_leave_their_old_items_without_effect()
     {
         var (pontoVelho, linhaVelha, poligonoVelho) = (new InformacaoShapePonto(), new InformacaoShapeLinha(), new InformacaoShapePoligono());
         _ui.ColecaoDeInformacaoShapePonto = [pontoVelho];
         _ui.ColecaoDeInformacaoShapePonto = [new InformacaoShapePonto()];
+        var pontoSubstituido = _ui.ColecaoDeInformacaoShapePonto[0];
+        _ui.ColecaoDeInformacaoShapePonto[0] = new InformacaoShapePonto();
         _ui.ColecaoDeInformacaoShapeLinha = [linhaVelha];
         _ui.ColecaoDeInformacaoShapeLinha = [new InformacaoShapeLinha()];
         _ui.ColecaoDeInformacaoShapePoligono = [poligonoVelho];
@@ -229,11 +309,12 @@ public class MapaShapeMaquinaUITests
         _ui.ColecaoDeInformacaoShapeLinha.Add(linhaRemovida);
         _ui.ColecaoDeInformacaoShapeLinha.Remove(linhaRemovida);
 
-        foreach (var velho in new InformacaoShape[] { pontoVelho, linhaVelha, poligonoVelho, linhaRemovida })
+        foreach (var velho in new InformacaoShape[] { pontoVelho, pontoSubstituido, linhaVelha, poligonoVelho, linhaRemovida })
         {
             velho.Visivel = false;
         }
         var kd = Mapa.LayerPrimitiveKdTree;
+        Assert.Equal([1, 1, 1], new[] { kd.LayerPontosKdTreeShapePontos.Count, kd.LayerPolylinesKdTreeShapeLinha.Count, kd.LayerPolygonoKdTreeShapePoligono.Count });
         Assert.All(kd.LayerPontosKdTreeShapePontos, l => Assert.True(l.Visivel));
         Assert.All(kd.LayerPolylinesKdTreeShapeLinha, l => Assert.True(l.Visivel));
         Assert.All(kd.LayerPolygonoKdTreeShapePoligono, l => Assert.True(l.Visivel));

@@ -69,6 +69,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 return;
             }
 
+            component.MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
             foreach (var item in component.ColecaoDeInformacaoShapeLinha)
             {
                 component.CriarOuReemplazarLayerShapePolyLineKdTree(item, -1);
@@ -132,6 +133,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 return;
             }
 
+            component.MapaComponentMaquina.ClearAllLayerPolygonsKdTreeShapePolygon();
             foreach (var item in component.ColecaoDeInformacaoShapePoligono)
             {
                 component.CriarOuReemplazarLayerShapePolygonosKdTree(item, -1);
@@ -196,6 +198,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 return;
             }
 
+            component.MapaComponentMaquina.ClearAllLayersPontosPrimitivesMutable();
             foreach (var item in component.ColecaoDeInformacaoShapePontoMutable)
             {
                 component.CriarOuReemplazarLayerPontosMutable(item, -1);
@@ -260,6 +263,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 return;
             }
 
+            component.MapaComponentMaquina.ClearAllLayersPolyLinePrimitivesMutable();
             foreach (var item in component.ColecaoDeInformacaoShapeLinhaMutable)
             {
                 component.CriarOuReemplazarLayerPolyLineMutable(item, -1);
@@ -324,6 +328,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 return;
             }
 
+            component.MapaComponentMaquina.ClearAllLayersPolygonoPrimitivesMutable();
             foreach (var item in component.ColecaoDeInformacaoShapePoligonoMutable)
             {
                 component.CriarOuReemplazarLayerPolygonosMutable(item, -1);
@@ -450,6 +455,15 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
                 case NotifyCollectionChangedAction.Replace:
                     {
+                        foreach (var item in e.OldItems!)
+                        {
+                            if (item is ColecaoApontamentoAlarme apontamentoOld)
+                            {
+                                ((INotifyCollectionChanged)apontamentoOld.Alarmes!).CollectionChanged -= ApontamentoAlarme_CollectionChanged;
+                                apontamentoOld.PropertyChanged -= ApontamentoAlarme_PropertyChanged;
+                            }
+                        }
+
                         if (e.NewItems is null)
                             return;
 
@@ -457,6 +471,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoApontamentoAlarme apontamento)
                             {
+                                ((INotifyCollectionChanged)apontamento.Alarmes!).CollectionChanged += ApontamentoAlarme_CollectionChanged;
+                                apontamento.PropertyChanged += ApontamentoAlarme_PropertyChanged;
+
                                 MapaComponentMaquina.CriarOuReemplazarApontamentoAlarme(apontamento);
                             }
                         }
@@ -514,6 +531,15 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
                 case NotifyCollectionChangedAction.Replace:
                     {
+                        foreach (var item in e.OldItems!)
+                        {
+                            if (item is ColecaoTelemetriaPontual telemetriaPontualOld)
+                            {
+                                ((INotifyCollectionChanged)telemetriaPontualOld.Telemetrias!).CollectionChanged -= TelemetriasPontoal_CollectionChanged;
+                                telemetriaPontualOld.PropertyChanged -= ColecaoTelemetriaPontual_PropertyChanged;
+                            }
+                        }
+
                         if (e.NewItems is null)
                             return;
 
@@ -521,6 +547,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoTelemetriaPontual telemetriaPontual)
                             {
+                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontoal_CollectionChanged;
+                                telemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
+
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(telemetriaPontual);
                             }
                         }

@@ -60,17 +60,17 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
                 if (e.NewItems is not null)
                 {
-                    foreach (var item in e.NewItems)
+                    foreach (var (informacaoShapePoligonoOld, item) in e.OldItems!.Cast<InformacaoShapePoligono>().Zip(e.NewItems.Cast<InformacaoShapePoligono>()))
                     {
                         if (item is InformacaoShapePoligono informacaoShapePoligonoMutable)
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(key, out NotifyCollectionChangedEventHandler? val2))
                             {
-                                ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged -= val2;
+                                ((INotifyCollectionChanged)informacaoShapePoligonoOld.Poligonos).CollectionChanged -= val2;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(propertyKey, out PropertyChangedEventHandler? val3))
                             {
-                                informacaoShapePoligonoMutable.PropertyChanged -= val3;
+                                informacaoShapePoligonoOld.PropertyChanged -= val3;
                             }
                             ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex, key);
                             informacaoShapePoligonoMutable.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex, propertyKey);
@@ -160,58 +160,58 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
             case NotifyCollectionChangedAction.Replace:
                 if (e.NewItems is null) return;
 
-                foreach (var item in e.NewItems.Cast<DispositivoTrabalhandoPorAplicacao>())
+                foreach (var (oldItem, item) in e.OldItems!.Cast<DispositivoTrabalhandoPorAplicacao>().Zip(e.NewItems.Cast<DispositivoTrabalhandoPorAplicacao>()))
                 {
-                    var index = ColecaoDeColecaoApontamentoAlarme?.IndexOf(item.ColecaoApontamentoAlarme);
+                    var index = ColecaoDeColecaoApontamentoAlarme?.IndexOf(oldItem.ColecaoApontamentoAlarme);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoApontamentoAlarme is not null)
                             ColecaoDeColecaoApontamentoAlarme[index.Value] = item.ColecaoApontamentoAlarme;
                     }
 
-                    index = ColecaoDeColecaoTelemetriaPontual?.IndexOf(item.ColecaoTelemetriaPontual);
+                    index = ColecaoDeColecaoTelemetriaPontual?.IndexOf(oldItem.ColecaoTelemetriaPontual);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoTelemetriaPontual is not null)
                             ColecaoDeColecaoTelemetriaPontual[index.Value] = item.ColecaoTelemetriaPontual;
                     }
 
-                    index = ColecaoDeColecaoTelemetriaIntermitente?.IndexOf(item.ColecaoTelemetriaIntermitente);
+                    index = ColecaoDeColecaoTelemetriaIntermitente?.IndexOf(oldItem.ColecaoTelemetriaIntermitente);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoTelemetriaIntermitente is not null)
                             ColecaoDeColecaoTelemetriaIntermitente[index.Value] = item.ColecaoTelemetriaIntermitente;
                     }
 
-                    index = ColecaoDeColecaoTelemetriaContinua?.IndexOf(item.ColecaoTelemetriaContinua);
+                    index = ColecaoDeColecaoTelemetriaContinua?.IndexOf(oldItem.ColecaoTelemetriaContinua);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoTelemetriaContinua is not null)
                             ColecaoDeColecaoTelemetriaContinua[index.Value] = item.ColecaoTelemetriaContinua;
                     }
 
-                    index = ColecaoDeColecaoApontamentoAlarmeResumido?.IndexOf(item.ColecaoApontamentoAlarmeResumido);
+                    index = ColecaoDeColecaoApontamentoAlarmeResumido?.IndexOf(oldItem.ColecaoApontamentoAlarmeResumido);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoApontamentoAlarmeResumido is not null)
                             ColecaoDeColecaoApontamentoAlarmeResumido[index.Value] = item.ColecaoApontamentoAlarmeResumido;
                     }
 
-                    index = ColecaoDeColecaoTelemetriaPontualResumida?.IndexOf(item.ColecaoTelemetriaPontualResumida);
+                    index = ColecaoDeColecaoTelemetriaPontualResumida?.IndexOf(oldItem.ColecaoTelemetriaPontualResumida);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoTelemetriaPontualResumida is not null)
                             ColecaoDeColecaoTelemetriaPontualResumida[index.Value] = item.ColecaoTelemetriaPontualResumida;
                     }
 
-                    index = ColecaoDeColecaoTelemetriaIntermitenteResumida?.IndexOf(item.ColecaoTelemetriaIntermitenteResumida);
+                    index = ColecaoDeColecaoTelemetriaIntermitenteResumida?.IndexOf(oldItem.ColecaoTelemetriaIntermitenteResumida);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoTelemetriaIntermitenteResumida is not null)
                             ColecaoDeColecaoTelemetriaIntermitenteResumida[index.Value] = item.ColecaoTelemetriaIntermitenteResumida;
                     }
 
-                    index = ColecaoDeColecaoTelemetriaContinuaResumida?.IndexOf(item.ColecaoTelemetriaContinuaResumida);
+                    index = ColecaoDeColecaoTelemetriaContinuaResumida?.IndexOf(oldItem.ColecaoTelemetriaContinuaResumida);
                     if (index is not null && index >= 0)
                     {
                         if (ColecaoDeColecaoTelemetriaContinuaResumida is not null)
@@ -327,7 +327,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 break;
             case NotifyCollectionChangedAction.Remove:
 
-                MapaComponentMaquina.ClearSpecificLayerPontosMutable(index);
+                MapaComponentMaquina.ClearSpecificLayerPontosMutablePontos(index);
+                MapaComponentMaquina.AddToLayerPontosMutable(index, [.. ((IEnumerable<ShapePonto>)sender!).Select(x => x.Ponto)]);
 
                 break;
             case NotifyCollectionChangedAction.Reset:
@@ -375,7 +376,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 break;
             case NotifyCollectionChangedAction.Remove:
 
-                MapaComponentMaquina.ClearSpecificLayerPolylineMutable(index);
+                MapaComponentMaquina.ClearSpecificLayerPolylineMutablePolyline(index);
+                MapaComponentMaquina.AddToLayerPolylineMutable(index, [.. ((IEnumerable<ShapeLinha>)sender!).Select(x => x.Linha)]);
 
                 break;
             case NotifyCollectionChangedAction.Reset:
@@ -422,7 +424,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 break;
             case NotifyCollectionChangedAction.Remove:
 
-                MapaComponentMaquina.ClearSpecificLayerPolygonMutable(index);
+                MapaComponentMaquina.ClearSpecificLayerPolygonMutablePolygon(index);
+                MapaComponentMaquina.AddToLayerPolygonosMutable(index, [.. ((IEnumerable<ShapePoligono>)sender!).Select(x => x.Poligono)]);
 
                 break;
             case NotifyCollectionChangedAction.Reset:

@@ -435,6 +435,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 }
             else
                 {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarme();
                 foreach (ColecaoApontamentoAlarme item in mapaShapeUI.ColecaoDeColecaoApontamentoAlarme)
                     {
                     mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarApontamentoAlarme(item);
@@ -492,6 +493,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 }
             else
                 {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontual();
                 foreach (ColecaoTelemetriaPontual item in mapaShapeUI.ColecaoDeColecaoTelemetriaPontual)
                     {
                     mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(item);
@@ -546,6 +548,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 }
             else
                 {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
                 foreach (ColecaoTelemetriaIntermitente item in mapaShapeUI.ColecaoDeColecaoTelemetriaIntermitente)
                     {
                     mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitente(item);

@@ -73,6 +73,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
             else
             {
+                objeto.MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinua();
                 foreach (var colecaoTelemetriaContinua in objeto.ColecaoDeColecaoTelemetriaContinua)
                 {
                     if (colecaoTelemetriaContinua.LegendaSecao)
@@ -132,6 +133,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
             else
             {
+                objeto.MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarmeResumido();
                 foreach (var colecaoApontamentoAlarmeResumido in objeto.ColecaoDeColecaoApontamentoAlarmeResumido)
                 {
                     objeto.MapaComponentMaquina.CriarOuReemplazarApontamentoAlarmeResumido(colecaoApontamentoAlarmeResumido);
@@ -172,13 +174,14 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 }
             }
 
-            if (objeto.ColecaoDeColecaoApontamentoAlarmeResumido == null)
+            if (objeto.Bandeiras == null)
             {
                 objeto.ClearAllImages();
             }
             else
             {
-                foreach (var colecaoApontamentoAlarmeResumido in objeto.ColecaoDeColecaoApontamentoAlarmeResumido)
+                objeto.ClearAllImages();
+                foreach (var colecaoApontamentoAlarmeResumido in objeto.Bandeiras)
                 {
                     foreach (var apontamentoAlarmeResumido in colecaoApontamentoAlarmeResumido.Alarmes)
                     {
@@ -233,6 +236,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
             else
             {
+                objeto.MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontualResumida();
                 foreach (var colecaoTelemetriaPontualResumida in objeto.ColecaoDeColecaoTelemetriaPontualResumida)
                 {
                     objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaPontualResumida(colecaoTelemetriaPontualResumida);
@@ -285,6 +289,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
             else
             {
+                objeto.MapaComponentMaquina.ClearAllLayerPolylineKdTreeTelemetriaIntermitenteResumida();
                 foreach (var colecaoTelemetriaIntermitenteResumida in objeto.ColecaoDeColecaoTelemetriaIntermitenteResumida)
                 {
                     objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitenteResumida(colecaoTelemetriaIntermitenteResumida);
@@ -338,6 +343,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
             else
             {
+                objeto.MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinuaResumida();
                 foreach (var colecaoTelemetriaContinuaResumida in objeto.ColecaoDeColecaoTelemetriaContinuaResumida)
                 {
                     objeto.MapaComponentMaquina.CriarOuReemplazarTelemetriaContinuaResumida(colecaoTelemetriaContinuaResumida);
@@ -367,6 +373,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
             else
             {
+                objeto.ClearAllVehicles();
                 foreach (var veiculo in objeto.Veiculos)
                 {
                     objeto.AddVehicle(veiculo);
@@ -463,6 +470,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
             else
             {
+                objeto.MapaComponentMaquina.ClearAllLayerPontosKdTreeShapePontos();
                 foreach (var informacaoShapePonto in objeto.ColecaoDeInformacaoShapePonto)
                 {
                     objeto.CriarOuReemplazarLayerShapePontosKdTree(informacaoShapePonto, -1);

@@ -44,10 +44,20 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
                         break;
                     case NotifyCollectionChangedAction.Replace:
+                        if (e.OldItems != null)
+                        {
+                            foreach (ColecaoTelemetriaIntermitente oldItem in e.OldItems)
+                            {
+                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriasIntermitente_CollectionChanged;
+                                oldItem.PropertyChanged -= TelemetriaIntermitente_PropertyChanged;
+                            }
+                        }
                         if (e.NewItems != null)
                         {
                             foreach (ColecaoTelemetriaIntermitente newItem in e.NewItems)
                             {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasIntermitente_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaIntermitente_PropertyChanged;
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitente(newItem);
                             }
                         }
@@ -94,6 +104,33 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     case NotifyCollectionChangedAction.Reset:
                         MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinua();
                         break;
+                    case NotifyCollectionChangedAction.Replace:
+                        if (e.OldItems != null)
+                        {
+                            foreach (ColecaoTelemetriaContinua oldItem in e.OldItems)
+                            {
+                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriasContinuasSecao_CollectionChanged;
+                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriasContinuas_CollectionChanged;
+                                oldItem.PropertyChanged -= TelemetriaContinua_PropertyChanged;
+                            }
+                        }
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaContinua newItem in e.NewItems)
+                            {
+                                newItem.PropertyChanged += TelemetriaContinua_PropertyChanged;
+                                if (newItem.LegendaSecao)
+                                {
+                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuasSecao_CollectionChanged;
+                                }
+                                else
+                                {
+                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuas_CollectionChanged;
+                                }
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaContinua(newItem);
+                            }
+                        }
+                        break;
                     default:
                         break;
                 }
@@ -130,6 +167,25 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     case NotifyCollectionChangedAction.Reset:
                         MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontualResumida();
                         break;
+                    case NotifyCollectionChangedAction.Replace:
+                        if (e.OldItems != null)
+                        {
+                            foreach (ColecaoTelemetriaPontualResumida oldItem in e.OldItems)
+                            {
+                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriaPontualResumida_CollectionChanged;
+                                oldItem.PropertyChanged -= TelemetriaPontualResumida_PropertyChanged;
+                            }
+                        }
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaPontualResumida newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaPontualResumida_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaPontualResumida_PropertyChanged;
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontualResumida(newItem);
+                            }
+                        }
+                        break;
                     default:
                         break;
                 }
@@ -165,6 +221,25 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     case NotifyCollectionChangedAction.Reset:
                         MapaComponentMaquina.ClearAllLayerPolylineKdTreeTelemetriaIntermitenteResumida();
                         break;
+                    case NotifyCollectionChangedAction.Replace:
+                        if (e.OldItems != null)
+                        {
+                            foreach (ColecaoTelemetriaIntermitenteResumida oldItem in e.OldItems)
+                            {
+                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriaIntermitenteResumida_CollectionChanged;
+                                oldItem.PropertyChanged -= TelemetriaIntermitenteResumida_PropertyChanged;
+                            }
+                        }
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaIntermitenteResumida newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaIntermitenteResumida_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaIntermitenteResumida_PropertyChanged;
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitenteResumida(newItem);
+                            }
+                        }
+                        break;
                     default:
                         break;
                 }
@@ -199,6 +274,25 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         break;
                     case NotifyCollectionChangedAction.Reset:
                         MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinuaResumida();
+                        break;
+                    case NotifyCollectionChangedAction.Replace:
+                        if (e.OldItems != null)
+                        {
+                            foreach (ColecaoTelemetriaContinuaResumida oldItem in e.OldItems)
+                            {
+                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriaContinuaResumida_CollectionChanged;
+                                oldItem.PropertyChanged -= TelemetriaContinuaResumida_PropertyChanged;
+                            }
+                        }
+                        if (e.NewItems != null)
+                        {
+                            foreach (ColecaoTelemetriaContinuaResumida newItem in e.NewItems)
+                            {
+                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaContinuaResumida_CollectionChanged;
+                                newItem.PropertyChanged += TelemetriaContinuaResumida_PropertyChanged;
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaContinuaResumida(newItem);
+                            }
+                        }
                         break;
                     default:
                         break;
@@ -237,10 +331,20 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarmeResumido();
                         break;
                     case NotifyCollectionChangedAction.Replace:
+                        if (e.OldItems != null)
+                        {
+                            foreach (ColecaoApontamentoAlarmeResumido oldItem in e.OldItems)
+                            {
+                                ((INotifyCollectionChanged)oldItem.Alarmes).CollectionChanged -= ApontamentoAlarmeResumido_CollectionChanged;
+                                oldItem.PropertyChanged -= ApontamentoAlarmeResumido_PropertyChanged;
+                            }
+                        }
                         if (e.NewItems != null)
                         {
                             foreach (ColecaoApontamentoAlarmeResumido newItem in e.NewItems)
                             {
+                                ((INotifyCollectionChanged)newItem.Alarmes).CollectionChanged += ApontamentoAlarmeResumido_CollectionChanged;
+                                newItem.PropertyChanged += ApontamentoAlarmeResumido_PropertyChanged;
                                 MapaComponentMaquina.CriarOuReemplazarApontamentoAlarmeResumido(newItem);
                             }
                         }
@@ -298,16 +402,16 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
                     {
-                        foreach (InformacaoShapePonto newItem in e.NewItems)
+                        foreach (var (oldItem, newItem) in e.OldItems!.Cast<InformacaoShapePonto>().Zip(e.NewItems.Cast<InformacaoShapePonto>()))
                         {
                             //Pontos
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged -= eventHandler;
+                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
-                                newItem.PropertyChanged -= eventPropertyHandler;
+                                oldItem.PropertyChanged -= eventPropertyHandler;
                             }
                             ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePonto_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
@@ -363,15 +467,15 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
                     {
-                        foreach (InformacaoShapeLinha newItem in e.NewItems)
+                        foreach (var (oldItem, newItem) in e.OldItems!.Cast<InformacaoShapeLinha>().Zip(e.NewItems.Cast<InformacaoShapeLinha>()))
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged -= eventHandler;
+                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
-                                newItem.PropertyChanged -= eventPropertyHandler;
+                                oldItem.PropertyChanged -= eventPropertyHandler;
                             }
                             ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapeLinha_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
@@ -427,15 +531,15 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
                     {
-                        foreach (InformacaoShapePoligono newItem in e.NewItems)
+                        foreach (var (oldItem, newItem) in e.OldItems!.Cast<InformacaoShapePoligono>().Zip(e.NewItems.Cast<InformacaoShapePoligono>()))
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)newItem.Poligonos).CollectionChanged -= eventHandler;
+                                ((INotifyCollectionChanged)oldItem.Poligonos).CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
-                                newItem.PropertyChanged -= eventPropertyHandler;
+                                oldItem.PropertyChanged -= eventPropertyHandler;
                             }
                             ((INotifyCollectionChanged)newItem.Poligonos).CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePoligono_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
@@ -495,16 +599,16 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
                     {
-                        foreach (InformacaoShapePonto newItem in e.NewItems)
+                        foreach (var (oldItem, newItem) in e.OldItems!.Cast<InformacaoShapePonto>().Zip(e.NewItems.Cast<InformacaoShapePonto>()))
                         {
                             //Pontos
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged -= eventHandler;
+                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
-                                newItem.PropertyChanged -= eventPropertyHandler;
+                                oldItem.PropertyChanged -= eventPropertyHandler;
                             }
                             ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
@@ -560,15 +664,15 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
                     {
-                        foreach (InformacaoShapeLinha newItem in e.NewItems)
+                        foreach (var (oldItem, newItem) in e.OldItems!.Cast<InformacaoShapeLinha>().Zip(e.NewItems.Cast<InformacaoShapeLinha>()))
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged -= eventHandler;
+                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
-                                newItem.PropertyChanged -= eventPropertyHandler;
+                                oldItem.PropertyChanged -= eventPropertyHandler;
                             }
                             ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
