@@ -52,16 +52,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                                 oldItem.PropertyChanged -= TelemetriaIntermitente_PropertyChanged;
                             }
                         }
-                        if (e.NewItems != null)
-                        {
-                            foreach (ColecaoTelemetriaIntermitente newItem in e.NewItems)
-                            {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasIntermitente_CollectionChanged;
-                                newItem.PropertyChanged += TelemetriaIntermitente_PropertyChanged;
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitente(newItem);
-                            }
-                        }
-                        break;
+                        goto case NotifyCollectionChangedAction.Add;
                     default:
                         break;
                 }
@@ -114,23 +105,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                                 oldItem.PropertyChanged -= TelemetriaContinua_PropertyChanged;
                             }
                         }
-                        if (e.NewItems != null)
-                        {
-                            foreach (ColecaoTelemetriaContinua newItem in e.NewItems)
-                            {
-                                newItem.PropertyChanged += TelemetriaContinua_PropertyChanged;
-                                if (newItem.LegendaSecao)
-                                {
-                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuasSecao_CollectionChanged;
-                                }
-                                else
-                                {
-                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuas_CollectionChanged;
-                                }
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaContinua(newItem);
-                            }
-                        }
-                        break;
+                        goto case NotifyCollectionChangedAction.Add;
                     default:
                         break;
                 }
@@ -176,16 +151,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                                 oldItem.PropertyChanged -= TelemetriaPontualResumida_PropertyChanged;
                             }
                         }
-                        if (e.NewItems != null)
-                        {
-                            foreach (ColecaoTelemetriaPontualResumida newItem in e.NewItems)
-                            {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaPontualResumida_CollectionChanged;
-                                newItem.PropertyChanged += TelemetriaPontualResumida_PropertyChanged;
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontualResumida(newItem);
-                            }
-                        }
-                        break;
+                        goto case NotifyCollectionChangedAction.Add;
                     default:
                         break;
                 }
@@ -230,16 +196,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                                 oldItem.PropertyChanged -= TelemetriaIntermitenteResumida_PropertyChanged;
                             }
                         }
-                        if (e.NewItems != null)
-                        {
-                            foreach (ColecaoTelemetriaIntermitenteResumida newItem in e.NewItems)
-                            {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaIntermitenteResumida_CollectionChanged;
-                                newItem.PropertyChanged += TelemetriaIntermitenteResumida_PropertyChanged;
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitenteResumida(newItem);
-                            }
-                        }
-                        break;
+                        goto case NotifyCollectionChangedAction.Add;
                     default:
                         break;
                 }
@@ -284,16 +241,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                                 oldItem.PropertyChanged -= TelemetriaContinuaResumida_PropertyChanged;
                             }
                         }
-                        if (e.NewItems != null)
-                        {
-                            foreach (ColecaoTelemetriaContinuaResumida newItem in e.NewItems)
-                            {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaContinuaResumida_CollectionChanged;
-                                newItem.PropertyChanged += TelemetriaContinuaResumida_PropertyChanged;
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaContinuaResumida(newItem);
-                            }
-                        }
-                        break;
+                        goto case NotifyCollectionChangedAction.Add;
                     default:
                         break;
                 }
@@ -339,16 +287,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                                 oldItem.PropertyChanged -= ApontamentoAlarmeResumido_PropertyChanged;
                             }
                         }
-                        if (e.NewItems != null)
-                        {
-                            foreach (ColecaoApontamentoAlarmeResumido newItem in e.NewItems)
-                            {
-                                ((INotifyCollectionChanged)newItem.Alarmes).CollectionChanged += ApontamentoAlarmeResumido_CollectionChanged;
-                                newItem.PropertyChanged += ApontamentoAlarmeResumido_PropertyChanged;
-                                MapaComponentMaquina.CriarOuReemplazarApontamentoAlarmeResumido(newItem);
-                            }
-                        }
-                        break;
+                        goto case NotifyCollectionChangedAction.Add;
                     default:
                         break;
                 }
