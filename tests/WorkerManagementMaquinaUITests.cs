@@ -103,6 +103,10 @@ public class WorkerManagementMaquinaUITests
         _ui.DispositivosTrabalhandoPorAplicacao.Add(aplicacao);
         aplicacao.ColecaoTelemetriaPontual.Telemetrias.Add(telemetria);
         Assert.Single(Worker.Controllers[0].TelemetryPontuals.Geometries);
+
+        _ui.Controladores.Clear();
+        Assert.Empty(Worker.Controllers);
+        Assert.Empty(Worker.DeviceWorkings);
     }
 
     [Fact]

@@ -281,6 +281,12 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                     }
                 }
             }
+
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                WorkManagement.Worker.Controllers.Clear();
+                WorkManagement.Worker.DeviceWorkings.Clear();
+            }
         }
 
         private void CreateController(Controlador controlador)
