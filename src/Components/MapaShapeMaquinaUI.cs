@@ -1,562 +1,562 @@
-using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using Microsoft.Maui.Controls;
 using Solribex.Apresentacao.Graficos.Maui;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarme;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.ApontamentosAlarmeResumido;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinua;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasContinuaResumida;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitente;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasIntermitenteResumida;
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontual;
+using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.TelemetriasPontualResumida;
+using Solribex.Maquina.Cadastro.Mapas.MapaShape;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using Solribex.Drawing.Engine.SkiaSharp.Screens.SinglePrecision;
+using Solribex.Drawing.Engine.SkiaSharp;
+using System.Collections.ObjectModel;
 
 namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
-{
-    public partial class MapaShapeMaquinaUI : MapaShapeUI
     {
-        #region "Métodos Funções"
-        private static void ColecaoDeInformacaoShapeLinhaPropertyChanged(BindableObject bindable,
-            object oldvalue, object newvalue)
+    public partial class MapaShapeMaquinaUI : MapaShapeUI
         {
-            if (bindable is not MapaShapeMaquinaUI component)
-                return;
+        #region PRIVATE COLLECTIONS
 
-            ObservableCollection<InformacaoShapeLinha>? newColecao = newvalue as ObservableCollection<InformacaoShapeLinha>;
-            ObservableCollection<InformacaoShapeLinha>? oldColecao = oldvalue as ObservableCollection<InformacaoShapeLinha>;
-
-            if (oldColecao is INotifyCollectionChanged oldObservable)
+        private ObservableCollection<ColecaoApontamentoAlarme>? ColecaoDeColecaoApontamentoAlarme
             {
-                oldObservable.CollectionChanged -= component.ColecaoInformacaoShapeLinha_CollectionChanged;
-            }
-
-            if (newColecao is INotifyCollectionChanged newObservable)
-            {
-                newObservable.CollectionChanged += component.ColecaoInformacaoShapeLinha_CollectionChanged;
-            }
-
-            if (oldColecao is not null)
-            {
-                for (int i = 0; i < oldColecao.Count; i++)
+            get => (ObservableCollection<ColecaoApontamentoAlarme>?)GetValue(ColecaoDeColecaoApontamentoAlarmeProperty);
+            set
                 {
-                    var item = oldColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapeLinha_CollectionChanged)}{i}";
-                    if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
+                if (Equals(ColecaoDeColecaoApontamentoAlarme, value))
                     {
-                        ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged -= collectionHandler;
+                    return;
                     }
-
-                    var propKey = $"{nameof(component.InformacaoShapeLinha_PropertyChanged)}{i}";
-                    if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
-                    {
-                        item.PropertyChanged -= propertyHandler;
-                    }
+                SetValue(ColecaoDeColecaoApontamentoAlarmeProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoApontamentoAlarme));
                 }
             }
 
-            if (newColecao is not null)
+        private ObservableCollection<ColecaoTelemetriaPontual>? ColecaoDeColecaoTelemetriaPontual
             {
-                for (int i = 0; i < newColecao.Count; i++)
+            get => (ObservableCollection<ColecaoTelemetriaPontual>?)GetValue(ColecaoDeColecaoTelemetriaPontualProperty);
+            set
                 {
-                    var item = newColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapeLinha_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapeLinha_PropertyChanged)}{i}";
-
-                    ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged += component.InformacaoShapeLinha_CollectionChanged(i, collectionKey);
-                    item.PropertyChanged += component.InformacaoShapeLinha_PropertyChanged(i, propKey);
-                }
-            }
-
-            if (component.ColecaoDeInformacaoShapeLinha is null)
-            {
-                component.MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
-                return;
-            }
-
-            component.MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
-            foreach (var item in component.ColecaoDeInformacaoShapeLinha)
-            {
-                component.CriarOuReemplazarLayerShapePolyLineKdTree(item, -1);
-            }
-        }
-
-        private static void ColecaoDeInformacaoShapePoligonoPropertyChanged(BindableObject bindable,
-            object oldvalue, object newvalue)
-        {
-            if (bindable is not MapaShapeMaquinaUI component)
-                return;
-
-            ObservableCollection<InformacaoShapePoligono>? newColecao = newvalue as ObservableCollection<InformacaoShapePoligono>;
-            ObservableCollection<InformacaoShapePoligono>? oldColecao = oldvalue as ObservableCollection<InformacaoShapePoligono>;
-
-            if (oldColecao is INotifyCollectionChanged oldObservable)
-            {
-                oldObservable.CollectionChanged -= component.ColecaoInformacaoShapePoligono_CollectionChanged;
-            }
-
-            if (newColecao is INotifyCollectionChanged newObservable)
-            {
-                newObservable.CollectionChanged += component.ColecaoInformacaoShapePoligono_CollectionChanged;
-            }
-
-            if (oldColecao is not null)
-            {
-                for (int i = 0; i < oldColecao.Count; i++)
-                {
-                    var item = oldColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapePoligono_CollectionChanged)}{i}";
-                    if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
+                if (Equals(ColecaoDeColecaoTelemetriaPontual, value))
                     {
-                        ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged -= collectionHandler;
+                    return;
                     }
-
-                    var propKey = $"{nameof(component.InformacaoShapePoligono_PropertyChanged)}{i}";
-                    if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
-                    {
-                        item.PropertyChanged -= propertyHandler;
-                    }
+                SetValue(ColecaoDeColecaoTelemetriaPontualProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoTelemetriaPontual));
                 }
             }
 
-            if (newColecao is not null)
+        private ObservableCollection<ColecaoTelemetriaIntermitente>? ColecaoDeColecaoTelemetriaIntermitente
             {
-                for (int i = 0; i < newColecao.Count; i++)
+            get => (ObservableCollection<ColecaoTelemetriaIntermitente>?)GetValue(ColecaoDeColecaoTelemetriaIntermitenteProperty);
+            set
                 {
-                    var item = newColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapePoligono_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapePoligono_PropertyChanged)}{i}";
-
-                    ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged += component.InformacaoShapePoligono_CollectionChanged(i, collectionKey);
-                    item.PropertyChanged += component.InformacaoShapePoligono_PropertyChanged(i, propKey);
-                }
-            }
-
-            if (component.ColecaoDeInformacaoShapePoligono is null)
-            {
-                component.MapaComponentMaquina.ClearAllLayerPolygonsKdTreeShapePolygon();
-                return;
-            }
-
-            component.MapaComponentMaquina.ClearAllLayerPolygonsKdTreeShapePolygon();
-            foreach (var item in component.ColecaoDeInformacaoShapePoligono)
-            {
-                component.CriarOuReemplazarLayerShapePolygonosKdTree(item, -1);
-            }
-        }
-
-        private static void ColecaoDeInformacaoPontoMutablePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
-        {
-            if (bindable is not MapaShapeMaquinaUI component)
-                return;
-
-            var newColecao = newvalue as ObservableCollection<InformacaoShapePonto>;
-            var oldColecao = oldvalue as ObservableCollection<InformacaoShapePonto>;
-
-            if (oldColecao is INotifyCollectionChanged oldObservable)
-            {
-                oldObservable.CollectionChanged -= component.ColecaoInformacaoShapePontoMutable_CollectionChanged;
-            }
-
-            if (newColecao is INotifyCollectionChanged newObservable)
-            {
-                newObservable.CollectionChanged += component.ColecaoInformacaoShapePontoMutable_CollectionChanged;
-            }
-
-            if (oldColecao is not null)
-            {
-                for (int i = 0; i < oldColecao.Count; i++)
-                {
-                    var item = oldColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapePontoMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapePontoMutable_PropertyChanged)}{i}";
-
-                    if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
+                if (Equals(ColecaoDeColecaoTelemetriaIntermitente, value))
                     {
-                        ((INotifyCollectionChanged)item!.Pontos!).CollectionChanged -= collectionHandler;
+                    return;
                     }
-
-                    if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
-                    {
-                        item.PropertyChanged -= propertyHandler;
-                    }
+                SetValue(ColecaoDeColecaoTelemetriaIntermitenteProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoTelemetriaIntermitente));
                 }
             }
 
-            if (newColecao is not null)
+        private ObservableCollection<ColecaoTelemetriaContinua>? ColecaoDeColecaoTelemetriaContinua
             {
-                for (int i = 0; i < newColecao.Count; i++)
+            get => (ObservableCollection<ColecaoTelemetriaContinua>?)GetValue(ColecaoDeColecaoTelemetriaContinuaProperty);
+            set
                 {
-                    var item = newColecao[i];
-
-                    var collectionKey = $"{nameof(component.InformacaoShapePontoMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapePontoMutable_PropertyChanged)}{i}";
-
-                    ((INotifyCollectionChanged)item!.Pontos!).CollectionChanged += component.InformacaoShapePontoMutable_CollectionChanged(i, collectionKey);
-                    item.PropertyChanged += component.InformacaoShapePontoMutable_PropertyChanged(i, propKey);
-                }
-            }
-
-            if (component.ColecaoDeInformacaoShapePontoMutable is null)
-            {
-                component.MapaComponentMaquina.ClearAllLayersPontosPrimitivesMutable();
-                return;
-            }
-
-            component.MapaComponentMaquina.ClearAllLayersPontosPrimitivesMutable();
-            foreach (var item in component.ColecaoDeInformacaoShapePontoMutable)
-            {
-                component.CriarOuReemplazarLayerPontosMutable(item, -1);
-            }
-        }
-
-        private static void ColecaoDeInformacaoShapeLinhaMutablePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
-        {
-            if (bindable is not MapaShapeMaquinaUI component)
-                return;
-
-            var newColecao = newvalue as ObservableCollection<InformacaoShapeLinha>;
-            var oldColecao = oldvalue as ObservableCollection<InformacaoShapeLinha>;
-
-            if (oldColecao is INotifyCollectionChanged oldObservable)
-            {
-                oldObservable.CollectionChanged -= component.ColecaoInformacaoShapeLinhaMutable_CollectionChanged;
-            }
-
-            if (newColecao is INotifyCollectionChanged newObservable)
-            {
-                newObservable.CollectionChanged += component.ColecaoInformacaoShapeLinhaMutable_CollectionChanged;
-            }
-
-            if (oldColecao is not null)
-            {
-                for (int i = 0; i < oldColecao.Count; i++)
-                {
-                    var item = oldColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapeLinhaMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapeLinhaMutable_PropertyChanged)}{i}";
-
-                    if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
+                if (Equals(ColecaoDeColecaoTelemetriaContinua, value))
                     {
-                        ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged -= collectionHandler;
+                    return;
                     }
-
-                    if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
-                    {
-                        item.PropertyChanged -= propertyHandler;
-                    }
+                SetValue(ColecaoDeColecaoTelemetriaContinuaProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoTelemetriaContinua));
                 }
             }
 
-            if (newColecao is not null)
+        private ObservableCollection<ColecaoApontamentoAlarmeResumido>? ColecaoDeColecaoApontamentoAlarmeResumido
             {
-                for (int i = 0; i < newColecao.Count; i++)
+            get => (ObservableCollection<ColecaoApontamentoAlarmeResumido>?)GetValue(ColecaoDeColecaoApontamentoAlarmeResumidoProperty);
+            set
                 {
-                    var item = newColecao[i];
-
-                    var collectionKey = $"{nameof(component.InformacaoShapeLinhaMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapeLinhaMutable_PropertyChanged)}{i}";
-
-                    ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged += component.InformacaoShapeLinhaMutable_CollectionChanged(i, collectionKey);
-                    item.PropertyChanged += component.InformacaoShapeLinhaMutable_PropertyChanged(i, propKey);
-                }
-            }
-
-            if (component.ColecaoDeInformacaoShapeLinhaMutable is null)
-            {
-                component.MapaComponentMaquina.ClearAllLayersPolyLinePrimitivesMutable();
-                return;
-            }
-
-            component.MapaComponentMaquina.ClearAllLayersPolyLinePrimitivesMutable();
-            foreach (var item in component.ColecaoDeInformacaoShapeLinhaMutable)
-            {
-                component.CriarOuReemplazarLayerPolyLineMutable(item, -1);
-            }
-        }
-
-        private static void ColecaoDeInformacaoShapePoligonoMutablePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
-        {
-            if (bindable is not MapaShapeMaquinaUI component)
-                return;
-
-            var newColecao = newvalue as ObservableCollection<InformacaoShapePoligono>;
-            var oldColecao = oldvalue as ObservableCollection<InformacaoShapePoligono>;
-
-            if (oldColecao is INotifyCollectionChanged oldObservable)
-            {
-                oldObservable.CollectionChanged -= component.ColecaoInformacaoShapePoligonoMutable_CollectionChanged;
-            }
-
-            if (newColecao is INotifyCollectionChanged newObservable)
-            {
-                newObservable.CollectionChanged += component.ColecaoInformacaoShapePoligonoMutable_CollectionChanged;
-            }
-
-            if (oldColecao is not null)
-            {
-                for (int i = 0; i < oldColecao.Count; i++)
-                {
-                    var item = oldColecao[i];
-                    var collectionKey = $"{nameof(component.InformacaoShapePoligonoMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapePoligonoMutable_PropertyChanged)}{i}";
-
-                    if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
+                if (Equals(ColecaoDeColecaoApontamentoAlarmeResumido, value))
                     {
-                        ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged -= collectionHandler;
+                    return;
                     }
-
-                    if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
-                    {
-                        item.PropertyChanged -= propertyHandler;
-                    }
+                SetValue(ColecaoDeColecaoApontamentoAlarmeResumidoProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoApontamentoAlarmeResumido));
                 }
             }
 
-            if (newColecao is not null)
+        private ObservableCollection<ColecaoTelemetriaPontualResumida>? ColecaoDeColecaoTelemetriaPontualResumida
             {
-                for (int i = 0; i < newColecao.Count; i++)
+            get => (ObservableCollection<ColecaoTelemetriaPontualResumida>?)GetValue(ColecaoDeColecaoTelemetriaPontualResumidaProperty);
+            set
                 {
-                    var item = newColecao[i];
-
-                    var collectionKey = $"{nameof(component.InformacaoShapePoligonoMutable_CollectionChanged)}{i}";
-                    var propKey = $"{nameof(component.InformacaoShapePoligonoMutable_PropertyChanged)}{i}";
-
-                    ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged += component.InformacaoShapePoligonoMutable_CollectionChanged(i, collectionKey);
-                    item.PropertyChanged += component.InformacaoShapePoligonoMutable_PropertyChanged(i, propKey);
+                if (Equals(ColecaoDeColecaoTelemetriaPontualResumida, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeColecaoTelemetriaPontualResumidaProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoTelemetriaPontualResumida));
                 }
             }
 
-            if (component.ColecaoDeInformacaoShapePoligonoMutable is null)
+        private ObservableCollection<ColecaoTelemetriaIntermitenteResumida>? ColecaoDeColecaoTelemetriaIntermitenteResumida
             {
-                component.MapaComponentMaquina.ClearAllLayersPolygonoPrimitivesMutable();
-                return;
+            get => (ObservableCollection<ColecaoTelemetriaIntermitenteResumida>?)GetValue(ColecaoDeColecaoTelemetriaIntermitenteResumidaProperty);
+            set
+                {
+                if (Equals(ColecaoDeColecaoTelemetriaIntermitenteResumida, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeColecaoTelemetriaIntermitenteResumidaProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoTelemetriaIntermitenteResumida));
+                }
             }
 
-            component.MapaComponentMaquina.ClearAllLayersPolygonoPrimitivesMutable();
-            foreach (var item in component.ColecaoDeInformacaoShapePoligonoMutable)
+        private ObservableCollection<ColecaoTelemetriaContinuaResumida>? ColecaoDeColecaoTelemetriaContinuaResumida
             {
-                component.CriarOuReemplazarLayerPolygonosMutable(item, -1);
-            }
-        }
-
-        private static void ManobraInfoPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
-        {
-            if (bindable is not MapaShapeMaquinaUI component)
-                return;
-
-            if (component != null && newvalue is ManobraInfo manobra)
-            {
-                component.MapaComponent.SetManobra(manobra.Size, manobra.Paint, manobra.Position, manobra.Angle, manobra.Direita);
-            }
-        }
-
-        private static void DispositivosTrabalhandoPorAplicacaoPropertyChanged(BindableObject bindable,
-            object oldvalue, object newvalue)
-        {
-            if (bindable is not MapaShapeMaquinaUI component)
-                return;
-
-            var newColecao = newvalue as ObservableCollection<DispositivoTrabalhandoPorAplicacao>;
-            var oldColecao = oldvalue as ObservableCollection<DispositivoTrabalhandoPorAplicacao>;
-
-            if (oldColecao is INotifyCollectionChanged oldObservable)
-            {
-                oldObservable.CollectionChanged -= component.DispositivoTrabalhandoPorAplicacao_CollectionChanged;
+            get => (ObservableCollection<ColecaoTelemetriaContinuaResumida>?)GetValue(ColecaoDeColecaoTelemetriaContinuaResumidaProperty);
+            set
+                {
+                if (Equals(ColecaoDeColecaoTelemetriaContinuaResumida, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeColecaoTelemetriaContinuaResumidaProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeColecaoTelemetriaContinuaResumida));
+                }
             }
 
-            if (newColecao is INotifyCollectionChanged newObservable)
+        #endregion
+
+        #region PUBLIC COLLECTIONS BINDED TO DATA
+
+        public ObservableCollection<ColecaoApontamentoAlarmeResumido>? Bandeiras
             {
-                newObservable.CollectionChanged += component.DispositivoTrabalhandoPorAplicacao_CollectionChanged;
+            get => (ObservableCollection<ColecaoApontamentoAlarmeResumido>?)GetValue(BandeirasProperty);
+            set
+                {
+                if (Equals(Bandeiras, value))
+                    {
+                    return;
+                    }
+                SetValue(BandeirasProperty, value);
+                OnPropertyChanged(nameof(Bandeiras));
+                }
             }
 
-            if (component.DispositivosTrabalhandoPorAplicacao is null)
+        public ObservableCollection<DispositivoTrabalhando>? Veiculos
             {
-                component.ColecaoDeColecaoApontamentoAlarme = null;
-                component.ColecaoDeColecaoTelemetriaPontual = null;
-                component.ColecaoDeColecaoTelemetriaIntermitente = null;
-                component.ColecaoDeColecaoTelemetriaContinua = null;
-                component.ColecaoDeColecaoApontamentoAlarmeResumido = null;
-                component.ColecaoDeColecaoTelemetriaPontualResumida = null;
-                component.ColecaoDeColecaoTelemetriaIntermitenteResumida = null;
-                component.ColecaoDeColecaoTelemetriaContinuaResumida = null;
-                return;
+            get => (ObservableCollection<DispositivoTrabalhando>?)GetValue(VeiculosProperty);
+            set
+                {
+                if (Equals(Veiculos, value))
+                    {
+                    return;
+                    }
+                SetValue(VeiculosProperty, value);
+                OnPropertyChanged(nameof(Veiculos));
+                }
             }
 
-            component.ColecaoDeColecaoApontamentoAlarme = [];
-            component.ColecaoDeColecaoTelemetriaPontual = [];
-            component.ColecaoDeColecaoTelemetriaIntermitente = [];
-            component.ColecaoDeColecaoTelemetriaContinua = [];
-            component.ColecaoDeColecaoApontamentoAlarmeResumido = [];
-            component.ColecaoDeColecaoTelemetriaPontualResumida = [];
-            component.ColecaoDeColecaoTelemetriaIntermitenteResumida = [];
-            component.ColecaoDeColecaoTelemetriaContinuaResumida = [];
-
-            foreach (var item in component.DispositivosTrabalhandoPorAplicacao)
+        public ObservableCollection<Controlador>? Implements
             {
-                component.ColecaoDeColecaoApontamentoAlarme?.Add(item.ColecaoApontamentoAlarme);
-                component.ColecaoDeColecaoTelemetriaPontual?.Add(item.ColecaoTelemetriaPontual);
-                component.ColecaoDeColecaoTelemetriaIntermitente?.Add(item.ColecaoTelemetriaIntermitente);
-                component.ColecaoDeColecaoTelemetriaContinua?.Add(item.ColecaoTelemetriaContinua);
-                component.ColecaoDeColecaoApontamentoAlarmeResumido?.Add(item.ColecaoApontamentoAlarmeResumido);
-                component.ColecaoDeColecaoTelemetriaPontualResumida?.Add(item.ColecaoTelemetriaPontualResumida);
-                component.ColecaoDeColecaoTelemetriaIntermitenteResumida?.Add(item.ColecaoTelemetriaIntermitenteResumida);
-                component.ColecaoDeColecaoTelemetriaContinuaResumida?.Add(item.ColecaoTelemetriaContinuaResumida);
+            get => (ObservableCollection<Controlador>?)GetValue(ImplementsProperty);
+            set
+                {
+                if (Equals(Implements, value))
+                    {
+                    return;
+                    }
+                SetValue(ImplementsProperty, value);
+                OnPropertyChanged(nameof(Implements));
+                }
             }
-        }
 
-        private void ClearAllImplements()
-        {
+        public ObservableCollection<InformacaoShapePonto>? ColecaoDeInformacaoShapePonto
+            {
+            get => (ObservableCollection<InformacaoShapePonto>?)GetValue(ColecaoDeInformacaoShapePontoProperty);
+            set
+                {
+                if (Equals(ColecaoDeInformacaoShapePonto, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeInformacaoShapePontoProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeInformacaoShapePonto));
+                }
+            }
+
+        public ObservableCollection<InformacaoShapeLinha>? ColecaoDeInformacaoShapeLinha
+            {
+            get => (ObservableCollection<InformacaoShapeLinha>?)GetValue(ColecaoDeInformacaoShapeLinhaProperty);
+            set
+                {
+                if (Equals(ColecaoDeInformacaoShapeLinha, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeInformacaoShapeLinhaProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeInformacaoShapeLinha));
+                }
+            }
+
+        public ObservableCollection<InformacaoShapePoligono>? ColecaoDeInformacaoShapePoligono
+            {
+            get => (ObservableCollection<InformacaoShapePoligono>?)GetValue(ColecaoDeInformacaoShapePoligonoProperty);
+            set
+                {
+                if (Equals(ColecaoDeInformacaoShapePoligono, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeInformacaoShapePoligonoProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeInformacaoShapePoligono));
+                }
+            }
+
+        public ObservableCollection<InformacaoShapePonto>? ColecaoDeInformacaoShapePontoMutable
+            {
+            get => (ObservableCollection<InformacaoShapePonto>?)GetValue(ColecaoDeInformacaoShapePontoMutableProperty);
+            set
+                {
+                if (Equals(ColecaoDeInformacaoShapePontoMutable, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeInformacaoShapePontoMutableProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeInformacaoShapePontoMutable));
+                }
+            }
+
+        public ObservableCollection<InformacaoShapeLinha>? ColecaoDeInformacaoShapeLinhaMutable
+            {
+            get => (ObservableCollection<InformacaoShapeLinha>?)GetValue(ColecaoDeInformacaoShapeLinhaMutableProperty);
+            set
+                {
+                if (Equals(ColecaoDeInformacaoShapeLinhaMutable, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeInformacaoShapeLinhaMutableProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeInformacaoShapeLinhaMutable));
+                }
+            }
+
+        public ObservableCollection<InformacaoShapePoligono>? ColecaoDeInformacaoShapePoligonoMutable
+            {
+            get => (ObservableCollection<InformacaoShapePoligono>?)GetValue(ColecaoDeInformacaoShapePoligonoMutableProperty);
+            set
+                {
+                if (Equals(ColecaoDeInformacaoShapePoligonoMutable, value))
+                    {
+                    return;
+                    }
+                SetValue(ColecaoDeInformacaoShapePoligonoMutableProperty, value);
+                OnPropertyChanged(nameof(ColecaoDeInformacaoShapePoligonoMutable));
+                }
+            }
+
+        public ManobraInfo? ManobraInfo
+            {
+            get => (ManobraInfo?)GetValue(ManobraInfoProperty);
+            set
+                {
+                if (Equals(ManobraInfo, value))
+                    {
+                    return;
+                    }
+                SetValue(ManobraInfoProperty, value);
+                OnPropertyChanged(nameof(ManobraInfo));
+                }
+            }
+
+        public ObservableCollection<DispositivoTrabalhandoPorAplicacao>? DispositivosTrabalhandoPorAplicacao
+            {
+            get => (ObservableCollection<DispositivoTrabalhandoPorAplicacao>?)GetValue(DispositivosTrabalhandoPorAplicacaoProperty);
+            set
+                {
+                if (Equals(DispositivosTrabalhandoPorAplicacao, value))
+                    {
+                    return;
+                    }
+                SetValue(DispositivosTrabalhandoPorAplicacaoProperty, value);
+                OnPropertyChanged(nameof(DispositivosTrabalhandoPorAplicacao));
+                }
+            }
+        #endregion
+
+
+
+        private Dictionary<string, NotifyCollectionChangedEventHandler> eventCollectionHandlerDictionary = new Dictionary<string, NotifyCollectionChangedEventHandler>();
+        private Dictionary<string, PropertyChangedEventHandler> eventPropertyHandlerDictionary = new Dictionary<string, PropertyChangedEventHandler>();
+        private float velocidadeMinima = 1f;
+
+        public MapaShapeMaquinaUI() : base(new MapaComponentMaquina(new SkiaSinglePrecisionScreenFactory(), new SkiaImageFactory()), true)
+            {
+            MapaComponentMaquina = (MapaComponentMaquina)MapaComponent;
+
+            }
+
+        public MapaComponentMaquina MapaComponentMaquina { get; }
+        public DispositivoTrabalhando SelectedVehicle
+            {
+            get => (DispositivoTrabalhando)GetValue(SelectedVehicleProperty);
+            set
+                {
+                if (Equals(SelectedVehicle, value))
+                    {
+                    return;
+                    }
+                SetValue(SelectedVehicleProperty, value);
+                OnPropertyChanged(nameof(SelectedVehicle));
+                }
+            }
+
+        #region HIDE SHOW ITEMS
+
+
+        public void HideShowAllImages(bool show)
+            {
+            MapaComponentMaquina.HideShowAllImages(show);
+            }
+
+        public void ClearAllPrimitivesAndVehicles()
+            {
             MapaComponentMaquina.ClearAllImplements();
-            MapaComponentMaquina.ImplementIndexDictionary.Clear();
-            CurrentImplementIndex = -1;
-        }
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontual();
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarme();
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarmeResumido();
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeShapePontos();
+            MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
+            MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinua();
+            MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinuaResumida();
+            MapaComponentMaquina.ClearAllLayerPolygonsKdTreeShapePolygon();
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontualResumida();
+            MapaComponentMaquina.ClearAllLayerPontosKdTreeShapePontosArray();
+            MapaComponentMaquina.ClearAllLayerPolylineKdTreeTelemetriaIntermitenteResumida();
+            MapaComponentMaquina.ClearAllLayerPolylineKdTreeShapePolylineArray();
+            MapaComponentMaquina.ClearAllPolygonArrayPrimitives();
+            MapaComponentMaquina.ClearAllPolygonArrayPrimitives();
+            MapaComponentMaquina.ClearIcons();
+            MapaComponentMaquina.ClearAllVehicles();
+            MapaComponentMaquina.ClearAllPrimitives();
+            }
 
-        private void ColecaoApontamentoAlarme_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (ColecaoDeColecaoApontamentoAlarme is null || ColecaoDeColecaoApontamentoAlarme.Count is 0)
+        public void HideShowBandera(bool show)
             {
-                MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarme();
+            if (MapaComponentMaquina.ImageIndexDictionary.TryGetValue("Bandeira", out int index))
+                {
+                MapaComponentMaquina.HideShowSpecificImage(show, index);
+                }
+            }
+
+        #endregion
+
+        #region VEHICLES
+
+        protected override void ClearAllVehicles()
+            {
+            MapaComponentMaquina.ClearAllVehicles();
+            MapaComponentMaquina.VehiclesIndexDictionary.Clear();
+            CurrentVehiclesIndex = -1;
+            }
+
+        #endregion
+
+        #region SELECT THIS VEHICLE
+
+        private static void SelectedVehiclePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+            {
+            if (bindable is not MapaShapeMaquinaUI mapaShapeUI)
+                {
                 return;
+                }
+            mapaShapeUI.SetSelectedVehicle();
+
             }
 
-            switch (e.Action)
+        #endregion
+
+        #region APONTAMENTO ALARME
+
+        private static void ColecaoDeColecaoApontamentoAlarmePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
             {
-                case NotifyCollectionChangedAction.Add:
-                    {
-                        if (e.NewItems is null)
-                            return;
 
-                        foreach (var item in e.NewItems)
-                        {
-                            if (item is ColecaoApontamentoAlarme apontamento)
-                            {
-                                // Remove e recoloca os handlers
-                                ((INotifyCollectionChanged)apontamento.Alarmes!).CollectionChanged -= ApontamentoAlarme_CollectionChanged;
-                                apontamento.PropertyChanged -= ApontamentoAlarme_PropertyChanged;
-
-                                ((INotifyCollectionChanged)apontamento.Alarmes!).CollectionChanged += ApontamentoAlarme_CollectionChanged;
-                                apontamento.PropertyChanged += ApontamentoAlarme_PropertyChanged;
-
-                                MapaComponentMaquina.CriarOuReemplazarApontamentoAlarme(apontamento);
-                            }
-                        }
-
-                        break;
-                    }
-
-                case NotifyCollectionChangedAction.Remove:
-                    {
-                        int removedIndex = e.OldStartingIndex;
-                        MapaComponentMaquina.ClearSpecificLayerPontosKdTreeApontamentoAlarme(removedIndex);
-                        break;
-                    }
-
-                case NotifyCollectionChangedAction.Reset:
-                    {
-                        MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarme();
-                        break;
-                    }
-
-                case NotifyCollectionChangedAction.Replace:
-                    {
-                        foreach (var item in e.OldItems!)
-                        {
-                            if (item is ColecaoApontamentoAlarme apontamentoOld)
-                            {
-                                ((INotifyCollectionChanged)apontamentoOld.Alarmes!).CollectionChanged -= ApontamentoAlarme_CollectionChanged;
-                                apontamentoOld.PropertyChanged -= ApontamentoAlarme_PropertyChanged;
-                            }
-                        }
-
-                        if (e.NewItems is null)
-                            return;
-
-                        foreach (var item in e.NewItems)
-                        {
-                            if (item is ColecaoApontamentoAlarme apontamento)
-                            {
-                                ((INotifyCollectionChanged)apontamento.Alarmes!).CollectionChanged += ApontamentoAlarme_CollectionChanged;
-                                apontamento.PropertyChanged += ApontamentoAlarme_PropertyChanged;
-
-                                MapaComponentMaquina.CriarOuReemplazarApontamentoAlarme(apontamento);
-                            }
-                        }
-
-                        break;
-                    }
-            }
-        }
-
-        private void ColecaoTelemetriaPontual_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (ColecaoDeColecaoTelemetriaPontual is null || ColecaoDeColecaoTelemetriaPontual.Count is 0)
-            {
-                MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontual();
+            if (bindable is not MapaShapeMaquinaUI mapaShapeUI)
+                {
                 return;
+                }
+
+            ObservableCollection<ColecaoApontamentoAlarme>? newCollection = (ObservableCollection<ColecaoApontamentoAlarme>?)newvalue;
+            ObservableCollection<ColecaoApontamentoAlarme>? oldCollection = (ObservableCollection<ColecaoApontamentoAlarme>?)oldvalue;
+            if (oldCollection is INotifyCollectionChanged INotifyCollectionChangedOriginal)
+                {
+                INotifyCollectionChangedOriginal.CollectionChanged -= mapaShapeUI.ColecaoApontamentoAlarme_CollectionChanged;
+                }
+
+            if (newCollection is INotifyCollectionChanged INotifyCollectionChangedNew)
+                {
+                INotifyCollectionChangedNew.CollectionChanged += mapaShapeUI.ColecaoApontamentoAlarme_CollectionChanged;
+                }
+
+            if (oldCollection != null)
+                {
+                foreach (var item in oldCollection)
+                    {
+                    ((INotifyCollectionChanged)item.Alarmes).CollectionChanged -= mapaShapeUI.ApontamentoAlarme_CollectionChanged;
+                    item.PropertyChanged -= mapaShapeUI.ApontamentoAlarme_PropertyChanged;
+                    }
+                }
+            if (newCollection != null)
+                {
+                foreach (var item in newCollection)
+                    {
+                    ((INotifyCollectionChanged)item.Alarmes).CollectionChanged += mapaShapeUI.ApontamentoAlarme_CollectionChanged;
+                    item.PropertyChanged += mapaShapeUI.ApontamentoAlarme_PropertyChanged;
+                    }
+                }
+
+            if (mapaShapeUI.ColecaoDeColecaoApontamentoAlarme == null)
+                {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarme();
+                }
+            else
+                {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarme();
+                foreach (ColecaoApontamentoAlarme item in mapaShapeUI.ColecaoDeColecaoApontamentoAlarme)
+                    {
+                    mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarApontamentoAlarme(item);
+                    }
+                }
+
+
+
             }
 
-            switch (e.Action)
+        #endregion
+
+        #region TELEMETRIA PONTUAL
+
+        private static void ColecaoDeColecaoTelemetriaPontualPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
             {
-                case NotifyCollectionChangedAction.Add:
+
+            if (bindable is not MapaShapeMaquinaUI mapaShapeUI)
+                {
+                return;
+                }
+
+            ObservableCollection<ColecaoTelemetriaPontual>? newCollection = (ObservableCollection<ColecaoTelemetriaPontual>?)newvalue;
+            ObservableCollection<ColecaoTelemetriaPontual>? oldCollection = (ObservableCollection<ColecaoTelemetriaPontual>?)oldvalue;
+            if (oldCollection is INotifyCollectionChanged INotifyCollectionChangedOriginal)
+                {
+                INotifyCollectionChangedOriginal.CollectionChanged -= mapaShapeUI.ColecaoTelemetriaPontual_CollectionChanged;
+                }
+
+            if (newCollection is INotifyCollectionChanged INotifyCollectionChangedNew)
+                {
+                INotifyCollectionChangedNew.CollectionChanged += mapaShapeUI.ColecaoTelemetriaPontual_CollectionChanged;
+                }
+
+            if (oldCollection != null)
+                {
+                foreach (var item in oldCollection)
                     {
-                        if (e.NewItems is null)
-                            return;
-
-                        foreach (var item in e.NewItems)
-                        {
-                            if (item is ColecaoTelemetriaPontual telemetriaPontual)
-                            {
-                                // Remove e recoloca os handlers
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged -= TelemetriasPontoal_CollectionChanged;
-                                telemetriaPontual.PropertyChanged -= ColecaoTelemetriaPontual_PropertyChanged;
-
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontoal_CollectionChanged;
-                                telemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
-
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(telemetriaPontual);
-                            }
-                        }
-
-                        break;
+                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged -= mapaShapeUI.TelemetriasPontoal_CollectionChanged;
+                    item.PropertyChanged -= mapaShapeUI.ColecaoTelemetriaPontual_PropertyChanged;
                     }
-
-                case NotifyCollectionChangedAction.Remove:
+                }
+            if (newCollection != null)
+                {
+                foreach (var item in newCollection)
                     {
-                        int removedIndex = e.OldStartingIndex;
-                        MapaComponentMaquina.ClearSpecificLayerPontosKdTreeTelemetriaPontual(removedIndex);
-                        break;
+                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged += mapaShapeUI.TelemetriasPontoal_CollectionChanged;
+                    item.PropertyChanged += mapaShapeUI.ColecaoTelemetriaPontual_PropertyChanged;
                     }
+                }
 
-                case NotifyCollectionChangedAction.Reset:
+            if (mapaShapeUI.ColecaoDeColecaoTelemetriaPontual == null)
+                {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontual();
+                }
+            else
+                {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontual();
+                foreach (ColecaoTelemetriaPontual item in mapaShapeUI.ColecaoDeColecaoTelemetriaPontual)
                     {
-                        MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontual();
-                        break;
+                    mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(item);
                     }
-
-                case NotifyCollectionChangedAction.Replace:
-                    {
-                        foreach (var item in e.OldItems!)
-                        {
-                            if (item is ColecaoTelemetriaPontual telemetriaPontualOld)
-                            {
-                                ((INotifyCollectionChanged)telemetriaPontualOld.Telemetrias!).CollectionChanged -= TelemetriasPontoal_CollectionChanged;
-                                telemetriaPontualOld.PropertyChanged -= ColecaoTelemetriaPontual_PropertyChanged;
-                            }
-                        }
-
-                        if (e.NewItems is null)
-                            return;
-
-                        foreach (var item in e.NewItems)
-                        {
-                            if (item is ColecaoTelemetriaPontual telemetriaPontual)
-                            {
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontoal_CollectionChanged;
-                                telemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
-
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(telemetriaPontual);
-                            }
-                        }
-                        break;
-                    }
+                }
             }
+
+        #endregion
+
+        #region TELEMETRIA INTERMITENTE
+
+        private static void ColecaoDeColecaoTelemetriaIntermitentePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+            {
+
+            if (bindable is not MapaShapeMaquinaUI mapaShapeUI)
+                {
+                return;
+                }
+
+            ObservableCollection<ColecaoTelemetriaIntermitente>? newCollection = (ObservableCollection<ColecaoTelemetriaIntermitente>?)newvalue;
+            ObservableCollection<ColecaoTelemetriaIntermitente>? oldCollection = (ObservableCollection<ColecaoTelemetriaIntermitente>?)oldvalue;
+            if (oldCollection is INotifyCollectionChanged INotifyCollectionChangedOriginal)
+                {
+                INotifyCollectionChangedOriginal.CollectionChanged -= mapaShapeUI.ColecaoTelemetriaIntermitente_CollectionChanged;
+                }
+
+            if (newCollection is INotifyCollectionChanged INotifyCollectionChangedNew)
+                {
+                INotifyCollectionChangedNew.CollectionChanged += mapaShapeUI.ColecaoTelemetriaIntermitente_CollectionChanged;
+                }
+
+            if (oldCollection != null)
+                {
+                foreach (var item in oldCollection)
+                    {
+                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged -= mapaShapeUI.TelemetriasIntermitente_CollectionChanged;
+                    item.PropertyChanged -= mapaShapeUI.TelemetriaIntermitente_PropertyChanged;
+                    }
+                }
+            if (newCollection != null)
+                {
+                foreach (var item in newCollection)
+                    {
+                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged += mapaShapeUI.TelemetriasIntermitente_CollectionChanged;
+                    item.PropertyChanged += mapaShapeUI.TelemetriaIntermitente_PropertyChanged;
+                    }
+                }
+
+            if (mapaShapeUI.ColecaoDeColecaoTelemetriaIntermitente == null)
+                {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
+                }
+            else
+                {
+                mapaShapeUI.MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
+                foreach (ColecaoTelemetriaIntermitente item in mapaShapeUI.ColecaoDeColecaoTelemetriaIntermitente)
+                    {
+                    mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitente(item);
+                    }
+                }
+            }
+
+        #endregion
+
         }
-        #endregion "Métodos Funções"
     }
-}
