@@ -368,8 +368,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         // Events
                         dispositivoAplicando.ColecaoApontamentoAlarme.Alarmes.CollectionChanged += Alarmes_CollectionChanged;
                         dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged += AlarmesResumidos_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged += TelemetriasPotuais_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged += TelemetriasPotuaisResumidas_CollectionChanged;
+                        dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged += TelemetriasPontuais_CollectionChanged;
+                        dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged += TelemetriasPontuaisResumidas_CollectionChanged;
                         dispositivoAplicando.ColecaoTelemetriaIntermitente.Telemetrias.CollectionChanged += TelemetriasIntermitentes_CollectionChanged;
                         dispositivoAplicando.ColecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged += TelemetriasIntermitentesResumidas_CollectionChanged;
                         dispositivoAplicando.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged += TelemetriasContinuas_CollectionChanged;
@@ -389,8 +389,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         // Events
                         dispositivoAplicando.ColecaoApontamentoAlarme.Alarmes.CollectionChanged -= Alarmes_CollectionChanged;
                         dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged -= AlarmesResumidos_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged -= TelemetriasPotuais_CollectionChanged;
-                        dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged -= TelemetriasPotuaisResumidas_CollectionChanged;
+                        dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged -= TelemetriasPontuais_CollectionChanged;
+                        dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged -= TelemetriasPontuaisResumidas_CollectionChanged;
                         dispositivoAplicando.ColecaoTelemetriaIntermitente.Telemetrias.CollectionChanged -= TelemetriasIntermitentes_CollectionChanged;
                         dispositivoAplicando.ColecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged -= TelemetriasIntermitentesResumidas_CollectionChanged;
                         dispositivoAplicando.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged -= TelemetriasContinuas_CollectionChanged;
@@ -406,8 +406,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                     // Events
                     dispositivoAplicando.ColecaoApontamentoAlarme.Alarmes.CollectionChanged -= Alarmes_CollectionChanged;
                     dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged -= AlarmesResumidos_CollectionChanged;
-                    dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged -= TelemetriasPotuais_CollectionChanged;
-                    dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged -= TelemetriasPotuaisResumidas_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaPontual.Telemetrias.CollectionChanged -= TelemetriasPontuais_CollectionChanged;
+                    dispositivoAplicando.ColecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged -= TelemetriasPontuaisResumidas_CollectionChanged;
                     dispositivoAplicando.ColecaoTelemetriaIntermitente.Telemetrias.CollectionChanged -= TelemetriasIntermitentes_CollectionChanged;
                     dispositivoAplicando.ColecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged -= TelemetriasIntermitentesResumidas_CollectionChanged;
                     dispositivoAplicando.ColecaoTelemetriaContinua.Telemetrias.CollectionChanged -= TelemetriasContinuas_CollectionChanged;
@@ -799,7 +799,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
             }
         }
 
-        private void TelemetriasPotuais_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void TelemetriasPontuais_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
@@ -859,7 +859,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
             }
         }
 
-        private void TelemetriasPotuaisResumidas_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void TelemetriasPontuaisResumidas_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
             {

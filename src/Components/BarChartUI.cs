@@ -72,40 +72,40 @@ public class BarChartUI : MauiComponent
     }
     private static void ElementsCollectionPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (!(bindable is BarChartUI BarChartUI) || oldValue == newValue)
+        if (!(bindable is BarChartUI barChartUI) || oldValue == newValue)
         {
             return;
         }
-        if (oldValue is INotifyCollectionChanged notifyCollectionChanged)
+        if (oldValue is INotifyCollectionChanged oldObservable)
         {
-            notifyCollectionChanged.CollectionChanged -= BarChartUI.ElementsCollection_CollectionChanged;
+            oldObservable.CollectionChanged -= barChartUI.ElementsCollection_CollectionChanged;
         }
-        BarChartUI.OnPropertyChanged("ElementsCollection");
-        if (newValue is INotifyCollectionChanged notifyCollectionChanged2)
+        barChartUI.OnPropertyChanged("ElementsCollection");
+        if (newValue is INotifyCollectionChanged newObservable)
         {
-            notifyCollectionChanged2.CollectionChanged += BarChartUI.ElementsCollection_CollectionChanged;
+            newObservable.CollectionChanged += barChartUI.ElementsCollection_CollectionChanged;
         }
-        BarChartUI.ClearChart();
+        barChartUI.ClearChart();
         if (newValue is IEnumerable<Tuple<string, float, Color>> elements)
         {
             foreach (var element in elements)
             {
-                BarChartUI.CreateElement(element);
+                barChartUI.CreateElement(element);
             }
         }
     }
     private static void FontSizePropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (!(bindable is BarChartUI BarChartUI))
+        if (!(bindable is BarChartUI barChartUI))
         {
             return;
         }
-        if (BarChartUI.BarChartComponent == null)
+        if (barChartUI.BarChartComponent == null)
         {
             return;
         }
-        BarChartUI.BarChartComponent.FontSize = (float) newValue;
-        BarChartUI.OnPropertyChanged("FontSize");
+        barChartUI.BarChartComponent.FontSize = (float) newValue;
+        barChartUI.OnPropertyChanged("FontSize");
     }
     private void CreateElement(Tuple<string, float, Color> element)
     {

@@ -97,65 +97,65 @@ public class CompassUI : MauiComponent
 
     private static void UseEnglishPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (bindable is not CompassUI CompassUI)
+        if (bindable is not CompassUI compassUI)
         {
             return;
         }
-        if (CompassUI.CompassComponent == null)
+        if (compassUI.CompassComponent == null)
         {
             return;
         }
 
-        CompassUI.CompassComponent.UseEnglish = System.Convert.ToBoolean(newValue);
-        CompassUI.OnPropertyChanged(nameof(CompassUI.UseEnglish));
+        compassUI.CompassComponent.UseEnglish = System.Convert.ToBoolean(newValue);
+        compassUI.OnPropertyChanged(nameof(compassUI.UseEnglish));
     }
 
     private static void AllDirectionsPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (bindable is not CompassUI CompassUI)
+        if (bindable is not CompassUI compassUI)
         {
             return;
         }
 
-        if (CompassUI.CompassComponent == null)
+        if (compassUI.CompassComponent == null)
         {
             return;
         }
 
-        CompassUI.CompassComponent.AllDirections = System.Convert.ToBoolean(newValue);
-        CompassUI.OnPropertyChanged(nameof(CompassUI.AllDirections));
+        compassUI.CompassComponent.AllDirections = System.Convert.ToBoolean(newValue);
+        compassUI.OnPropertyChanged(nameof(compassUI.AllDirections));
     }
 
     private static void AnglePropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (bindable is not CompassUI CompassUI)
+        if (bindable is not CompassUI compassUI)
         {
             return;
         }
 
-        if (CompassUI.CompassComponent == null)
+        if (compassUI.CompassComponent == null)
         {
             return;
         }
 
-        CompassUI.CompassComponent.Angle = (float) newValue;
-        CompassUI.OnPropertyChanged(nameof(CompassUI.Angle));
+        compassUI.CompassComponent.Angle = (float) newValue;
+        compassUI.OnPropertyChanged(nameof(compassUI.Angle));
     }
 
     private static void CompassAnglePropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (bindable is not CompassUI CompassUI)
+        if (bindable is not CompassUI compassUI)
         {
             return;
         }
 
-        if (CompassUI.CompassComponent == null)
+        if (compassUI.CompassComponent == null)
         {
             return;
         }
 
-        CompassUI.CompassComponent.CompassAngle = (float) newValue;
-        CompassUI.OnPropertyChanged(nameof(CompassUI.CompassAngle));
+        compassUI.CompassComponent.CompassAngle = (float) newValue;
+        compassUI.OnPropertyChanged(nameof(compassUI.CompassAngle));
     }
 
     private void OnCompassComponentPropertyChanged(object? sender, PropertyChangedEventArgs e)

@@ -20,24 +20,24 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
-            var newValue = (ObservableCollection<ColecaoTelemetriaContinua>)newvalue;
-            var oldValue = (ObservableCollection<ColecaoTelemetriaContinua>)oldvalue;
+            var newCollection = (ObservableCollection<ColecaoTelemetriaContinua>)newvalue;
+            var oldCollection = (ObservableCollection<ColecaoTelemetriaContinua>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaContinuas_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaContinuas_CollectionChanged;
             }
 
             if (oldvalue != null)
             {
-                for (int i = 0; i < oldValue.Count; i++)
+                for (int i = 0; i < oldCollection.Count; i++)
                 {
-                    var colecaoTelemetriaContinua = oldValue[i];
+                    var colecaoTelemetriaContinua = oldCollection[i];
                     if (colecaoTelemetriaContinua.LegendaSecao)
                     {
                         ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged -= objeto.TelemetriasContinuasSecao_CollectionChanged;
@@ -52,9 +52,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (newvalue != null)
             {
-                for (int i = 0; i < newValue.Count; i++)
+                for (int i = 0; i < newCollection.Count; i++)
                 {
-                    var colecaoTelemetriaContinua = newValue[i];
+                    var colecaoTelemetriaContinua = newCollection[i];
                     if (colecaoTelemetriaContinua.LegendaSecao)
                     {
                         ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged += objeto.TelemetriasContinuasSecao_CollectionChanged;
@@ -92,24 +92,24 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
-            var newValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)newvalue;
-            var oldValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)oldvalue;
+            var newCollection = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)newvalue;
+            var oldCollection = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.ColecaoApontamentoAlarmeResumido_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.ColecaoApontamentoAlarmeResumido_CollectionChanged;
             }
 
             if (oldvalue != null)
             {
-                for (int i = 0; i < oldValue.Count; i++)
+                for (int i = 0; i < oldCollection.Count; i++)
                 {
-                    var colecaoApontamentoAlarmeResumido = oldValue[i];
+                    var colecaoApontamentoAlarmeResumido = oldCollection[i];
 
                     ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged -= objeto.ApontamentoAlarmeResumido_CollectionChanged;
                     colecaoApontamentoAlarmeResumido.PropertyChanged -= objeto.ApontamentoAlarmeResumido_PropertyChanged;
@@ -118,9 +118,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (newvalue != null)
             {
-                for (int i = 0; i < newValue.Count; i++)
+                for (int i = 0; i < newCollection.Count; i++)
                 {
-                    var colecaoApontamentoAlarmeResumido = newValue[i];
+                    var colecaoApontamentoAlarmeResumido = newCollection[i];
                     ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged += objeto.ApontamentoAlarmeResumido_CollectionChanged;
 
                     colecaoApontamentoAlarmeResumido.PropertyChanged += objeto.ApontamentoAlarmeResumido_PropertyChanged;
@@ -145,22 +145,22 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
-            var newValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)newvalue;
-            var oldValue = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)oldvalue;
+            var newCollection = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)newvalue;
+            var oldCollection = (ObservableCollection<ColecaoApontamentoAlarmeResumido>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.Bandeiras_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.Bandeiras_CollectionChanged;
             }
 
             if (oldvalue != null)
             {
-                foreach (var colecaoApontamentoAlarmeResumido in oldValue)
+                foreach (var colecaoApontamentoAlarmeResumido in oldCollection)
                 {
                     ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged -= objeto.BandeirasAlarmes_CollectionChanged;
                 }
@@ -168,7 +168,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (newvalue != null)
             {
-                foreach (var colecaoApontamentoAlarmeResumido in newValue)
+                foreach (var colecaoApontamentoAlarmeResumido in newCollection)
                 {
                     ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged += objeto.BandeirasAlarmes_CollectionChanged;
                 }
@@ -195,24 +195,24 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
-            var newValue = (ObservableCollection<ColecaoTelemetriaPontualResumida>)newvalue;
-            var oldValue = (ObservableCollection<ColecaoTelemetriaPontualResumida>)oldvalue;
+            var newCollection = (ObservableCollection<ColecaoTelemetriaPontualResumida>)newvalue;
+            var oldCollection = (ObservableCollection<ColecaoTelemetriaPontualResumida>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaPontualResumida_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaPontualResumida_CollectionChanged;
             }
 
             if (oldvalue != null)
             {
-                for (int i = 0; i < oldValue.Count; i++)
+                for (int i = 0; i < oldCollection.Count; i++)
                 {
-                    var colecaoTelemetriaPontualResumida = oldValue[i];
+                    var colecaoTelemetriaPontualResumida = oldCollection[i];
 
                     ((INotifyCollectionChanged)colecaoTelemetriaPontualResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaPontualResumida_CollectionChanged;
 
@@ -222,9 +222,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (newvalue != null)
             {
-                for (int i = 0; i < newValue.Count; i++)
+                for (int i = 0; i < newCollection.Count; i++)
                 {
-                    var colecaoTelemetriaPontualResumida = newValue[i];
+                    var colecaoTelemetriaPontualResumida = newCollection[i];
                     ((INotifyCollectionChanged)colecaoTelemetriaPontualResumida.Telemetrias).CollectionChanged += objeto.TelemetriaPontualResumida_CollectionChanged;
                     colecaoTelemetriaPontualResumida.PropertyChanged += objeto.TelemetriaPontualResumida_PropertyChanged;
                 }
@@ -248,24 +248,24 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
-            var newValue = (ObservableCollection<ColecaoTelemetriaIntermitenteResumida>)newvalue;
-            var oldValue = (ObservableCollection<ColecaoTelemetriaIntermitenteResumida>)oldvalue;
+            var newCollection = (ObservableCollection<ColecaoTelemetriaIntermitenteResumida>)newvalue;
+            var oldCollection = (ObservableCollection<ColecaoTelemetriaIntermitenteResumida>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaIntermitenteResumida_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaIntermitenteResumida_CollectionChanged;
             }
 
             if (oldvalue != null)
             {
-                for (int i = 0; i < oldValue.Count; i++)
+                for (int i = 0; i < oldCollection.Count; i++)
                 {
-                    var colecaoTelemetriaIntermitenteResumida = oldValue[i];
+                    var colecaoTelemetriaIntermitenteResumida = oldCollection[i];
 
                     ((INotifyCollectionChanged)colecaoTelemetriaIntermitenteResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaIntermitenteResumida_CollectionChanged;
 
@@ -275,9 +275,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (newvalue != null)
             {
-                for (int i = 0; i < newValue.Count; i++)
+                for (int i = 0; i < newCollection.Count; i++)
                 {
-                    var colecaoTelemetriaIntermitenteResumida = newValue[i];
+                    var colecaoTelemetriaIntermitenteResumida = newCollection[i];
                     ((INotifyCollectionChanged)colecaoTelemetriaIntermitenteResumida.Telemetrias).CollectionChanged += objeto.TelemetriaIntermitenteResumida_CollectionChanged;
                     colecaoTelemetriaIntermitenteResumida.PropertyChanged += objeto.TelemetriaIntermitenteResumida_PropertyChanged;
                 }
@@ -301,24 +301,24 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
-            var newValue = (ObservableCollection<ColecaoTelemetriaContinuaResumida>)newvalue;
-            var oldValue = (ObservableCollection<ColecaoTelemetriaContinuaResumida>)oldvalue;
+            var newCollection = (ObservableCollection<ColecaoTelemetriaContinuaResumida>)newvalue;
+            var oldCollection = (ObservableCollection<ColecaoTelemetriaContinuaResumida>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.ColecaoTelemetriaContinuaResumida_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.ColecaoTelemetriaContinuaResumida_CollectionChanged;
             }
 
             if (oldvalue != null)
             {
-                for (int i = 0; i < oldValue.Count; i++)
+                for (int i = 0; i < oldCollection.Count; i++)
                 {
-                    var colecaoTelemetriaContinuaResumida = oldValue[i];
+                    var colecaoTelemetriaContinuaResumida = oldCollection[i];
 
                     ((INotifyCollectionChanged)colecaoTelemetriaContinuaResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaContinuaResumida_CollectionChanged;
 
@@ -328,9 +328,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (newvalue != null)
             {
-                for (int i = 0; i < newValue.Count; i++)
+                for (int i = 0; i < newCollection.Count; i++)
                 {
-                    var colecaoTelemetriaContinuaResumida = newValue[i];
+                    var colecaoTelemetriaContinuaResumida = newCollection[i];
                     ((INotifyCollectionChanged)colecaoTelemetriaContinuaResumida.Telemetrias).CollectionChanged += objeto.TelemetriaContinuaResumida_CollectionChanged;
                     colecaoTelemetriaContinuaResumida.PropertyChanged += objeto.TelemetriaContinuaResumida_PropertyChanged;
                 }
@@ -354,15 +354,15 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         private static void VeiculosPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
-            var newValue = (ObservableCollection<DispositivoTrabalhando>)newvalue;
-            var oldValue = (ObservableCollection<DispositivoTrabalhando>)oldvalue;
+            var newCollection = (ObservableCollection<DispositivoTrabalhando>)newvalue;
+            var oldCollection = (ObservableCollection<DispositivoTrabalhando>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.Veiculos_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.Veiculos_CollectionChanged;
             }
@@ -385,15 +385,15 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
         {
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
-            var newValue = (ObservableCollection<Controlador>)newvalue;
-            var oldValue = (ObservableCollection<Controlador>)oldvalue;
+            var newCollection = (ObservableCollection<Controlador>)newvalue;
+            var oldCollection = (ObservableCollection<Controlador>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.Implements_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.Implements_CollectionChanged;
             }
@@ -416,24 +416,24 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             if (bindable is not MapaShapeMaquinaUI objeto) return;
 
 
-            var newValue = (ObservableCollection<InformacaoShapePonto>)newvalue;
-            var oldValue = (ObservableCollection<InformacaoShapePonto>)oldvalue;
+            var newCollection = (ObservableCollection<InformacaoShapePonto>)newvalue;
+            var oldCollection = (ObservableCollection<InformacaoShapePonto>)oldvalue;
 
-            if (oldValue is INotifyCollectionChanged oldCollectionChanged)
+            if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.ColecaoInformacaoShapePonto_CollectionChanged;
             }
 
-            if (newValue is INotifyCollectionChanged newCollectionChanged)
+            if (newCollection is INotifyCollectionChanged newCollectionChanged)
             {
                 newCollectionChanged.CollectionChanged += objeto.ColecaoInformacaoShapePonto_CollectionChanged;
             }
 
             if (oldvalue != null)
             {
-                for (int i = 0; i < oldValue.Count; i++)
+                for (int i = 0; i < oldCollection.Count; i++)
                 {
-                    var informacaoShapePonto = oldValue[i];
+                    var informacaoShapePonto = oldCollection[i];
                     string collectionKey = $"{nameof(objeto.InformacaoShapePonto_CollectionChanged)}{i}";
                     string propertyKey = $"{nameof(objeto.InformacaoShapePonto_PropertyChanged)}{i}";
 
@@ -451,9 +451,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (newvalue != null)
             {
-                for (int i = 0; i < newValue.Count; i++)
+                for (int i = 0; i < newCollection.Count; i++)
                 {
-                    var informacaoShapePonto = newValue[i];
+                    var informacaoShapePonto = newCollection[i];
                     string collectionKey = $"{nameof(objeto.InformacaoShapePonto_CollectionChanged)}{i}";
                     string propertyKey = $"{nameof(objeto.InformacaoShapePonto_PropertyChanged)}{i}";
 

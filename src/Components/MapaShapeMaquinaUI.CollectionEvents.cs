@@ -401,7 +401,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
+                    MapaComponentMaquina.ClearAllLayerLinhasKdTreeShapeLinha();
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)

@@ -52,7 +52,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:
-                // not suported yet
+                // not supported yet
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearAllImages();
@@ -85,7 +85,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         }
     }
 
-    void TelemetriasPontoal_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    void TelemetriasPontual_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
         switch (e.Action)
         {
@@ -93,7 +93,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 if (e.NewItems?.Count > 0)
                 {
                     if (e.NewItems[0]?.GetType() == typeof(TelemetriaPontualDados))
-                        MapaComponentMaquina.AddToTelemetriaPontoal(e.NewItems.Cast<TelemetriaPontualDados>().ToArray());
+                        MapaComponentMaquina.AddToTelemetriaPontual(e.NewItems.Cast<TelemetriaPontualDados>().ToArray());
                 }
                 break;
             default:
@@ -188,7 +188,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
             case NotifyCollectionChangedAction.Remove:
             case NotifyCollectionChangedAction.Replace:
             case NotifyCollectionChangedAction.Move:
-                // not suported yet
+                // not supported yet
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearAllImages();
@@ -250,19 +250,19 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void ApontamentoAlarme_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoApontamentoAlarme?.Count == 0) return;
-        var colecaoapontamentoalarme = (ColecaoApontamentoAlarme)sender;
-        int colecaoApontamantoAlarmeIndex = MapaComponentMaquina.IndexApontamentoAlarmeDictionary[colecaoapontamentoalarme.Identidade];
+        var colecaoApontamentoAlarme = (ColecaoApontamentoAlarme)sender;
+        int colecaoApontamentoAlarmeIndex = MapaComponentMaquina.IndexApontamentoAlarmeDictionary[colecaoApontamentoAlarme.Identidade];
 
         switch (e.PropertyName)
         {
             case "Visivel":
-                MapaComponentMaquina.ShowHideSpecificLayerApontamentoAlarme(colecaoApontamantoAlarmeIndex, colecaoapontamentoalarme.Visivel);
+                MapaComponentMaquina.ShowHideSpecificLayerApontamentoAlarme(colecaoApontamentoAlarmeIndex, colecaoApontamentoAlarme.Visivel);
                 break;
             case "Legenda":
-                MapaComponentMaquina.SetNewLegendaTelemetriaApontamentoAlarme(colecaoapontamentoalarme.Legenda, colecaoApontamantoAlarmeIndex);
+                MapaComponentMaquina.SetNewLegendaTelemetriaApontamentoAlarme(colecaoApontamentoAlarme.Legenda, colecaoApontamentoAlarmeIndex);
                 break;
             case "IdentidadeSensor":
-                MapaComponentMaquina.SetNewSensorIndexApontamentoAlarme(colecaoapontamentoalarme, colecaoApontamantoAlarmeIndex);
+                MapaComponentMaquina.SetNewSensorIndexApontamentoAlarme(colecaoApontamentoAlarme, colecaoApontamentoAlarmeIndex);
                 break;
         }
     }
@@ -270,18 +270,18 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void ColecaoTelemetriaPontual_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoTelemetriaPontual?.Count == 0) return;
-        var telemetriapontual = (ColecaoTelemetriaPontual)sender;
-        int telemetriaPontualIndex = MapaComponentMaquina.IndexTelemetriaPontualDictionary[telemetriapontual.Identidade];
+        var telemetriaPontual = (ColecaoTelemetriaPontual)sender;
+        int telemetriaPontualIndex = MapaComponentMaquina.IndexTelemetriaPontualDictionary[telemetriaPontual.Identidade];
         switch (e.PropertyName)
         {
             case "Visivel":
-                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaPontual(telemetriaPontualIndex, telemetriapontual.Visivel);
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaPontual(telemetriaPontualIndex, telemetriaPontual.Visivel);
                 break;
             case "Legenda":
-                MapaComponentMaquina.SetNewLegendaTelemetriaPontual(telemetriapontual.Legenda, telemetriaPontualIndex);
+                MapaComponentMaquina.SetNewLegendaTelemetriaPontual(telemetriaPontual.Legenda, telemetriaPontualIndex);
                 break;
             case "IdentidadeSensor":
-                MapaComponentMaquina.SetNewSensorIndexTelemetriaPontual(telemetriapontual, telemetriaPontualIndex);
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaPontual(telemetriaPontual, telemetriaPontualIndex);
                 break;
         }
     }
@@ -289,18 +289,18 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void TelemetriaIntermitente_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoTelemetriaIntermitente?.Count == 0) return;
-        var telemetriaintermitente = (ColecaoTelemetriaIntermitente)sender;
-        int telemetriaIntemitenteIndex = MapaComponentMaquina.IndexTelemetriaIntermitenteDictionary[telemetriaintermitente.Identidade];
+        var telemetriaIntermitente = (ColecaoTelemetriaIntermitente)sender;
+        int telemetriaIntermitenteIndex = MapaComponentMaquina.IndexTelemetriaIntermitenteDictionary[telemetriaIntermitente.Identidade];
         switch (e.PropertyName)
         {
             case "Visivel":
-                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaIntermitente(telemetriaIntemitenteIndex, telemetriaintermitente.Visivel);
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaIntermitente(telemetriaIntermitenteIndex, telemetriaIntermitente.Visivel);
                 break;
             case "Legenda":
-                MapaComponentMaquina.SetNewLegendaTelemetriaIntermitente(telemetriaintermitente.Legenda, telemetriaIntemitenteIndex);
+                MapaComponentMaquina.SetNewLegendaTelemetriaIntermitente(telemetriaIntermitente.Legenda, telemetriaIntermitenteIndex);
                 break;
             case "IdentidadeSensor":
-                MapaComponentMaquina.SetNewSensorIndexTelemetriaIntermitente(telemetriaintermitente, telemetriaIntemitenteIndex);
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaIntermitente(telemetriaIntermitente, telemetriaIntermitenteIndex);
                 break;
         }
     }
@@ -308,18 +308,18 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void TelemetriaContinua_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoTelemetriaContinua?.Count == 0) return;
-        var telemetriacontinua = (ColecaoTelemetriaContinua)sender;
-        int telemetriacontinuaIndex = MapaComponentMaquina.IndexTelemetriaContinuaDictionary[telemetriacontinua.Identidade];
+        var telemetriaContinua = (ColecaoTelemetriaContinua)sender;
+        int telemetriaContinuaIndex = MapaComponentMaquina.IndexTelemetriaContinuaDictionary[telemetriaContinua.Identidade];
         switch (e.PropertyName)
         {
             case "Visivel":
-                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaContinua(telemetriacontinuaIndex, telemetriacontinua.Visivel);
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaContinua(telemetriaContinuaIndex, telemetriaContinua.Visivel);
                 break;
             case "Legenda":
-                MapaComponentMaquina.SetNewLegendaTelemetriaContinua(telemetriacontinua.Legenda, telemetriacontinuaIndex);
+                MapaComponentMaquina.SetNewLegendaTelemetriaContinua(telemetriaContinua.Legenda, telemetriaContinuaIndex);
                 break;
             case "IdentidadeSensor":
-                MapaComponentMaquina.SetNewSensorIndexTelemetriaContinua(telemetriacontinua, telemetriacontinuaIndex);
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaContinua(telemetriaContinua, telemetriaContinuaIndex);
                 break;
             case "LegendaSecao":
                 break;
@@ -329,18 +329,18 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void ApontamentoAlarmeResumido_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoApontamentoAlarmeResumido?.Count == 0) return;
-        var colecaoapontamentoalarmeresumido = (ColecaoApontamentoAlarmeResumido)sender;
-        int colecaoApontamantoAlarmeResumidoIndex = MapaComponentMaquina.IndexApontametoAlarmeResumidoDictionary[colecaoapontamentoalarmeresumido.Identidade];
+        var colecaoApontamentoAlarmeResumido = (ColecaoApontamentoAlarmeResumido)sender;
+        int colecaoApontamentoAlarmeResumidoIndex = MapaComponentMaquina.IndexApontamentoAlarmeResumidoDictionary[colecaoApontamentoAlarmeResumido.Identidade];
         switch (e.PropertyName)
         {
             case "Visivel":
-                MapaComponentMaquina.ShowHideSpecificLayerApontamentoAlarmeResumido(colecaoApontamantoAlarmeResumidoIndex, colecaoapontamentoalarmeresumido.Visivel);
+                MapaComponentMaquina.ShowHideSpecificLayerApontamentoAlarmeResumido(colecaoApontamentoAlarmeResumidoIndex, colecaoApontamentoAlarmeResumido.Visivel);
                 break;
             case "Legenda":
-                MapaComponentMaquina.SetNewLegendaTelemetriaApontamentoAlarmeResumido(colecaoapontamentoalarmeresumido.Legenda, colecaoApontamantoAlarmeResumidoIndex);
+                MapaComponentMaquina.SetNewLegendaTelemetriaApontamentoAlarmeResumido(colecaoApontamentoAlarmeResumido.Legenda, colecaoApontamentoAlarmeResumidoIndex);
                 break;
             case "IdentidadeSensor":
-                MapaComponentMaquina.SetNewSensorIndexApontamentoAlarmeResumido(colecaoapontamentoalarmeresumido, colecaoApontamantoAlarmeResumidoIndex);
+                MapaComponentMaquina.SetNewSensorIndexApontamentoAlarmeResumido(colecaoApontamentoAlarmeResumido, colecaoApontamentoAlarmeResumidoIndex);
                 break;
         }
     }
@@ -348,14 +348,14 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void Bandeiras_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoApontamentoAlarmeResumido?.Count == 0) return;
-        var visibilidadebandeira = (ColecaoApontamentoAlarmeResumido)sender;
+        var visibilidadeBandeira = (ColecaoApontamentoAlarmeResumido)sender;
         switch (e.PropertyName)
         {
             case "Visivel":
-                HideShowAllImages(visibilidadebandeira.Visivel);
+                HideShowAllImages(visibilidadeBandeira.Visivel);
                 break;
             case "Legenda":
-                // not suported yet
+                // not supported yet
                 break;
             default:
                 break;
@@ -365,18 +365,18 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void TelemetriaPontualResumida_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoTelemetriaPontualResumida?.Count == 0) return;
-        var telemetriaPontualresumida = (ColecaoTelemetriaPontualResumida)sender;
-        int telemetriaPontualResumidoIndex = MapaComponentMaquina.IndexTelemetriaPontualResumidoDictionary[telemetriaPontualresumida.Identidade];
+        var telemetriaPontualResumida = (ColecaoTelemetriaPontualResumida)sender;
+        int telemetriaPontualResumidoIndex = MapaComponentMaquina.IndexTelemetriaPontualResumidoDictionary[telemetriaPontualResumida.Identidade];
         switch (e.PropertyName)
         {
             case "Visivel":
-                MapaComponentMaquina.ShowHideSpecificLayerTelementriaPontualResumida(telemetriaPontualResumidoIndex, telemetriaPontualresumida.Visivel);
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaPontualResumida(telemetriaPontualResumidoIndex, telemetriaPontualResumida.Visivel);
                 break;
             case "Legenda":
-                MapaComponentMaquina.SetNewLegendaTelemetriaPontualResumido(telemetriaPontualresumida.Legenda, telemetriaPontualResumidoIndex);
+                MapaComponentMaquina.SetNewLegendaTelemetriaPontualResumido(telemetriaPontualResumida.Legenda, telemetriaPontualResumidoIndex);
                 break;
             case "IdentidadeSensor":
-                MapaComponentMaquina.SetNewSensorIndexTelemetriaPontualResumida(telemetriaPontualresumida, telemetriaPontualResumidoIndex);
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaPontualResumida(telemetriaPontualResumida, telemetriaPontualResumidoIndex);
                 break;
         }
     }
@@ -384,18 +384,18 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     void TelemetriaIntermitenteResumida_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         if (ColecaoDeColecaoTelemetriaIntermitenteResumida?.Count == 0) return;
-        var telemetriaintemitenteresumida = (ColecaoTelemetriaIntermitenteResumida)sender;
-        int telemetriaintermitenteResumidoIndex = MapaComponentMaquina.IndexTelemetriaIntermitenteResumidoDictionary[telemetriaintemitenteresumida.Identidade];
+        var telemetriaIntermitenteResumida = (ColecaoTelemetriaIntermitenteResumida)sender;
+        int telemetriaIntermitenteResumidoIndex = MapaComponentMaquina.IndexTelemetriaIntermitenteResumidoDictionary[telemetriaIntermitenteResumida.Identidade];
         switch (e.PropertyName)
         {
             case "Visivel":
-                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaIntermitenteResumida(telemetriaintermitenteResumidoIndex, telemetriaintemitenteresumida.Visivel);
+                MapaComponentMaquina.ShowHideSpecificLayerTelemetriaIntermitenteResumida(telemetriaIntermitenteResumidoIndex, telemetriaIntermitenteResumida.Visivel);
                 break;
             case "Legenda":
-                MapaComponentMaquina.SetNewLegendaTelemetriaIntermitenteResumida(telemetriaintemitenteresumida.Legenda, telemetriaintermitenteResumidoIndex);
+                MapaComponentMaquina.SetNewLegendaTelemetriaIntermitenteResumida(telemetriaIntermitenteResumida.Legenda, telemetriaIntermitenteResumidoIndex);
                 break;
             case "IdentidadeSensor":
-                MapaComponentMaquina.SetNewSensorIndexTelemetriaIntermitenteResumida(telemetriaintemitenteresumida, telemetriaintermitenteResumidoIndex);
+                MapaComponentMaquina.SetNewSensorIndexTelemetriaIntermitenteResumida(telemetriaIntermitenteResumida, telemetriaIntermitenteResumidoIndex);
                 break;
         }
     }

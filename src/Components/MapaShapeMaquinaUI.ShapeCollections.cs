@@ -65,11 +65,11 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             if (component.ColecaoDeInformacaoShapeLinha is null)
             {
-                component.MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
+                component.MapaComponentMaquina.ClearAllLayerLinhasKdTreeShapeLinha();
                 return;
             }
 
-            component.MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
+            component.MapaComponentMaquina.ClearAllLayerLinhasKdTreeShapeLinha();
             foreach (var item in component.ColecaoDeInformacaoShapeLinha)
             {
                 component.CriarOuReemplazarLayerShapePolyLineKdTree(item, -1);
@@ -140,7 +140,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             }
         }
 
-        private static void ColecaoDeInformacaoPontoMutablePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
+        private static void ColecaoDeInformacaoShapePontoMutablePropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
             if (bindable is not MapaShapeMaquinaUI component)
                 return;
@@ -503,13 +503,13 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                             if (item is ColecaoTelemetriaPontual telemetriaPontual)
                             {
                                 // Remove e recoloca os handlers
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged -= TelemetriasPontoal_CollectionChanged;
+                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged -= TelemetriasPontual_CollectionChanged;
                                 telemetriaPontual.PropertyChanged -= ColecaoTelemetriaPontual_PropertyChanged;
 
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontoal_CollectionChanged;
+                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontual_CollectionChanged;
                                 telemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
 
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(telemetriaPontual);
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontual(telemetriaPontual);
                             }
                         }
 
@@ -535,7 +535,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoTelemetriaPontual telemetriaPontualOld)
                             {
-                                ((INotifyCollectionChanged)telemetriaPontualOld.Telemetrias!).CollectionChanged -= TelemetriasPontoal_CollectionChanged;
+                                ((INotifyCollectionChanged)telemetriaPontualOld.Telemetrias!).CollectionChanged -= TelemetriasPontual_CollectionChanged;
                                 telemetriaPontualOld.PropertyChanged -= ColecaoTelemetriaPontual_PropertyChanged;
                             }
                         }
@@ -547,10 +547,10 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoTelemetriaPontual telemetriaPontual)
                             {
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontoal_CollectionChanged;
+                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontual_CollectionChanged;
                                 telemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
 
-                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(telemetriaPontual);
+                                MapaComponentMaquina.CriarOuReemplazarTelemetriaPontual(telemetriaPontual);
                             }
                         }
                         break;

@@ -35,19 +35,19 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
 
                 if (e.OldItems is not null)
                 {
-                    var key2 = $"{nameof(InformacaoShapePoligonoMutable_CollectionChanged)}{e.OldStartingIndex}";
-                    var key3 = $"{nameof(InformacaoShapePoligonoMutable_PropertyChanged)}{e.OldStartingIndex}";
+                    var oldKey = $"{nameof(InformacaoShapePoligonoMutable_CollectionChanged)}{e.OldStartingIndex}";
+                    var oldPropertyKey = $"{nameof(InformacaoShapePoligonoMutable_PropertyChanged)}{e.OldStartingIndex}";
                     foreach (var item in e.OldItems)
                     {
                         if (item is InformacaoShapePoligono informacaoShapePoligonoMutable)
                         {
-                            if (eventCollectionHandlerDictionary.TryGetValue(key2, out NotifyCollectionChangedEventHandler? val2))
+                            if (eventCollectionHandlerDictionary.TryGetValue(oldKey, out NotifyCollectionChangedEventHandler? collectionHandler))
                             {
-                                ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged -= val2;
+                                ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged -= collectionHandler;
                             }
-                            if (eventPropertyHandlerDictionary.TryGetValue(key3, out PropertyChangedEventHandler? val3))
+                            if (eventPropertyHandlerDictionary.TryGetValue(oldPropertyKey, out PropertyChangedEventHandler? propertyHandler))
                             {
-                                informacaoShapePoligonoMutable.PropertyChanged -= val3;
+                                informacaoShapePoligonoMutable.PropertyChanged -= propertyHandler;
                             }
                         }
                     }
@@ -64,13 +64,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                     {
                         if (item is InformacaoShapePoligono informacaoShapePoligonoMutable)
                         {
-                            if (eventCollectionHandlerDictionary.TryGetValue(key, out NotifyCollectionChangedEventHandler? val2))
+                            if (eventCollectionHandlerDictionary.TryGetValue(key, out NotifyCollectionChangedEventHandler? collectionHandler))
                             {
-                                ((INotifyCollectionChanged)informacaoShapePoligonoOld.Poligonos).CollectionChanged -= val2;
+                                ((INotifyCollectionChanged)informacaoShapePoligonoOld.Poligonos).CollectionChanged -= collectionHandler;
                             }
-                            if (eventPropertyHandlerDictionary.TryGetValue(propertyKey, out PropertyChangedEventHandler? val3))
+                            if (eventPropertyHandlerDictionary.TryGetValue(propertyKey, out PropertyChangedEventHandler? propertyHandler))
                             {
-                                informacaoShapePoligonoOld.PropertyChanged -= val3;
+                                informacaoShapePoligonoOld.PropertyChanged -= propertyHandler;
                             }
                             ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex, key);
                             informacaoShapePoligonoMutable.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex, propertyKey);
@@ -272,9 +272,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         switch (e.Action)
         {
             case NotifyCollectionChangedAction.Add:
-                GeoPolyLine2D[] pts = [.. e.NewItems!.Cast<ShapeLinha>().Select(x => x.Linha)];
+                GeoPolyLine2D[] linhas = [.. e.NewItems!.Cast<ShapeLinha>().Select(x => x.Linha)];
 
-                MapaComponentMaquina.AddToLayerKdTreePolyline(index, pts);
+                MapaComponentMaquina.AddToLayerKdTreePolyline(index, linhas);
 
                 break;
         }
@@ -297,9 +297,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         switch (e.Action)
         {
             case NotifyCollectionChangedAction.Add:
-                GeoPolygon2D[] pts = [.. e.NewItems!.Cast<ShapePoligono>().Select(x => x.Poligono)];
+                GeoPolygon2D[] poligonos = [.. e.NewItems!.Cast<ShapePoligono>().Select(x => x.Poligono)];
 
-                MapaComponentMaquina.AddToLayerKdTreePolygonos(index, pts);
+                MapaComponentMaquina.AddToLayerKdTreePolygonos(index, poligonos);
                 break;
         }
     }
@@ -369,9 +369,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         switch (e.Action)
         {
             case NotifyCollectionChangedAction.Add:
-                GeoPolyLine2D[] pts = [.. e.NewItems!.Cast<ShapeLinha>().Select(x => x.Linha)];
+                GeoPolyLine2D[] linhas = [.. e.NewItems!.Cast<ShapeLinha>().Select(x => x.Linha)];
 
-                MapaComponentMaquina.AddToLayerPolylineMutable(index, pts);
+                MapaComponentMaquina.AddToLayerPolylineMutable(index, linhas);
 
                 break;
             case NotifyCollectionChangedAction.Remove:
@@ -417,9 +417,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         switch (e.Action)
         {
             case NotifyCollectionChangedAction.Add:
-                GeoPolygon2D[] pts = [.. e.NewItems!.Cast<ShapePoligono>().Select(x => x.Poligono)];
+                GeoPolygon2D[] poligonos = [.. e.NewItems!.Cast<ShapePoligono>().Select(x => x.Poligono)];
 
-                MapaComponentMaquina.AddToLayerPolygonosMutable(index, pts);
+                MapaComponentMaquina.AddToLayerPolygonosMutable(index, poligonos);
 
                 break;
             case NotifyCollectionChangedAction.Remove:

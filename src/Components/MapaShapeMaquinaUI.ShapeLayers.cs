@@ -188,7 +188,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
         private void CriarOuReemplazarLayerShapePolygonosKdTree(InformacaoShapePoligono informacaoShapePoligono, int existingIndex = -1)
         {
-            var linhas = informacaoShapePoligono.Poligonos.Select(x => x.Poligono);
+            var poligonos = informacaoShapePoligono.Poligonos.Select(x => x.Poligono);
 
             var sensors = informacaoShapePoligono.Poligonos.Select(x => new Sensors([x.Coluna1, x.Coluna2, x.Coluna3, x.Coluna4, x.Coluna5]));
             int coluna = informacaoShapePoligono.Coluna switch
@@ -200,7 +200,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 _ => 0
             };
 
-            MapaComponentMaquina.CriarOuReemplazarLayerShapePolygonosKdTree([.. linhas],
+            MapaComponentMaquina.CriarOuReemplazarLayerShapePolygonosKdTree([.. poligonos],
                                                                             [.. sensors],
                                                                              informacaoShapePoligono.Legenda,
                                                                              coluna,
@@ -254,7 +254,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
         private void CriarOuReemplazarLayerPolygonosMutable(InformacaoShapePoligono informacaoShapePoligono, int existingIndex = -1)
         {
-            var linhas = informacaoShapePoligono.Poligonos.Select(x => x.Poligono);
+            var poligonos = informacaoShapePoligono.Poligonos.Select(x => x.Poligono);
 
             var sensors = informacaoShapePoligono.Poligonos.Select(x => new Sensors([x.Coluna1, x.Coluna2, x.Coluna3, x.Coluna4, x.Coluna5]));
             int coluna = informacaoShapePoligono.Coluna switch
@@ -266,7 +266,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 _ => 0
             };
 
-            MapaComponentMaquina.CriarOuReemplazarLayerPolygonosMutable([.. linhas],
+            MapaComponentMaquina.CriarOuReemplazarLayerPolygonosMutable([.. poligonos],
                                                                         [.. sensors],
                                                                          informacaoShapePoligono.Legenda,
                                                                          coluna,

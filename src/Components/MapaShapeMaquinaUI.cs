@@ -340,7 +340,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             MapaComponentMaquina.ClearAllLayerPontosKdTreeApontamentoAlarmeResumido();
             MapaComponentMaquina.ClearAllLayerPontosKdTreeShapePontos();
             MapaComponentMaquina.ClearAllLayerPolylinesKdTreeTelemetriaIntermitente();
-            MapaComponentMaquina.ClearAllLayerPontosKdTreeShapeLinha();
+            MapaComponentMaquina.ClearAllLayerLinhasKdTreeShapeLinha();
             MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinua();
             MapaComponentMaquina.ClearAllLayerPolygonKdTreeTelemetriaContinuaResumida();
             MapaComponentMaquina.ClearAllLayerPolygonsKdTreeShapePolygon();
@@ -402,14 +402,14 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             ObservableCollection<ColecaoApontamentoAlarme>? newCollection = (ObservableCollection<ColecaoApontamentoAlarme>?)newvalue;
             ObservableCollection<ColecaoApontamentoAlarme>? oldCollection = (ObservableCollection<ColecaoApontamentoAlarme>?)oldvalue;
-            if (oldCollection is INotifyCollectionChanged INotifyCollectionChangedOriginal)
+            if (oldCollection is INotifyCollectionChanged oldObservable)
                 {
-                INotifyCollectionChangedOriginal.CollectionChanged -= mapaShapeUI.ColecaoApontamentoAlarme_CollectionChanged;
+                oldObservable.CollectionChanged -= mapaShapeUI.ColecaoApontamentoAlarme_CollectionChanged;
                 }
 
-            if (newCollection is INotifyCollectionChanged INotifyCollectionChangedNew)
+            if (newCollection is INotifyCollectionChanged newObservable)
                 {
-                INotifyCollectionChangedNew.CollectionChanged += mapaShapeUI.ColecaoApontamentoAlarme_CollectionChanged;
+                newObservable.CollectionChanged += mapaShapeUI.ColecaoApontamentoAlarme_CollectionChanged;
                 }
 
             if (oldCollection != null)
@@ -460,21 +460,21 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             ObservableCollection<ColecaoTelemetriaPontual>? newCollection = (ObservableCollection<ColecaoTelemetriaPontual>?)newvalue;
             ObservableCollection<ColecaoTelemetriaPontual>? oldCollection = (ObservableCollection<ColecaoTelemetriaPontual>?)oldvalue;
-            if (oldCollection is INotifyCollectionChanged INotifyCollectionChangedOriginal)
+            if (oldCollection is INotifyCollectionChanged oldObservable)
                 {
-                INotifyCollectionChangedOriginal.CollectionChanged -= mapaShapeUI.ColecaoTelemetriaPontual_CollectionChanged;
+                oldObservable.CollectionChanged -= mapaShapeUI.ColecaoTelemetriaPontual_CollectionChanged;
                 }
 
-            if (newCollection is INotifyCollectionChanged INotifyCollectionChangedNew)
+            if (newCollection is INotifyCollectionChanged newObservable)
                 {
-                INotifyCollectionChangedNew.CollectionChanged += mapaShapeUI.ColecaoTelemetriaPontual_CollectionChanged;
+                newObservable.CollectionChanged += mapaShapeUI.ColecaoTelemetriaPontual_CollectionChanged;
                 }
 
             if (oldCollection != null)
                 {
                 foreach (var item in oldCollection)
                     {
-                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged -= mapaShapeUI.TelemetriasPontoal_CollectionChanged;
+                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged -= mapaShapeUI.TelemetriasPontual_CollectionChanged;
                     item.PropertyChanged -= mapaShapeUI.ColecaoTelemetriaPontual_PropertyChanged;
                     }
                 }
@@ -482,7 +482,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                 foreach (var item in newCollection)
                     {
-                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged += mapaShapeUI.TelemetriasPontoal_CollectionChanged;
+                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged += mapaShapeUI.TelemetriasPontual_CollectionChanged;
                     item.PropertyChanged += mapaShapeUI.ColecaoTelemetriaPontual_PropertyChanged;
                     }
                 }
@@ -496,7 +496,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 mapaShapeUI.MapaComponentMaquina.ClearAllLayerPontosKdTreeTelemetriaPontual();
                 foreach (ColecaoTelemetriaPontual item in mapaShapeUI.ColecaoDeColecaoTelemetriaPontual)
                     {
-                    mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarTelemetriaPontoal(item);
+                    mapaShapeUI.MapaComponentMaquina.CriarOuReemplazarTelemetriaPontual(item);
                     }
                 }
             }
@@ -515,14 +515,14 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
             ObservableCollection<ColecaoTelemetriaIntermitente>? newCollection = (ObservableCollection<ColecaoTelemetriaIntermitente>?)newvalue;
             ObservableCollection<ColecaoTelemetriaIntermitente>? oldCollection = (ObservableCollection<ColecaoTelemetriaIntermitente>?)oldvalue;
-            if (oldCollection is INotifyCollectionChanged INotifyCollectionChangedOriginal)
+            if (oldCollection is INotifyCollectionChanged oldObservable)
                 {
-                INotifyCollectionChangedOriginal.CollectionChanged -= mapaShapeUI.ColecaoTelemetriaIntermitente_CollectionChanged;
+                oldObservable.CollectionChanged -= mapaShapeUI.ColecaoTelemetriaIntermitente_CollectionChanged;
                 }
 
-            if (newCollection is INotifyCollectionChanged INotifyCollectionChangedNew)
+            if (newCollection is INotifyCollectionChanged newObservable)
                 {
-                INotifyCollectionChangedNew.CollectionChanged += mapaShapeUI.ColecaoTelemetriaIntermitente_CollectionChanged;
+                newObservable.CollectionChanged += mapaShapeUI.ColecaoTelemetriaIntermitente_CollectionChanged;
                 }
 
             if (oldCollection != null)

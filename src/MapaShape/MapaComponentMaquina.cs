@@ -55,7 +55,7 @@ public class MapaComponentMaquina(SkiaSinglePrecisionScreenFactory screenFactory
     public Dictionary<string, int> ImageIndexDictionary => Images.Select((image, index) => (image.Name, index)).ToDictionary();
 
     public Dictionary<IdentidadeDispositivoAplicando, int> IndexApontamentoAlarmeDictionary => LayerPrimitiveKdTree.LayerPontosKdTreeApontamentoAlarme.Index;
-    public Dictionary<IdentidadeDispositivoAplicando, int> IndexApontametoAlarmeResumidoDictionary => LayerPrimitiveKdTree.LayerPontosKdTreeApontamentoAlarmeResumido.Index;
+    public Dictionary<IdentidadeDispositivoAplicando, int> IndexApontamentoAlarmeResumidoDictionary => LayerPrimitiveKdTree.LayerPontosKdTreeApontamentoAlarmeResumido.Index;
     public Dictionary<IdentidadeDispositivoAplicando, int> IndexTelemetriaPontualDictionary => LayerPrimitiveKdTree.LayerPontosKdTreeTelemetriaPontual.Index;
     public Dictionary<IdentidadeDispositivoAplicando, int> IndexTelemetriaPontualResumidoDictionary => LayerPrimitiveKdTree.LayerPontosKdTreeTelemetriaPontualResumida.Index;
     public Dictionary<IdentidadeDispositivoAplicando, int> IndexTelemetriaIntermitenteDictionary => LayerPrimitiveKdTree.LayerPolylinesKdTreeTelemetriaIntermitente.Index;
@@ -135,8 +135,8 @@ public class MapaComponentMaquina(SkiaSinglePrecisionScreenFactory screenFactory
     public void SetNewLegendaTelemetriaApontamentoAlarmeResumido(string? legenda, int index) => ApontamentoAlarmeResumido[index].Legenda = legenda;
     public void SetNewSensorIndexApontamentoAlarmeResumido(ColecaoApontamentoAlarmeResumido colecao, int index) => ApontamentoAlarmeResumido[index].IdentidadeSensor = colecao.IdentidadeSensor;
 
-    public void CriarOuReemplazarTelemetriaPontoal(ColecaoTelemetriaPontual colecao) => TelemetriaPontual.CriarOuReemplazar(colecao, colecao.Telemetrias.Select(x => x.Geometria));
-    public void AddToTelemetriaPontoal(TelemetriaPontualDados[] items) => TelemetriaPontual.AddTo(items, x => x.Identidade.IdentidadeDispositivoAplicando, x => [x.Geometria]);
+    public void CriarOuReemplazarTelemetriaPontual(ColecaoTelemetriaPontual colecao) => TelemetriaPontual.CriarOuReemplazar(colecao, colecao.Telemetrias.Select(x => x.Geometria));
+    public void AddToTelemetriaPontual(TelemetriaPontualDados[] items) => TelemetriaPontual.AddTo(items, x => x.Identidade.IdentidadeDispositivoAplicando, x => [x.Geometria]);
     public void ClearSpecificLayerPontosKdTreeTelemetriaPontual(int index) => TelemetriaPontual.ClearSpecific(index);
     public void ClearAllLayerPontosKdTreeTelemetriaPontual() => TelemetriaPontual.ClearAll();
     public void ShowHideSpecificLayerTelemetriaPontual(int index, bool visivel) => TelemetriaPontual[index].Visivel = visivel;
@@ -147,7 +147,7 @@ public class MapaComponentMaquina(SkiaSinglePrecisionScreenFactory screenFactory
     public void AddToTelemetriaPontualResumida(TelemetriaPontualResumidaDados[] items) => TelemetriaPontualResumida.AddTo(items, x => x.Identidade.IdentidadeDispositivoAplicando, x => x.Geometria);
     public void ClearSpecificLayerPontosKdTreeTelemetriaPontualResumida(int index) => TelemetriaPontualResumida.ClearSpecific(index);
     public void ClearAllLayerPontosKdTreeTelemetriaPontualResumida() => TelemetriaPontualResumida.ClearAll();
-    public void ShowHideSpecificLayerTelementriaPontualResumida(int index, bool visivel) => TelemetriaPontualResumida[index].Visivel = visivel;
+    public void ShowHideSpecificLayerTelemetriaPontualResumida(int index, bool visivel) => TelemetriaPontualResumida[index].Visivel = visivel;
     public void SetNewLegendaTelemetriaPontualResumido(string? legenda, int index) => TelemetriaPontualResumida[index].Legenda = legenda;
     public void SetNewSensorIndexTelemetriaPontualResumida(ColecaoTelemetriaPontualResumida colecao, int index) => TelemetriaPontualResumida[index].IdentidadeSensor = colecao.IdentidadeSensor;
 
@@ -208,7 +208,7 @@ public class MapaComponentMaquina(SkiaSinglePrecisionScreenFactory screenFactory
         ShapeLinha.CriarOuReemplazar(NewLayer(primitives, sensors, legenda, coluna, visivel), existingIndex);
     public void AddToLayerKdTreePolyline(int index, GeoPolyLine2D[] primitives) => ShapeLinha[index].Primitives.AddRange(primitives);
     public void ClearSpecificLayerLinhasKdTreeShapeLinha(int index) => ShapeLinha.ClearSpecific(index);
-    public void ClearAllLayerPontosKdTreeShapeLinha() => ShapeLinha.Clear();
+    public void ClearAllLayerLinhasKdTreeShapeLinha() => ShapeLinha.Clear();
     public void ShowHideSpecificLayerShapeLinha(int index, bool visivel) => ShapeLinha[index].Visivel = visivel;
     public void SetNewLegendaInformacaoShapeLinha(int index, string? legenda) => ShapeLinha[index].Legenda = legenda;
     public void SetColunaInformacaoShapeLinha(int index, int coluna) => ShapeLinha[index].Coluna = coluna;
