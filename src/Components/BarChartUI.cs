@@ -28,8 +28,8 @@ public class BarChartUI : MauiComponent
             this.OnPropertyChanged("BarChartComponent");
         }
     }
-    public static readonly BindableProperty ElementsCollectionProperty = BindableProperty.Create("ElementsCollection", typeof(ObservableCollection<Tuple<string, float, Color>>), typeof(BarChartUI), (object) null, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate) null, new BindableProperty.BindingPropertyChangedDelegate(ElementsCollectionPropertyChanged), (BindableProperty.BindingPropertyChangingDelegate) null, (BindableProperty.CoerceValueDelegate) null, (BindableProperty.CreateDefaultValueDelegate) null);
-    public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(float), typeof(BarChartUI), 12f, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate) null, new BindableProperty.BindingPropertyChangedDelegate(FontSizePropertyChanged), (BindableProperty.BindingPropertyChangingDelegate) null, (BindableProperty.CoerceValueDelegate) null, (BindableProperty.CreateDefaultValueDelegate) null);
+    public static readonly BindableProperty ElementsCollectionProperty = BindableProperty.Create("ElementsCollection", typeof(ObservableCollection<Tuple<string, float, Color>>), typeof(BarChartUI), null, BindingMode.OneWay, null, ElementsCollectionPropertyChanged);
+    public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(float), typeof(BarChartUI), 12f, BindingMode.OneWay, null, FontSizePropertyChanged);
     public ObservableCollection<Tuple<string, float, Color>> ElementsCollection
     {
         get

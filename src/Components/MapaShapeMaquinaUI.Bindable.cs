@@ -40,11 +40,11 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var colecaoTelemetriaContinua = oldCollection[i];
                     if (colecaoTelemetriaContinua.LegendaSecao)
                     {
-                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged -= objeto.TelemetriasContinuasSecao_CollectionChanged;
+                        colecaoTelemetriaContinua.Telemetrias.CollectionChanged -= objeto.TelemetriasContinuasSecao_CollectionChanged;
                     }
                     else
                     {
-                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged -= objeto.TelemetriasContinuas_CollectionChanged;
+                        colecaoTelemetriaContinua.Telemetrias.CollectionChanged -= objeto.TelemetriasContinuas_CollectionChanged;
                     }
                     colecaoTelemetriaContinua.PropertyChanged -= objeto.TelemetriaContinua_PropertyChanged;
                 }
@@ -57,11 +57,11 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var colecaoTelemetriaContinua = newCollection[i];
                     if (colecaoTelemetriaContinua.LegendaSecao)
                     {
-                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged += objeto.TelemetriasContinuasSecao_CollectionChanged;
+                        colecaoTelemetriaContinua.Telemetrias.CollectionChanged += objeto.TelemetriasContinuasSecao_CollectionChanged;
                     }
                     else
                     {
-                        ((INotifyCollectionChanged)colecaoTelemetriaContinua.Telemetrias).CollectionChanged += objeto.TelemetriasContinuas_CollectionChanged;
+                        colecaoTelemetriaContinua.Telemetrias.CollectionChanged += objeto.TelemetriasContinuas_CollectionChanged;
                     }
                     colecaoTelemetriaContinua.PropertyChanged += objeto.TelemetriaContinua_PropertyChanged;
                 }
@@ -111,7 +111,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                     var colecaoApontamentoAlarmeResumido = oldCollection[i];
 
-                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged -= objeto.ApontamentoAlarmeResumido_CollectionChanged;
+                    colecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged -= objeto.ApontamentoAlarmeResumido_CollectionChanged;
                     colecaoApontamentoAlarmeResumido.PropertyChanged -= objeto.ApontamentoAlarmeResumido_PropertyChanged;
                 }
             }
@@ -121,7 +121,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 for (int i = 0; i < newCollection.Count; i++)
                 {
                     var colecaoApontamentoAlarmeResumido = newCollection[i];
-                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged += objeto.ApontamentoAlarmeResumido_CollectionChanged;
+                    colecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged += objeto.ApontamentoAlarmeResumido_CollectionChanged;
 
                     colecaoApontamentoAlarmeResumido.PropertyChanged += objeto.ApontamentoAlarmeResumido_PropertyChanged;
                 }
@@ -162,7 +162,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             {
                 foreach (var colecaoApontamentoAlarmeResumido in oldCollection)
                 {
-                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged -= objeto.BandeirasAlarmes_CollectionChanged;
+                    colecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged -= objeto.BandeirasAlarmes_CollectionChanged;
                 }
             }
 
@@ -170,7 +170,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             {
                 foreach (var colecaoApontamentoAlarmeResumido in newCollection)
                 {
-                    ((INotifyCollectionChanged)colecaoApontamentoAlarmeResumido.Alarmes).CollectionChanged += objeto.BandeirasAlarmes_CollectionChanged;
+                    colecaoApontamentoAlarmeResumido.Alarmes.CollectionChanged += objeto.BandeirasAlarmes_CollectionChanged;
                 }
             }
 
@@ -214,7 +214,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                     var colecaoTelemetriaPontualResumida = oldCollection[i];
 
-                    ((INotifyCollectionChanged)colecaoTelemetriaPontualResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaPontualResumida_CollectionChanged;
+                    colecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged -= objeto.TelemetriaPontualResumida_CollectionChanged;
 
                     colecaoTelemetriaPontualResumida.PropertyChanged -= objeto.TelemetriaPontualResumida_PropertyChanged;
                 }
@@ -225,7 +225,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 for (int i = 0; i < newCollection.Count; i++)
                 {
                     var colecaoTelemetriaPontualResumida = newCollection[i];
-                    ((INotifyCollectionChanged)colecaoTelemetriaPontualResumida.Telemetrias).CollectionChanged += objeto.TelemetriaPontualResumida_CollectionChanged;
+                    colecaoTelemetriaPontualResumida.Telemetrias.CollectionChanged += objeto.TelemetriaPontualResumida_CollectionChanged;
                     colecaoTelemetriaPontualResumida.PropertyChanged += objeto.TelemetriaPontualResumida_PropertyChanged;
                 }
             }
@@ -267,7 +267,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                     var colecaoTelemetriaIntermitenteResumida = oldCollection[i];
 
-                    ((INotifyCollectionChanged)colecaoTelemetriaIntermitenteResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaIntermitenteResumida_CollectionChanged;
+                    colecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged -= objeto.TelemetriaIntermitenteResumida_CollectionChanged;
 
                     colecaoTelemetriaIntermitenteResumida.PropertyChanged -= objeto.TelemetriaIntermitenteResumida_PropertyChanged;
                 }
@@ -278,7 +278,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 for (int i = 0; i < newCollection.Count; i++)
                 {
                     var colecaoTelemetriaIntermitenteResumida = newCollection[i];
-                    ((INotifyCollectionChanged)colecaoTelemetriaIntermitenteResumida.Telemetrias).CollectionChanged += objeto.TelemetriaIntermitenteResumida_CollectionChanged;
+                    colecaoTelemetriaIntermitenteResumida.Telemetrias.CollectionChanged += objeto.TelemetriaIntermitenteResumida_CollectionChanged;
                     colecaoTelemetriaIntermitenteResumida.PropertyChanged += objeto.TelemetriaIntermitenteResumida_PropertyChanged;
                 }
             }
@@ -320,7 +320,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                     var colecaoTelemetriaContinuaResumida = oldCollection[i];
 
-                    ((INotifyCollectionChanged)colecaoTelemetriaContinuaResumida.Telemetrias).CollectionChanged -= objeto.TelemetriaContinuaResumida_CollectionChanged;
+                    colecaoTelemetriaContinuaResumida.Telemetrias.CollectionChanged -= objeto.TelemetriaContinuaResumida_CollectionChanged;
 
                     colecaoTelemetriaContinuaResumida.PropertyChanged -= objeto.TelemetriaContinuaResumida_PropertyChanged;
                 }
@@ -331,7 +331,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 for (int i = 0; i < newCollection.Count; i++)
                 {
                     var colecaoTelemetriaContinuaResumida = newCollection[i];
-                    ((INotifyCollectionChanged)colecaoTelemetriaContinuaResumida.Telemetrias).CollectionChanged += objeto.TelemetriaContinuaResumida_CollectionChanged;
+                    colecaoTelemetriaContinuaResumida.Telemetrias.CollectionChanged += objeto.TelemetriaContinuaResumida_CollectionChanged;
                     colecaoTelemetriaContinuaResumida.PropertyChanged += objeto.TelemetriaContinuaResumida_PropertyChanged;
                 }
             }
@@ -405,8 +405,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 foreach (var controlador in objeto.Implements)
                 {
                     objeto.AddImplement(controlador);
-                    ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged -= objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
-                    ((INotifyCollectionChanged)controlador.Secoes).CollectionChanged += objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                    controlador.Secoes.CollectionChanged -= objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                    controlador.Secoes.CollectionChanged += objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
                 }
             }
         }
@@ -439,7 +439,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
                     if (objeto.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
                     {
-                        ((INotifyCollectionChanged)informacaoShapePonto.Pontos).CollectionChanged -= collectionHandler;
+                        informacaoShapePonto.Pontos.CollectionChanged -= collectionHandler;
                     }
 
                     if (objeto.eventPropertyHandlerDictionary.TryGetValue(propertyKey, out var propertyHandler))
@@ -458,7 +458,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     string propertyKey = $"{nameof(objeto.InformacaoShapePonto_PropertyChanged)}{i}";
 
 
-                    ((INotifyCollectionChanged)informacaoShapePonto.Pontos).CollectionChanged += objeto.InformacaoShapePonto_CollectionChanged(i, collectionKey);
+                    informacaoShapePonto.Pontos.CollectionChanged += objeto.InformacaoShapePonto_CollectionChanged(i, collectionKey);
                     informacaoShapePonto.PropertyChanged += objeto.InformacaoShapePonto_PropertyChanged(i, propertyKey);
 
                 }

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using Microsoft.Maui.Controls;
 using Solribex.Apresentacao.Graficos.Maui;
-using Solribex.Apresentacao.Graficos.MapaShape;
 using Solribex.Mathematics.Model.Dimensions.PlaneAngle;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhando;
@@ -143,14 +142,14 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
     {
         if (SelectedVehicle == null)
         {
-            ((MapaComponent)MapaComponentMaquina).UnselectAllVehicles();
+            MapaComponentMaquina.UnselectAllVehicles();
             return;
         }
         if (MapaComponentMaquina.VehiclesIndexDictionary.TryGetValue(SelectedVehicle.Identidade, out var index))
         {
             SelectedVehicle.PropertyChanged -= VeiculoSelecionadoPropertyChanged;
             SelectedVehicle.PropertyChanged += VeiculoSelecionadoPropertyChanged;
-            ((MapaComponent)MapaComponentMaquina).SelectVehicle(index);
+            MapaComponentMaquina.SelectVehicle(index);
         }
         else if (Veiculos?.Count > 0)
         {

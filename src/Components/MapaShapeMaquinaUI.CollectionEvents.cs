@@ -28,9 +28,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaIntermitente newItem in e.NewItems)
                             {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriasIntermitente_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged -= TelemetriasIntermitente_CollectionChanged;
                                 newItem.PropertyChanged -= TelemetriaIntermitente_PropertyChanged;
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasIntermitente_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged += TelemetriasIntermitente_CollectionChanged;
                                 newItem.PropertyChanged += TelemetriaIntermitente_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitente(newItem);
@@ -48,7 +48,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaIntermitente oldItem in e.OldItems)
                             {
-                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriasIntermitente_CollectionChanged;
+                                oldItem.Telemetrias.CollectionChanged -= TelemetriasIntermitente_CollectionChanged;
                                 oldItem.PropertyChanged -= TelemetriaIntermitente_PropertyChanged;
                             }
                         }
@@ -77,11 +77,11 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                                 newItem.PropertyChanged += TelemetriaContinua_PropertyChanged;
                                 if (newItem.LegendaSecao)
                                 {
-                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuasSecao_CollectionChanged;
+                                    newItem.Telemetrias.CollectionChanged += TelemetriasContinuasSecao_CollectionChanged;
                                 }
                                 else
                                 {
-                                    ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriasContinuas_CollectionChanged;
+                                    newItem.Telemetrias.CollectionChanged += TelemetriasContinuas_CollectionChanged;
                                 }
 
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaContinua(newItem);
@@ -100,8 +100,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaContinua oldItem in e.OldItems)
                             {
-                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriasContinuasSecao_CollectionChanged;
-                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriasContinuas_CollectionChanged;
+                                oldItem.Telemetrias.CollectionChanged -= TelemetriasContinuasSecao_CollectionChanged;
+                                oldItem.Telemetrias.CollectionChanged -= TelemetriasContinuas_CollectionChanged;
                                 oldItem.PropertyChanged -= TelemetriaContinua_PropertyChanged;
                             }
                         }
@@ -127,9 +127,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaPontualResumida newItem in e.NewItems)
                             {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriaPontualResumida_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged -= TelemetriaPontualResumida_CollectionChanged;
                                 newItem.PropertyChanged -= TelemetriaPontualResumida_PropertyChanged;
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaPontualResumida_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged += TelemetriaPontualResumida_CollectionChanged;
                                 newItem.PropertyChanged += TelemetriaPontualResumida_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaPontualResumida(newItem);
@@ -147,7 +147,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaPontualResumida oldItem in e.OldItems)
                             {
-                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriaPontualResumida_CollectionChanged;
+                                oldItem.Telemetrias.CollectionChanged -= TelemetriaPontualResumida_CollectionChanged;
                                 oldItem.PropertyChanged -= TelemetriaPontualResumida_PropertyChanged;
                             }
                         }
@@ -172,9 +172,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaIntermitenteResumida newItem in e.NewItems)
                             {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriaIntermitenteResumida_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged -= TelemetriaIntermitenteResumida_CollectionChanged;
                                 newItem.PropertyChanged -= TelemetriaIntermitenteResumida_PropertyChanged;
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaIntermitenteResumida_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged += TelemetriaIntermitenteResumida_CollectionChanged;
                                 newItem.PropertyChanged += TelemetriaIntermitenteResumida_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaIntermitenteResumida(newItem);
@@ -192,7 +192,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaIntermitenteResumida oldItem in e.OldItems)
                             {
-                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriaIntermitenteResumida_CollectionChanged;
+                                oldItem.Telemetrias.CollectionChanged -= TelemetriaIntermitenteResumida_CollectionChanged;
                                 oldItem.PropertyChanged -= TelemetriaIntermitenteResumida_PropertyChanged;
                             }
                         }
@@ -217,9 +217,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaContinuaResumida newItem in e.NewItems)
                             {
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged -= TelemetriaContinuaResumida_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged -= TelemetriaContinuaResumida_CollectionChanged;
                                 newItem.PropertyChanged -= TelemetriaContinuaResumida_PropertyChanged;
-                                ((INotifyCollectionChanged)newItem.Telemetrias).CollectionChanged += TelemetriaContinuaResumida_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged += TelemetriaContinuaResumida_CollectionChanged;
                                 newItem.PropertyChanged += TelemetriaContinuaResumida_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaContinuaResumida(newItem);
@@ -237,7 +237,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaContinuaResumida oldItem in e.OldItems)
                             {
-                                ((INotifyCollectionChanged)oldItem.Telemetrias).CollectionChanged -= TelemetriaContinuaResumida_CollectionChanged;
+                                oldItem.Telemetrias.CollectionChanged -= TelemetriaContinuaResumida_CollectionChanged;
                                 oldItem.PropertyChanged -= TelemetriaContinuaResumida_PropertyChanged;
                             }
                         }
@@ -263,9 +263,9 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoApontamentoAlarmeResumido newItem in e.NewItems)
                             {
-                                ((INotifyCollectionChanged)newItem.Alarmes).CollectionChanged -= ApontamentoAlarmeResumido_CollectionChanged;
+                                newItem.Alarmes.CollectionChanged -= ApontamentoAlarmeResumido_CollectionChanged;
                                 newItem.PropertyChanged -= ApontamentoAlarmeResumido_PropertyChanged;
-                                ((INotifyCollectionChanged)newItem.Alarmes).CollectionChanged += ApontamentoAlarmeResumido_CollectionChanged;
+                                newItem.Alarmes.CollectionChanged += ApontamentoAlarmeResumido_CollectionChanged;
                                 newItem.PropertyChanged += ApontamentoAlarmeResumido_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarApontamentoAlarmeResumido(newItem);
@@ -283,7 +283,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoApontamentoAlarmeResumido oldItem in e.OldItems)
                             {
-                                ((INotifyCollectionChanged)oldItem.Alarmes).CollectionChanged -= ApontamentoAlarmeResumido_CollectionChanged;
+                                oldItem.Alarmes.CollectionChanged -= ApontamentoAlarmeResumido_CollectionChanged;
                                 oldItem.PropertyChanged -= ApontamentoAlarmeResumido_PropertyChanged;
                             }
                         }
@@ -307,7 +307,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             //Pontos
 
-                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Pontos.CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePonto_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
 
                             CriarOuReemplazarLayerShapePontosKdTree(newItem);
@@ -326,7 +326,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                             //Pontos
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
+                                oldItem.Pontos.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
                             {
@@ -346,13 +346,13 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                             //Pontos
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
+                                oldItem.Pontos.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
                                 oldItem.PropertyChanged -= eventPropertyHandler;
                             }
-                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Pontos.CollectionChanged += InformacaoShapePonto_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePonto_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
 
                             CriarOuReemplazarLayerShapePontosKdTree(newItem, e.NewStartingIndex);
@@ -375,7 +375,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     {
                         foreach (InformacaoShapeLinha newItem in e.NewItems)
                         {
-                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Linhas.CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapeLinha_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
                             CriarOuReemplazarLayerShapePolyLineKdTree(newItem);
                         }
@@ -391,7 +391,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
+                                oldItem.Linhas.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
                             {
@@ -410,13 +410,13 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
+                                oldItem.Linhas.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
                                 oldItem.PropertyChanged -= eventPropertyHandler;
                             }
-                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Linhas.CollectionChanged += InformacaoShapeLinha_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapeLinha_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
                             CriarOuReemplazarLayerShapePolyLineKdTree(newItem, e.NewStartingIndex);
                         }
@@ -438,7 +438,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     {
                         foreach (InformacaoShapePoligono newItem in e.NewItems)
                         {
-                            ((INotifyCollectionChanged)newItem.Poligonos).CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Poligonos.CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePoligono_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
 
                             CriarOuReemplazarLayerShapePolygonosKdTree(newItem);
@@ -455,7 +455,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Poligonos).CollectionChanged -= eventHandler;
+                                oldItem.Poligonos.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
                             {
@@ -474,13 +474,13 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Poligonos).CollectionChanged -= eventHandler;
+                                oldItem.Poligonos.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
                                 oldItem.PropertyChanged -= eventPropertyHandler;
                             }
-                            ((INotifyCollectionChanged)newItem.Poligonos).CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Poligonos.CollectionChanged += InformacaoShapePoligono_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePoligono_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
                             CriarOuReemplazarLayerShapePolygonosKdTree(newItem, e.NewStartingIndex);
                         }
@@ -504,7 +504,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             //Pontos
 
-                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Pontos.CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
 
                             CriarOuReemplazarLayerPontosMutable(newItem);
@@ -523,7 +523,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                             //Pontos
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
+                                oldItem.Pontos.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
                             {
@@ -543,13 +543,13 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                             //Pontos
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Pontos).CollectionChanged -= eventHandler;
+                                oldItem.Pontos.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
                                 oldItem.PropertyChanged -= eventPropertyHandler;
                             }
-                            ((INotifyCollectionChanged)newItem.Pontos).CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Pontos.CollectionChanged += InformacaoShapePontoMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapePontoMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
 
                             CriarOuReemplazarLayerPontosMutable(newItem, e.NewStartingIndex);
@@ -572,7 +572,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     {
                         foreach (InformacaoShapeLinha newItem in e.NewItems)
                         {
-                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Linhas.CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
                             CriarOuReemplazarLayerPolyLineMutable(newItem);
                         }
@@ -588,7 +588,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollectionOld, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
+                                oldItem.Linhas.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyPropertyOld, out PropertyChangedEventHandler eventPropertyHandler))
                             {
@@ -607,13 +607,13 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(eventHandlerKeyCollection, out NotifyCollectionChangedEventHandler eventHandler))
                             {
-                                ((INotifyCollectionChanged)oldItem.Linhas).CollectionChanged -= eventHandler;
+                                oldItem.Linhas.CollectionChanged -= eventHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(eventHandlerKeyProperty, out PropertyChangedEventHandler eventPropertyHandler))
                             {
                                 oldItem.PropertyChanged -= eventPropertyHandler;
                             }
-                            ((INotifyCollectionChanged)newItem.Linhas).CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
+                            newItem.Linhas.CollectionChanged += InformacaoShapeLinhaMutable_CollectionChanged(e.NewStartingIndex, eventHandlerKeyCollection);
                             newItem.PropertyChanged += InformacaoShapeLinhaMutable_PropertyChanged(e.NewStartingIndex, eventHandlerKeyProperty);
                             CriarOuReemplazarLayerPolyLineMutable(newItem, e.NewStartingIndex);
                         }

@@ -40,9 +40,9 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 {
                     foreach (ColecaoApontamentoAlarmeResumido item in e.NewItems)
                     {
-                        ((INotifyCollectionChanged)item.Alarmes).CollectionChanged -= BandeirasAlarmes_CollectionChanged;
+                        item.Alarmes.CollectionChanged -= BandeirasAlarmes_CollectionChanged;
                         item.PropertyChanged -= Bandeiras_PropertyChanged;
-                        ((INotifyCollectionChanged)item.Alarmes).CollectionChanged += BandeirasAlarmes_CollectionChanged;
+                        item.Alarmes.CollectionChanged += BandeirasAlarmes_CollectionChanged;
                         item.PropertyChanged += Bandeiras_PropertyChanged;
                         foreach (ApontamentoAlarmeResumidoDados alarme in item.Alarmes)
                         {
@@ -467,8 +467,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 {
                     foreach (Controlador implement in e.NewItems)
                     {
-                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged -= SecoesHandler(implement);
-                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged += SecoesHandler(implement);
+                        implement.Secoes.CollectionChanged -= SecoesHandler(implement);
+                        implement.Secoes.CollectionChanged += SecoesHandler(implement);
 
                         AddImplement(implement);
                     }
@@ -480,8 +480,8 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 {
                     foreach (Controlador implement in Implements)
                     {
-                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged -= SecoesHandler(implement);
-                        ((INotifyCollectionChanged)implement.Secoes).CollectionChanged += SecoesHandler(implement);
+                        implement.Secoes.CollectionChanged -= SecoesHandler(implement);
+                        implement.Secoes.CollectionChanged += SecoesHandler(implement);
                         AddImplement(implement);
                     }
                 }

@@ -39,7 +39,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var collectionKey = $"{nameof(component.InformacaoShapeLinha_CollectionChanged)}{i}";
                     if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
                     {
-                        ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged -= collectionHandler;
+                        item.Linhas.CollectionChanged -= collectionHandler;
                     }
 
                     var propKey = $"{nameof(component.InformacaoShapeLinha_PropertyChanged)}{i}";
@@ -58,7 +58,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var collectionKey = $"{nameof(component.InformacaoShapeLinha_CollectionChanged)}{i}";
                     var propKey = $"{nameof(component.InformacaoShapeLinha_PropertyChanged)}{i}";
 
-                    ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged += component.InformacaoShapeLinha_CollectionChanged(i, collectionKey);
+                    item.Linhas.CollectionChanged += component.InformacaoShapeLinha_CollectionChanged(i, collectionKey);
                     item.PropertyChanged += component.InformacaoShapeLinha_PropertyChanged(i, propKey);
                 }
             }
@@ -103,7 +103,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var collectionKey = $"{nameof(component.InformacaoShapePoligono_CollectionChanged)}{i}";
                     if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
                     {
-                        ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged -= collectionHandler;
+                        item.Poligonos.CollectionChanged -= collectionHandler;
                     }
 
                     var propKey = $"{nameof(component.InformacaoShapePoligono_PropertyChanged)}{i}";
@@ -122,7 +122,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var collectionKey = $"{nameof(component.InformacaoShapePoligono_CollectionChanged)}{i}";
                     var propKey = $"{nameof(component.InformacaoShapePoligono_PropertyChanged)}{i}";
 
-                    ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged += component.InformacaoShapePoligono_CollectionChanged(i, collectionKey);
+                    item.Poligonos.CollectionChanged += component.InformacaoShapePoligono_CollectionChanged(i, collectionKey);
                     item.PropertyChanged += component.InformacaoShapePoligono_PropertyChanged(i, propKey);
                 }
             }
@@ -168,7 +168,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
                     if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
                     {
-                        ((INotifyCollectionChanged)item!.Pontos!).CollectionChanged -= collectionHandler;
+                        item.Pontos.CollectionChanged -= collectionHandler;
                     }
 
                     if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
@@ -187,7 +187,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var collectionKey = $"{nameof(component.InformacaoShapePontoMutable_CollectionChanged)}{i}";
                     var propKey = $"{nameof(component.InformacaoShapePontoMutable_PropertyChanged)}{i}";
 
-                    ((INotifyCollectionChanged)item!.Pontos!).CollectionChanged += component.InformacaoShapePontoMutable_CollectionChanged(i, collectionKey);
+                    item.Pontos.CollectionChanged += component.InformacaoShapePontoMutable_CollectionChanged(i, collectionKey);
                     item.PropertyChanged += component.InformacaoShapePontoMutable_PropertyChanged(i, propKey);
                 }
             }
@@ -233,7 +233,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
                     if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
                     {
-                        ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged -= collectionHandler;
+                        item.Linhas.CollectionChanged -= collectionHandler;
                     }
 
                     if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
@@ -252,7 +252,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var collectionKey = $"{nameof(component.InformacaoShapeLinhaMutable_CollectionChanged)}{i}";
                     var propKey = $"{nameof(component.InformacaoShapeLinhaMutable_PropertyChanged)}{i}";
 
-                    ((INotifyCollectionChanged)item!.Linhas!).CollectionChanged += component.InformacaoShapeLinhaMutable_CollectionChanged(i, collectionKey);
+                    item.Linhas.CollectionChanged += component.InformacaoShapeLinhaMutable_CollectionChanged(i, collectionKey);
                     item.PropertyChanged += component.InformacaoShapeLinhaMutable_PropertyChanged(i, propKey);
                 }
             }
@@ -298,7 +298,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
 
                     if (component.eventCollectionHandlerDictionary.TryGetValue(collectionKey, out var collectionHandler))
                     {
-                        ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged -= collectionHandler;
+                        item.Poligonos.CollectionChanged -= collectionHandler;
                     }
 
                     if (component.eventPropertyHandlerDictionary.TryGetValue(propKey, out var propertyHandler))
@@ -317,7 +317,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     var collectionKey = $"{nameof(component.InformacaoShapePoligonoMutable_CollectionChanged)}{i}";
                     var propKey = $"{nameof(component.InformacaoShapePoligonoMutable_PropertyChanged)}{i}";
 
-                    ((INotifyCollectionChanged)item!.Poligonos!).CollectionChanged += component.InformacaoShapePoligonoMutable_CollectionChanged(i, collectionKey);
+                    item.Poligonos.CollectionChanged += component.InformacaoShapePoligonoMutable_CollectionChanged(i, collectionKey);
                     item.PropertyChanged += component.InformacaoShapePoligonoMutable_PropertyChanged(i, propKey);
                 }
             }
@@ -427,10 +427,10 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                             if (item is ColecaoApontamentoAlarme apontamento)
                             {
                                 // Remove e recoloca os handlers
-                                ((INotifyCollectionChanged)apontamento.Alarmes!).CollectionChanged -= ApontamentoAlarme_CollectionChanged;
+                                apontamento.Alarmes.CollectionChanged -= ApontamentoAlarme_CollectionChanged;
                                 apontamento.PropertyChanged -= ApontamentoAlarme_PropertyChanged;
 
-                                ((INotifyCollectionChanged)apontamento.Alarmes!).CollectionChanged += ApontamentoAlarme_CollectionChanged;
+                                apontamento.Alarmes.CollectionChanged += ApontamentoAlarme_CollectionChanged;
                                 apontamento.PropertyChanged += ApontamentoAlarme_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarApontamentoAlarme(apontamento);
@@ -459,7 +459,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoApontamentoAlarme apontamentoOld)
                             {
-                                ((INotifyCollectionChanged)apontamentoOld.Alarmes!).CollectionChanged -= ApontamentoAlarme_CollectionChanged;
+                                apontamentoOld.Alarmes.CollectionChanged -= ApontamentoAlarme_CollectionChanged;
                                 apontamentoOld.PropertyChanged -= ApontamentoAlarme_PropertyChanged;
                             }
                         }
@@ -471,7 +471,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoApontamentoAlarme apontamento)
                             {
-                                ((INotifyCollectionChanged)apontamento.Alarmes!).CollectionChanged += ApontamentoAlarme_CollectionChanged;
+                                apontamento.Alarmes.CollectionChanged += ApontamentoAlarme_CollectionChanged;
                                 apontamento.PropertyChanged += ApontamentoAlarme_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarApontamentoAlarme(apontamento);
@@ -503,10 +503,10 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                             if (item is ColecaoTelemetriaPontual telemetriaPontual)
                             {
                                 // Remove e recoloca os handlers
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged -= TelemetriasPontual_CollectionChanged;
+                                telemetriaPontual.Telemetrias.CollectionChanged -= TelemetriasPontual_CollectionChanged;
                                 telemetriaPontual.PropertyChanged -= ColecaoTelemetriaPontual_PropertyChanged;
 
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontual_CollectionChanged;
+                                telemetriaPontual.Telemetrias.CollectionChanged += TelemetriasPontual_CollectionChanged;
                                 telemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaPontual(telemetriaPontual);
@@ -535,7 +535,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoTelemetriaPontual telemetriaPontualOld)
                             {
-                                ((INotifyCollectionChanged)telemetriaPontualOld.Telemetrias!).CollectionChanged -= TelemetriasPontual_CollectionChanged;
+                                telemetriaPontualOld.Telemetrias.CollectionChanged -= TelemetriasPontual_CollectionChanged;
                                 telemetriaPontualOld.PropertyChanged -= ColecaoTelemetriaPontual_PropertyChanged;
                             }
                         }
@@ -547,7 +547,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             if (item is ColecaoTelemetriaPontual telemetriaPontual)
                             {
-                                ((INotifyCollectionChanged)telemetriaPontual.Telemetrias!).CollectionChanged += TelemetriasPontual_CollectionChanged;
+                                telemetriaPontual.Telemetrias.CollectionChanged += TelemetriasPontual_CollectionChanged;
                                 telemetriaPontual.PropertyChanged += ColecaoTelemetriaPontual_PropertyChanged;
 
                                 MapaComponentMaquina.CriarOuReemplazarTelemetriaPontual(telemetriaPontual);

@@ -21,7 +21,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                     {
                         if (item is InformacaoShapePoligono informacaoShapePoligonoMutable)
                         {
-                            ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex, key);
+                            informacaoShapePoligonoMutable.Poligonos.CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex, key);
                             informacaoShapePoligonoMutable.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex, propertyKey);
 
                             CriarOuReemplazarLayerPolygonosMutable(informacaoShapePoligonoMutable, -1);
@@ -43,7 +43,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(oldKey, out NotifyCollectionChangedEventHandler? collectionHandler))
                             {
-                                ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged -= collectionHandler;
+                                informacaoShapePoligonoMutable.Poligonos.CollectionChanged -= collectionHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(oldPropertyKey, out PropertyChangedEventHandler? propertyHandler))
                             {
@@ -66,13 +66,13 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                         {
                             if (eventCollectionHandlerDictionary.TryGetValue(key, out NotifyCollectionChangedEventHandler? collectionHandler))
                             {
-                                ((INotifyCollectionChanged)informacaoShapePoligonoOld.Poligonos).CollectionChanged -= collectionHandler;
+                                informacaoShapePoligonoOld.Poligonos.CollectionChanged -= collectionHandler;
                             }
                             if (eventPropertyHandlerDictionary.TryGetValue(propertyKey, out PropertyChangedEventHandler? propertyHandler))
                             {
                                 informacaoShapePoligonoOld.PropertyChanged -= propertyHandler;
                             }
-                            ((INotifyCollectionChanged)informacaoShapePoligonoMutable.Poligonos).CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex, key);
+                            informacaoShapePoligonoMutable.Poligonos.CollectionChanged += InformacaoShapePoligonoMutable_CollectionChanged(e.NewStartingIndex, key);
                             informacaoShapePoligonoMutable.PropertyChanged += InformacaoShapePoligonoMutable_PropertyChanged(e.NewStartingIndex, propertyKey);
 
                             CriarOuReemplazarLayerPolygonosMutable(informacaoShapePoligonoMutable, e.NewStartingIndex);

@@ -416,7 +416,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                 foreach (var item in oldCollection)
                     {
-                    ((INotifyCollectionChanged)item.Alarmes).CollectionChanged -= mapaShapeUI.ApontamentoAlarme_CollectionChanged;
+                    item.Alarmes.CollectionChanged -= mapaShapeUI.ApontamentoAlarme_CollectionChanged;
                     item.PropertyChanged -= mapaShapeUI.ApontamentoAlarme_PropertyChanged;
                     }
                 }
@@ -424,7 +424,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                 foreach (var item in newCollection)
                     {
-                    ((INotifyCollectionChanged)item.Alarmes).CollectionChanged += mapaShapeUI.ApontamentoAlarme_CollectionChanged;
+                    item.Alarmes.CollectionChanged += mapaShapeUI.ApontamentoAlarme_CollectionChanged;
                     item.PropertyChanged += mapaShapeUI.ApontamentoAlarme_PropertyChanged;
                     }
                 }
@@ -474,7 +474,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                 foreach (var item in oldCollection)
                     {
-                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged -= mapaShapeUI.TelemetriasPontual_CollectionChanged;
+                    item.Telemetrias.CollectionChanged -= mapaShapeUI.TelemetriasPontual_CollectionChanged;
                     item.PropertyChanged -= mapaShapeUI.ColecaoTelemetriaPontual_PropertyChanged;
                     }
                 }
@@ -482,7 +482,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                 foreach (var item in newCollection)
                     {
-                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged += mapaShapeUI.TelemetriasPontual_CollectionChanged;
+                    item.Telemetrias.CollectionChanged += mapaShapeUI.TelemetriasPontual_CollectionChanged;
                     item.PropertyChanged += mapaShapeUI.ColecaoTelemetriaPontual_PropertyChanged;
                     }
                 }
@@ -529,7 +529,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                 foreach (var item in oldCollection)
                     {
-                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged -= mapaShapeUI.TelemetriasIntermitente_CollectionChanged;
+                    item.Telemetrias.CollectionChanged -= mapaShapeUI.TelemetriasIntermitente_CollectionChanged;
                     item.PropertyChanged -= mapaShapeUI.TelemetriaIntermitente_PropertyChanged;
                     }
                 }
@@ -537,7 +537,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 {
                 foreach (var item in newCollection)
                     {
-                    ((INotifyCollectionChanged)item.Telemetrias).CollectionChanged += mapaShapeUI.TelemetriasIntermitente_CollectionChanged;
+                    item.Telemetrias.CollectionChanged += mapaShapeUI.TelemetriasIntermitente_CollectionChanged;
                     item.PropertyChanged += mapaShapeUI.TelemetriaIntermitente_PropertyChanged;
                     }
                 }
