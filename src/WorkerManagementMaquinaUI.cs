@@ -167,8 +167,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                     // Selected the DeviceWorking
                     var id = dispositivoTrabalhandoSelecionado.Identidade.Valor.ToString();
 
-                    var deviceworking = map.DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id == id);
-
                     var controladorSelecionado = map.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id);
 
                     if (controladorSelecionado != null)
@@ -309,7 +307,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
             var isTheSelected = controladorId == dispositivoSelecionadoId;
             
 
-            WorkManagement.Worker.CreateAndAddController(controladorId, sessionOffset, null, true, global::Solribex.Apresentacao.Graficos.GeoWorker.Types.DeviceControllerStatus.Enabled, true, Microsoft.Maui.Graphics.Color.FromRgb(224, 0 , 0).ToVColor());
+            WorkManagement.Worker.CreateAndAddController(controladorId, sessionOffset, null, true, DeviceControllerStatus.Enabled, true, Microsoft.Maui.Graphics.Color.FromRgb(224, 0 , 0).ToVColor());
             WorkManagement.Worker.CreateAndAddDeviceWorking(controladorId, DeviceWorkingGraph.Square, heading, deviceWorkingHeight, -latitudeBaseCoordinates, longitudeBaseCoordinates, isTheSelected, 0, showImplement, sectionWidth);
            
             foreach (var section in sections)
@@ -430,8 +428,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                 // Select
                 var controladorId = controlador.Identidade.IdentidadeDispositivo.Valor.ToString();
 
-                var controladorWorker = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(c => c.Id == controladorId);
-
                 if (controlador.StatusControlador.Status)
                     WorkManagement.Worker.SelectDeviceWorking(controladorId);
             }
@@ -479,7 +475,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (dispositivoAplicando == null || controladorEquipamento == null || deviceControllers == null)
@@ -515,7 +510,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (dispositivoAplicando == null || controladorEquipamento == null || deviceControllers == null)
@@ -554,7 +548,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (dispositivoAplicando == null || controladorEquipamento == null || deviceControllers == null)
@@ -600,8 +593,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
-                        var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (deviceControllers == null)
@@ -634,7 +625,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (deviceControllers == null)
@@ -659,8 +649,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
-                        var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (deviceControllers == null)
@@ -690,7 +678,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (dispositivoAplicando == null || deviceControllers == null)
@@ -719,8 +706,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
-                        var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (deviceControllers == null)
@@ -750,7 +735,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (dispositivoAplicando == null || deviceControllers == null)
@@ -782,8 +766,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
-                        var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (deviceControllers == null)
@@ -813,7 +795,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (dispositivoAplicando == null || deviceControllers == null)
@@ -842,8 +823,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
-                        var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (deviceControllers == null)
@@ -873,7 +852,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
                         var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (dispositivoAplicando == null || deviceControllers == null)
@@ -905,8 +883,6 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
 
                         var controladorEquipamento = Controladores.FirstOrDefault<Controlador>(c => c.Identidade.IdentidadeDispositivo.Valor == id);
                         var dispositivoTrabalhando = DispositivosTrabalhando.FirstOrDefault<DispositivoTrabalhando>(dt => dt.Identidade.Valor == id);
-                        var dispositivoAplicando = DispositivosTrabalhandoPorAplicacao.FirstOrDefault<DispositivoTrabalhandoPorAplicacao>(dta => dta.Identidade.IdentidadeDispositivo.Valor == id);
-                        var deviceWorkings = DeviceWorkings.FirstOrDefault<DeviceWorking>(dw => dw.Id.Split(';')[0] == id.ToString());
                         var deviceControllers = WorkManagement.Worker.Controllers.FirstOrDefault<DeviceController>(dw => dw.Id == id.ToString());
 
                         if (deviceControllers == null)

@@ -102,8 +102,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
         {
             return;
         }
-        var geometria = apontamentoAlarmeResumido.Geometria;
-        base.AddBandeira(geometria);
+        base.AddBandeira(apontamentoAlarmeResumido.Geometria);
     }
     private void AddVehicle(DispositivoTrabalhando vehicle)
     {
