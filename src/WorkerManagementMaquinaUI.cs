@@ -325,7 +325,25 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
         {
             OnPropertyChanged(nameof(DispositivosTrabalhando));
 
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                if (e.OldItems != null)
+                {
+                    foreach (DispositivoTrabalhando dispositivoTrabalhando in e.OldItems)
+                    {
+                        var id = dispositivoTrabalhando.Identidade.Valor.ToString();
+                        var shapeGraph = Shapes.FirstOrDefault<ShapeGraph>(s => s.Id == id);
+
+                        if (shapeGraph != null)
+                            Shapes.Remove(shapeGraph);
+
+                        // Events
+                        dispositivoTrabalhando.PropertyChanged -= DispositivoTrabalhando_PropertyChanged;
+                    }
+                }
+            }
+
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 if (e.NewItems != null)
                 {
@@ -516,7 +534,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui
                             continue;
 
                         // Show
-                        if (dispositivoAplicando.ColecaoApontamentoAlarme.Visivel == true)
+                        if (dispositivoAplicando.ColecaoApontamentoAlarmeResumido.Visivel == true)
                         {
                             if (controladorEquipamento.VisivelSecao == true)
                             {

@@ -6,6 +6,7 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.Alarm
 using Solribex.Maquina.Cadastro.DominioOperacao.Mensagens.Telemetrias.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarme.Dados;
+using Solribex.Maquina.Mensagens.ModuloOperacao.ApontamentosAlarmeResumido.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasContinua.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.TelemetriasPontual.Dados;
 using Solribex.Mathematics.Model.Geographic;
@@ -44,6 +45,15 @@ public class WorkerManagementMaquinaUITests
         _dispositivo.Status = Dados.Status(-23.6, -47.7, velocidade: 5, heading: 45);
         var deviceWorking = Assert.Single(Worker.DeviceWorkings);
         Assert.Equal((-23.6, -47.7, 45d), (deviceWorking.Latitude, deviceWorking.Longitude, deviceWorking.Heading));
+
+        var outro = Dados.Veiculo(-23.8, -47.8, _dispositivo.Identidade.Valor);
+        _ui.DispositivosTrabalhando.RemoveAt(1);
+        _ui.DispositivosTrabalhando[0] = outro;
+        _dispositivo.Status = Dados.Status(-23.9, -47.9);
+        Assert.Equal(outro.Trabalho.Contorno.Vertices.Select(v => v.Value), Assert.Single(Assert.Single(Assert.Single(Worker.Shapes).ShapeMap.Shapes).Polygons));
+        Assert.Equal(-23.6, deviceWorking.Latitude);
+        _ui.DispositivosTrabalhando.Remove(outro);
+        Assert.Empty(Worker.Shapes);
     }
 
     [Fact]
@@ -163,6 +173,11 @@ public class WorkerManagementMaquinaUITests
         aplicacao.ColecaoTelemetriaContinua.Telemetrias.Add(continua);
         Assert.Single(controller.AlarmsSummarized.Geometries);
         Assert.Equal(new GeometryTelemetryContinuos(continua.Geometria), controller.TelemetryContinuos.Geometries[1]);
+
+        _controlador.VisivelSecao = true;
+        aplicacao.ColecaoApontamentoAlarme.Visivel = false;
+        aplicacao.ColecaoApontamentoAlarmeResumido.Alarmes.Add(new ApontamentoAlarmeResumido(alarme.Identidade, alarme.Geometria));
+        Assert.Equal(2, controller.AlarmsSummarized.Geometries.Count);
 
         aplicacao.ColecaoTelemetriaPontual.Visivel = false;
         aplicacao.ColecaoTelemetriaPontual.Telemetrias.Add(new TelemetriaPontual(telemetria, new Position2D(-23.6, -47.6)));
