@@ -110,6 +110,19 @@ public class MapaShapeMaquinaUITests
         _ui.Implements.Clear();
         Assert.Empty(Mapa.Implementos);
         Assert.Empty(Mapa.ImplementIndexDictionary);
+
+        // An implement cleared, removed or bound away no longer drives the one that takes its place.
+        var identidade = controlador.Identidade.IdentidadeDispositivo;
+        var (removido, desligado, substituto) = (Dados.Controlador(identidade, false), Dados.Controlador(identidade, false), Dados.Controlador(identidade, false));
+        _ui.Implements.Add(removido);
+        _ui.Implements.Remove(removido);
+        _ui.Implements.Add(desligado);
+        _ui.Implements = [substituto];
+        foreach (var antigo in new[] { controlador, removido, desligado })
+        {
+            antigo.Secoes[0] = new ControladorSecao(true, 0, new Metre(2));
+        }
+        Assert.Equal([false], Assert.Single(Mapa.Implementos).StatusSecoes);
     }
 
     [Fact]
@@ -143,6 +156,10 @@ public class MapaShapeMaquinaUITests
         _ui.DispositivosTrabalhandoPorAplicacao.Remove(segundo);
         Assert.Empty(kd.LayerPontosKdTreeApontamentoAlarme);
         Assert.Empty(kd.LayerPolygonoKdTreeTelemetriaContinuaResumida);
+
+        _ui.DispositivosTrabalhandoPorAplicacao.Add(segundo);
+        segundo.ColecaoTelemetriaContinua.Telemetrias.Add(new TelemetriaContinuaGeometria(new IdentidadeTelemetria(segundo.Identidade), Poligono, []));
+        Assert.Equal(3, Assert.Single(kd.LayerPolygonoKdTreeTelemetriaContinua).Primitives.Count);
     }
 
     [Fact]
@@ -318,6 +335,45 @@ public class MapaShapeMaquinaUITests
         Assert.All(kd.LayerPontosKdTreeShapePontos, l => Assert.True(l.Visivel));
         Assert.All(kd.LayerPolylinesKdTreeShapeLinha, l => Assert.True(l.Visivel));
         Assert.All(kd.LayerPolygonoKdTreeShapePoligono, l => Assert.True(l.Visivel));
+    }
+
+    [Fact]
+    public void Cleared_shape_collections_and_replaced_entries_leave_their_old_items_without_effect()
+    {
+        static InformacaoShape[] Limpar<T>(ObservableCollection<T> colecao) where T : InformacaoShape, new()
+        {
+            var (ligado, adicionado) = (colecao[0], new T());
+            colecao.Clear();
+            colecao.Add(adicionado);
+            colecao.Clear();
+            colecao.Add(new T());
+            return [ligado, adicionado];
+        }
+        static InformacaoShape Substituir<T>(ObservableCollection<T> colecao) where T : InformacaoShape, new()
+        {
+            var velho = colecao[0];
+            colecao[0] = new T();
+            return velho;
+        }
+        var (pontos, linhas, poligonos) = (_ui.ColecaoDeInformacaoShapePonto = [new()], _ui.ColecaoDeInformacaoShapeLinha = [new()], _ui.ColecaoDeInformacaoShapePoligono = [new()]);
+        var (pontosMutable, linhasMutable, poligonosMutable) = (_ui.ColecaoDeInformacaoShapePontoMutable = [new()], _ui.ColecaoDeInformacaoShapeLinhaMutable = [new()], _ui.ColecaoDeInformacaoShapePoligonoMutable = [new()]);
+        InformacaoShape[] velhos =
+        [
+            .. Limpar(pontos), .. Limpar(linhas), .. Limpar(poligonos), .. Limpar(pontosMutable), .. Limpar(linhasMutable), .. Limpar(poligonosMutable),
+            Substituir(linhas), Substituir(poligonos), Substituir(pontosMutable), Substituir(linhasMutable)
+        ];
+
+        foreach (var velho in velhos)
+        {
+            velho.Visivel = false;
+        }
+        var kd = Mapa.LayerPrimitiveKdTree;
+        bool[] visiveis =
+        [
+            .. kd.LayerPontosKdTreeShapePontos.Select(l => l.Visivel), .. kd.LayerPolylinesKdTreeShapeLinha.Select(l => l.Visivel), .. kd.LayerPolygonoKdTreeShapePoligono.Select(l => l.Visivel),
+            .. Mapa.LayersPontosMutable.Select(l => l.Visivel), .. Mapa.LayersPolylineMutable.Select(l => l.Visivel), .. Mapa.LayersPolygonoMutable.Select(l => l.Visivel)
+        ];
+        Assert.Equal([true, true, true, true, true, true], visiveis);
     }
 
     [Fact]

@@ -391,6 +391,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             if (oldCollection is INotifyCollectionChanged oldCollectionChanged)
             {
                 oldCollectionChanged.CollectionChanged -= objeto.Implements_CollectionChanged;
+                objeto.Implements_CollectionChanged(oldCollection, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
 
             if (newCollection is INotifyCollectionChanged newCollectionChanged)
@@ -405,8 +406,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 foreach (var controlador in objeto.Implements)
                 {
                     objeto.AddImplement(controlador);
-                    controlador.Secoes.CollectionChanged -= objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
-                    controlador.Secoes.CollectionChanged += objeto.OnSecoesControlador_CollectionChanged(controlador.Identidade);
+                    controlador.Secoes.CollectionChanged -= objeto.SecoesHandler(controlador);
+                    controlador.Secoes.CollectionChanged += objeto.SecoesHandler(controlador);
                 }
             }
         }
@@ -428,6 +429,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             {
                 newCollectionChanged.CollectionChanged += objeto.ColecaoInformacaoShapePonto_CollectionChanged;
             }
+
+            objeto.itensShapePonto = [.. objeto.ColecaoDeInformacaoShapePonto ?? []];
 
             if (oldvalue != null)
             {

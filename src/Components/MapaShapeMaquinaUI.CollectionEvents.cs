@@ -73,6 +73,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                         {
                             foreach (ColecaoTelemetriaContinua newItem in e.NewItems)
                             {
+                                newItem.Telemetrias.CollectionChanged -= TelemetriasContinuasSecao_CollectionChanged;
+                                newItem.Telemetrias.CollectionChanged -= TelemetriasContinuas_CollectionChanged;
                                 newItem.PropertyChanged -= TelemetriaContinua_PropertyChanged;
                                 newItem.PropertyChanged += TelemetriaContinua_PropertyChanged;
                                 if (newItem.LegendaSecao)
@@ -337,6 +339,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     MapaComponentMaquina.ClearAllLayerPontosKdTreeShapePontos();
+                    ReleaseItemHandlers(itensShapePonto, nameof(InformacaoShapePonto_CollectionChanged), nameof(InformacaoShapePonto_PropertyChanged), item => item.Pontos);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
@@ -362,6 +365,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 default:
                     break;
             }
+            itensShapePonto = [.. ColecaoDeInformacaoShapePonto ?? []];
         }
         private void ColecaoInformacaoShapeLinha_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -402,6 +406,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     MapaComponentMaquina.ClearAllLayerLinhasKdTreeShapeLinha();
+                    ReleaseItemHandlers(itensShapeLinha, nameof(InformacaoShapeLinha_CollectionChanged), nameof(InformacaoShapeLinha_PropertyChanged), item => item.Linhas);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
@@ -425,6 +430,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 default:
                     break;
             }
+            itensShapeLinha = [.. ColecaoDeInformacaoShapeLinha ?? []];
         }
         private void ColecaoInformacaoShapePoligono_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -466,6 +472,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     MapaComponentMaquina.ClearAllLayerPolygonsKdTreeShapePolygon();
+                    ReleaseItemHandlers(itensShapePoligono, nameof(InformacaoShapePoligono_CollectionChanged), nameof(InformacaoShapePoligono_PropertyChanged), item => item.Poligonos);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
@@ -489,6 +496,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 default:
                     break;
             }
+            itensShapePoligono = [.. ColecaoDeInformacaoShapePoligono ?? []];
         }
         private void ColecaoInformacaoShapePontoMutable_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -534,6 +542,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     MapaComponentMaquina.ClearAllLayersPontosPrimitivesMutable();
+                    ReleaseItemHandlers(itensShapePontoMutable, nameof(InformacaoShapePontoMutable_CollectionChanged), nameof(InformacaoShapePontoMutable_PropertyChanged), item => item.Pontos);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
@@ -559,6 +568,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 default:
                     break;
             }
+            itensShapePontoMutable = [.. ColecaoDeInformacaoShapePontoMutable ?? []];
         }
         private void ColecaoInformacaoShapeLinhaMutable_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -599,6 +609,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     MapaComponentMaquina.ClearAllLayersPolyLinePrimitivesMutable();
+                    ReleaseItemHandlers(itensShapeLinhaMutable, nameof(InformacaoShapeLinhaMutable_CollectionChanged), nameof(InformacaoShapeLinhaMutable_PropertyChanged), item => item.Linhas);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     if (e.NewItems != null)
@@ -622,6 +633,7 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 default:
                     break;
             }
+            itensShapeLinhaMutable = [.. ColecaoDeInformacaoShapeLinhaMutable ?? []];
         }
     }
 }

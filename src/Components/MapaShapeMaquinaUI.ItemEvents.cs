@@ -476,6 +476,14 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 break;
             case NotifyCollectionChangedAction.Remove:
                 ClearAllImplements();
+                if (e.OldItems != null)
+                {
+                    foreach (Controlador implement in e.OldItems)
+                    {
+                        if (secoesHandlers.Remove(implement, out var handler))
+                            implement.Secoes.CollectionChanged -= handler;
+                    }
+                }
                 if (Implements?.Count > 0)
                 {
                     foreach (Controlador implement in Implements)
@@ -488,6 +496,11 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 break;
             case NotifyCollectionChangedAction.Reset:
                 ClearAllImplements();
+                foreach (var (implement, handler) in secoesHandlers)
+                {
+                    implement.Secoes.CollectionChanged -= handler;
+                }
+                secoesHandlers.Clear();
                 break;
             default:
                 break;

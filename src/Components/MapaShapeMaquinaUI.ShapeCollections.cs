@@ -31,6 +31,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 newObservable.CollectionChanged += component.ColecaoInformacaoShapeLinha_CollectionChanged;
             }
 
+            component.itensShapeLinha = [.. newColecao ?? []];
+
             if (oldColecao is not null)
             {
                 for (int i = 0; i < oldColecao.Count; i++)
@@ -95,6 +97,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 newObservable.CollectionChanged += component.ColecaoInformacaoShapePoligono_CollectionChanged;
             }
 
+            component.itensShapePoligono = [.. newColecao ?? []];
+
             if (oldColecao is not null)
             {
                 for (int i = 0; i < oldColecao.Count; i++)
@@ -157,6 +161,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             {
                 newObservable.CollectionChanged += component.ColecaoInformacaoShapePontoMutable_CollectionChanged;
             }
+
+            component.itensShapePontoMutable = [.. newColecao ?? []];
 
             if (oldColecao is not null)
             {
@@ -223,6 +229,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
                 newObservable.CollectionChanged += component.ColecaoInformacaoShapeLinhaMutable_CollectionChanged;
             }
 
+            component.itensShapeLinhaMutable = [.. newColecao ?? []];
+
             if (oldColecao is not null)
             {
                 for (int i = 0; i < oldColecao.Count; i++)
@@ -287,6 +295,8 @@ namespace Solribex.Maquina.Cadastro.Mapas.Maui.Components
             {
                 newObservable.CollectionChanged += component.ColecaoInformacaoShapePoligonoMutable_CollectionChanged;
             }
+
+            component.itensShapePoligonoMutable = [.. newColecao ?? []];
 
             if (oldColecao is not null)
             {

@@ -55,6 +55,7 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                 break;
             case NotifyCollectionChangedAction.Reset:
                 MapaComponentMaquina.ClearAllLayersPolygonoPrimitivesMutable();
+                ReleaseItemHandlers(itensShapePoligonoMutable, nameof(InformacaoShapePoligonoMutable_CollectionChanged), nameof(InformacaoShapePoligonoMutable_PropertyChanged), item => item.Poligonos);
                 break;
             case NotifyCollectionChangedAction.Replace:
 
@@ -80,6 +81,23 @@ public partial class MapaShapeMaquinaUI : MapaShapeUI
                     }
                 }
                 break;
+        }
+        itensShapePoligonoMutable = [.. ColecaoDeInformacaoShapePoligonoMutable ?? []];
+    }
+
+    // The items of each shape collection, as its handlers last saw them: a Reset does not hand them on.
+    InformacaoShapePonto[] itensShapePonto = [], itensShapePontoMutable = [];
+    InformacaoShapeLinha[] itensShapeLinha = [], itensShapeLinhaMutable = [];
+    InformacaoShapePoligono[] itensShapePoligono = [], itensShapePoligonoMutable = [];
+
+    private void ReleaseItemHandlers<T>(T[] items, string collectionHandlerName, string propertyHandlerName, Func<T, INotifyCollectionChanged> collection) where T : InformacaoShape
+    {
+        for (var i = 0; i < items.Length; i++)
+        {
+            if (eventCollectionHandlerDictionary.Remove($"{collectionHandlerName}{i}", out var collectionHandler))
+                collection(items[i]).CollectionChanged -= collectionHandler;
+            if (eventPropertyHandlerDictionary.Remove($"{propertyHandlerName}{i}", out var propertyHandler))
+                items[i].PropertyChanged -= propertyHandler;
         }
     }
 
